@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GUIEngine
+{
+	public class RenderTarget2D
+	{
+		public RenderTarget2D()
+		{
+		}
+	}
+}

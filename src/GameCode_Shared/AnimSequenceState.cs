@@ -1,0 +1,12 @@
+namespace GameCodeShared
+{
+	public enum AnimSequenceState
+	{
+		Finished,
+		Pending,
+		Replaced,
+		Playing,
+		Looping,
+		Frozen
+	}
+}

@@ -1,0 +1,8 @@
+namespace GameCodeShared
+{
+	public enum BallGameChallengeType
+	{
+		Catches,
+		NoBounceCatches
+	}
+}

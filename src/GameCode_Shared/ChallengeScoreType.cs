@@ -1,0 +1,9 @@
+namespace GameCodeShared
+{
+	public enum ChallengeScoreType
+	{
+		Points,
+		ShortDistanceUnits,
+		LongDistanceUnits
+	}
+}

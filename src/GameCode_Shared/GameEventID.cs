@@ -1,0 +1,12 @@
+namespace GameCodeShared
+{
+	public enum GameEventID
+	{
+		UpdateRequired,
+		IntroSceneStarted,
+		ChallengeEnd,
+		ChallengeGold,
+		ChallengeSilver,
+		ChallengeBronze
+	}
+}

@@ -1,0 +1,13 @@
+namespace GameCodeShared
+{
+	public enum MiniGameID
+	{
+		AnimationTest,
+		ThrowingGame,
+		BattingGame,
+		SkippingGame,
+		TricksGame,
+		AgilityGame,
+		PhotoCat
+	}
+}

@@ -1,0 +1,12 @@
+namespace GameCodeShared
+{
+	public enum XPRewardType
+	{
+		FreePlay,
+		Stroke,
+		Clean,
+		Feed,
+		Water,
+		MAX
+	}
+}

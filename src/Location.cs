@@ -1,0 +1,10 @@
+namespace Location
+{
+	public enum SensorStatus
+	{
+		Disabled,
+		Ready,
+		Initializing,
+		NoData,
+	}
+} // namespace Location

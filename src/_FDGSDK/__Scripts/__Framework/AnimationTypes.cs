@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+using UnityEngine;
+using GameCodeShared;
+
+public enum QueuedAnimState
+{
+	Pending,
+	Playing,
+	Finished,
+	Invalid
+}

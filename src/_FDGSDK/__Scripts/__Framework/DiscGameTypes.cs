@@ -1,0 +1,7 @@
+public enum DiscFlightCurve
+{
+    Default,
+    Straight,
+    SlightCurve,
+    StandardCurve
+};
