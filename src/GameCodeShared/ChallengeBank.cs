@@ -4,8 +4,6 @@ using System.Xml.Serialization;
 
 namespace GameCodeShared
 {
-    public enum ChallengeScoreType : uint { Points, ShortDistanceUnits, LongDistanceUnits }
-
     public class ChallengeBank
     {
         private static ChallengeBank  s_this;

@@ -2,7 +2,6 @@ using System;
 using GameCodeShared;
 using Rendering;
 using GUIEngine;
-using Loading;
 using Vector2 = UnityEngine.Vector2;
 using Texture2D = UnityEngine.Texture2D;
 

@@ -1,7 +1,6 @@
 using GUIEngine;
 using UnityEngine;
 using GameCodeShared;
-using Loading;
 
 namespace FrontEnd
 {

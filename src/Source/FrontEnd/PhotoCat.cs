@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using GUIEngine;
-using MiniGameEngine;
 using GameCodeShared;
 
 namespace FrontEnd

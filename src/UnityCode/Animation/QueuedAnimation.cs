@@ -1,13 +1,5 @@
 using UnityEngine;
 
-public enum QueuedAnimState
-{
-    Invalid,
-    Pending,
-    Playing,
-    Finished
-}
-
 public sealed class QueuedAnimation
 {
     private AnimationQueue                      m_gameObject;

@@ -1,6 +1,5 @@
 using System;
 using GameCodeShared;
-using GameCodeShared.XPManager;
 using Location;
 using Resource;
 using UnityEngine;
@@ -121,7 +120,7 @@ namespace GameCodeShared
 		{
 			UnloadGameStateResources();
 			UnlockManager.Clear();
-			XPManager.XPManager.Clear();
+			XPManager.Clear();
 			MoneyManager.Clear();
 			SetupNewGame();
 			LoadGameStateResources();
@@ -147,7 +146,7 @@ namespace GameCodeShared
 
 		public static void IssuePlayerRewards()
 		{
-			XPManager.XPManager.Update();
+			XPManager.Update();
 			UnlockManager.Update();
 			AchievementManager.TestAward(AchievementID.WildlifeGuru);
 		}

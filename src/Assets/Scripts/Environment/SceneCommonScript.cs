@@ -7,7 +7,7 @@ using Utils;
 using GameCodeShared;
 using FrontEnd;
 using GUIEngine;
-using FrontEnd.Loading;
+using static FrontEnd.Loading;
 using System.Collections;
 
 public class SceneCommonScript : MonoBehaviour

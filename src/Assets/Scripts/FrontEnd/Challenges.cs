@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 using GUIEngine;
 using GameCodeShared;
-using Loading;
-using Localisation;
-using GF;
+using static FrontEnd.Loading;
 
 namespace FrontEnd
 {

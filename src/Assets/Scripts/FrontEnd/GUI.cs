@@ -2,28 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using AnimalAPIUnityPlugin;
 
 using GameCodeShared;
 using GestureLib;
 using GUIEngine;
-using KCHelpers;
-using Kmals;
 using Rendering;
-using RenderUtils;
 using Utils;
 
 using UnityEngine;
 
 namespace FrontEnd
 {
-    using System.Runtime.Remoting;
-    using GameCodeShared.Cats;
-    using GUIEngine.GUIObjects;
-    using Popups;
-    using Screens;
-    using Static;
-    using Yusf.GameEvents.Static;
 
     public static class GUI
     {

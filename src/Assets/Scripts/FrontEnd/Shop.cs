@@ -3,12 +3,9 @@ using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
 using GUIEngine;
-using NordeBex;
 using GameCodeShared;
-using Loading;
+using static FrontEnd.Loading;
 using Rendering;
-using NativeHelpers;
-using NativePlatform;
 
 namespace FrontEnd
 {

@@ -4,30 +4,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using GameCodeShared;
 
-// An abstract element of the TrickSequence of a TricksChallenge.
-// Implementing classes should only have a [XmlElement("TrickData")] property (or array etc.).
-public abstract class TrickSequence
-{
-	// The type of element contained in this sequence.
-	public enum SeqType
-	{
-		Normal,
-		ShuffleStart,
-		ShuffleEnd, 
-	};
-
-	// Indexing can be done directly to this object itself.
-	// Index 0 should equal {TrickData[0]}, giving protection for this class 
-	// over how its __implemented__ elsewhere.
-	public abstract TrickSequenceElement this[int _index] {get;}
-
-	// For simple for() loops being used
-	public abstract int Count {get;}
-
-	public abstract SeqType Type{get;}
-}
-
-
 public class SingleTrickSequence : TrickSequence
 {
 	public SingleTrickSequence() 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using GestureLib;
-using GestureLib.GestureSystem;
+using static GestureLib.GestureSystem;
 using GameCodeShared;
 using Brarato;
 

@@ -7,5 +7,7 @@ public enum QueuedAnimState
 	Pending,
 	Playing,
 	Finished,
+	Disposable,
+	Trashed,
 	Invalid
 }

@@ -1,5 +1,4 @@
 using System;
-using KMath;
 using UnityEngine;
 using GUIEngine;
 using GameCodeShared;

@@ -4,8 +4,6 @@ using UnityEngine;
 using Rendering;
 using GameCodeShared;
 using MediaUtils;
-using Game;
-using Persistence;
 
 namespace FrontEnd
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using GUIEngine;
-using Game;
 using Rendering;
 
 namespace FrontEnd

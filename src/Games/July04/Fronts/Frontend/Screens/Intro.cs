@@ -1,8 +1,6 @@
 using UnityEngine;
 using GUIEngine;
 using MediaUtils;
-using Game;
-using Camera;
 using Rendering;
 
 

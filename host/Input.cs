@@ -1,0 +1,135 @@
+// The start's input file: one event a line, "<frame> <event> <arguments>", in screen pixels
+// from the top left (as `show` prints them):
+//   30 tap 480 320            a touch at one point, lifted on the next frame
+//   40 drag 100 300 500 300 8 a touch moved from one point to another over 8 frames, then lifted
+//   50 key Escape             a key pressed for one frame (Escape is the back button)
+//   60 type Whiskers          text typed into the open on-screen keyboard
+//   70 show                   print what the screen shows after this frame
+//   80 pause / 90 resume      the application is sent to the background and back
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace Host
+{
+    public sealed class InputScript
+    {
+        sealed class Stroke { public int start, frames, finger; public Vector2 from, to; }
+
+        readonly List<Stroke> m_strokes = new List<Stroke>();
+        readonly Dictionary<int, List<KeyCode>> m_keys = new Dictionary<int, List<KeyCode>>();
+        readonly Dictionary<int, List<string[]>> m_events = new Dictionary<int, List<string[]>>();
+        public int LastFrame { get; private set; }
+
+        public static InputScript Parse(IEnumerable<string> lines)
+        {
+            InputScript s = new InputScript();
+            int n = 0;
+            foreach (string raw in lines)
+            {
+                n++;
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                string[] w = line.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+                int frame;
+                if (w.Length < 2 || !int.TryParse(w[0], out frame))
+                    throw new FormatException("input line " + n + ": expected '<frame> <event> ...'");
+                string[] args = w.Length > 2 ? w[2].Split((char[])null, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+                switch (w[1])
+                {
+                    case "tap":
+                        s.m_strokes.Add(new Stroke { start = frame, frames = 0, from = Point(args, 0, n), to = Point(args, 0, n) });
+                        break;
+                    case "drag":
+                    case "swipe":
+                        s.m_strokes.Add(new Stroke { start = frame, from = Point(args, 0, n), to = Point(args, 2, n), frames = args.Length > 4 ? int.Parse(args[4]) : 5 });
+                        break;
+                    case "key":
+                        KeyCode k;
+                        if (args.Length < 1 || !Enum.TryParse(args[0], out k)) throw new FormatException("input line " + n + ": unknown key");
+                        if (!s.m_keys.ContainsKey(frame)) s.m_keys[frame] = new List<KeyCode>();
+                        s.m_keys[frame].Add(k);
+                        break;
+                    case "type":
+                        s.Add(frame, new[] { "type", w.Length > 2 ? w[2] : "" });
+                        break;
+                    case "show":
+                    case "pause":
+                    case "resume":
+                        s.Add(frame, new[] { w[1] });
+                        break;
+                    default:
+                        throw new FormatException("input line " + n + ": unknown event '" + w[1] + "'");
+                }
+                s.LastFrame = Math.Max(s.LastFrame, frame);
+            }
+            foreach (Stroke st in s.m_strokes) s.LastFrame = Math.Max(s.LastFrame, st.start + st.frames + 2);
+            s.AssignFingers();
+            return s;
+        }
+
+        public static InputScript Load(string path) { return Parse(File.ReadAllLines(path)); }
+
+        static Vector2 Point(string[] a, int at, int line)
+        {
+            if (a.Length < at + 2) throw new FormatException("input line " + line + ": expected x y");
+            return new Vector2(float.Parse(a[at], CultureInfo.InvariantCulture), float.Parse(a[at + 1], CultureInfo.InvariantCulture));
+        }
+
+        void Add(int frame, string[] e)
+        {
+            if (!m_events.ContainsKey(frame)) m_events[frame] = new List<string[]>();
+            m_events[frame].Add(e);
+        }
+
+        void AssignFingers()
+        {
+            foreach (Stroke s in m_strokes.OrderBy(x => x.start))
+            {
+                int f = 0;
+                while (m_strokes.Any(o => o != s && o.finger == f && o.start < s.start && o.start + o.frames + 1 >= s.start)) f++;
+                s.finger = f;
+            }
+        }
+
+        /// <summary>The touches of a frame, in Unity's screen space (origin bottom left).</summary>
+        public Touch[] TouchesAt(int frame)
+        {
+            List<Touch> touches = new List<Touch>();
+            foreach (Stroke s in m_strokes)
+            {
+                int t = frame - s.start;
+                if (t < 0 || t > s.frames + 1) continue;
+                float k = s.frames == 0 ? 1f : Math.Min(1f, t / (float)s.frames);
+                Vector2 p = Vector2.Lerp(s.from, s.to, k);
+                Vector2 prev = Vector2.Lerp(s.from, s.to, s.frames == 0 ? 1f : Math.Min(1f, (t - 1) / (float)s.frames));
+                TouchPhase phase = t == 0 ? TouchPhase.Began : t == s.frames + 1 ? TouchPhase.Ended : (p == prev ? TouchPhase.Stationary : TouchPhase.Moved);
+                touches.Add(new Touch
+                {
+                    fingerId = s.finger,
+                    position = new Vector2(p.x, UnityEngine.Screen.height - p.y),
+                    deltaPosition = t == 0 ? Vector2.zero : new Vector2(p.x - prev.x, prev.y - p.y),
+                    deltaTime = 1f / 30f,
+                    tapCount = 1,
+                    phase = phase,
+                });
+            }
+            return touches.ToArray();
+        }
+
+        public IEnumerable<KeyCode> KeysAt(int frame)
+        {
+            List<KeyCode> k;
+            return m_keys.TryGetValue(frame, out k) ? k : Enumerable.Empty<KeyCode>();
+        }
+
+        public IEnumerable<string[]> EventsAt(int frame)
+        {
+            List<string[]> e;
+            return m_events.TryGetValue(frame, out e) ? e : Enumerable.Empty<string[]>();
+        }
+    }
+}

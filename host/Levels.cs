@@ -1,0 +1,80 @@
+// The level table. Scenes are not part of the project: for each level that the game loads, this
+// builds the objects that its code looks up (by name, tag or component), puts on them the scripts
+// named by type name (resolved in the game assembly, as Unity does from a scene) and sets the
+// inspector fields those scripts read, in their plainest working form.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityStandIn;
+
+namespace Host
+{
+    public static class Levels
+    {
+        static readonly HashSet<string> s_missing = new HashSet<string>();
+
+        static readonly Dictionary<string, Action> s_table = new Dictionary<string, Action>
+        {
+            { "SplashScreen", () => { Common(); Script(Obj("Splash"), "SplashScreenScript"); } },
+            { "StartScreen", () => { Common(); } },
+            { "MainMenu", () => { Common(); Script(Obj("MainMenu"), "MainMenuScript"); } },
+            { "MainInteraction", () => { Common(); } },
+            { "Adoption", () => { Common(); } },
+            { "ThrowingGame", () => { Common(); } },
+            { "TricksGame", () => { Common(); } },
+            { "SkippingGame", () => { Common(); } },
+            { "PhotoCat", () => { Common(); } },
+            { "AnimationTest", () => { Common(); } },
+            { "ItemCarryingTest", () => { Common(); } },
+        };
+
+        /// <summary>Player.LevelBuilder: builds a level by name; false for a level the game does not have.</summary>
+        public static bool Build(string name)
+        {
+            Action build;
+            if (!s_table.TryGetValue(name, out build)) return false;
+            build();
+            return true;
+        }
+
+        // Every level: the scene's common script and a main camera.
+        static void Common()
+        {
+            Script(Obj("SceneCommon"), "SceneCommonScript");
+            GameObject cam = Obj("Main Camera", "MainCamera");
+            cam.AddComponent<Camera>();
+            cam.AddComponent<AudioSource>();
+        }
+
+        static GameObject Obj(string name, string tag = null, GameObject parent = null)
+        {
+            GameObject go = new GameObject(name);
+            if (tag != null) go.tag = tag;
+            if (parent != null) go.transform.parent = parent.transform;
+            return go;
+        }
+
+        /// <summary>Adds the game's script of that type name, if it is in the build yet.</summary>
+        static Component Script(GameObject go, string type, params object[] fields)
+        {
+            Type t = Type.GetType(type + ", Game");
+            if (t == null)
+            {
+                if (s_missing.Add(type)) Player.Log("[host] script " + type + " is not in the build");
+                return null;
+            }
+            Component c = go.AddComponent(t);
+            for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
+            return c;
+        }
+
+        /// <summary>An inspector field of a script.</summary>
+        static void Set(Component c, string field, object value)
+        {
+            FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (f == null) throw new MissingFieldException(c.GetType().Name, field);
+            f.SetValue(c, value);
+        }
+    }
+}

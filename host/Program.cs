@@ -1,0 +1,88 @@
+// The start: plays Unity's part for the game. Loads the first level, then runs frames at a fixed
+// 1/30 s of virtual time, feeding the input file, printing the game's log and what the screen shows.
+//   dotnet run --project host -- [--frames N] [--level NAME] [--input FILE] [--size WxH]
+//                                [--save DIR] [--picture FILE] [--no-location]
+using System;
+using System.IO;
+using UnityEngine;
+using UnityStandIn;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            try
+            {
+                return Run(args, Console.Out);
+            }
+            catch (FormatException e)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 2;
+            }
+        }
+
+        public static int Run(string[] args, TextWriter output)
+        {
+            int frames = 300;
+            string level = "SplashScreen", inputFile = null, picture = null;
+            string save = Path.Combine(AppContext.BaseDirectory, "save");
+            int width = 960, height = 640;
+            bool location = true;
+            for (int i = 0; i < args.Length; i++)
+            {
+                string a = args[i];
+                string next = i + 1 < args.Length ? args[i + 1] : null;
+                switch (a)
+                {
+                    case "--frames": frames = int.Parse(next); i++; break;
+                    case "--level": level = next; i++; break;
+                    case "--input": inputFile = next; i++; break;
+                    case "--save": save = next; i++; break;
+                    case "--picture": picture = next; i++; break;
+                    case "--no-location": location = false; break;
+                    case "--size":
+                        string[] wh = next.Split('x');
+                        width = int.Parse(wh[0]); height = int.Parse(wh[1]); i++;
+                        break;
+                    default: throw new FormatException("unknown option " + a);
+                }
+            }
+            InputScript input = inputFile != null ? InputScript.Load(inputFile) : InputScript.Parse(new string[0]);
+            Directory.CreateDirectory(save);
+
+            Player.Reset();
+            Player.LogSink = output.WriteLine;
+            Player.LevelBuilder = Levels.Build;
+            UnityEngine.Screen.width = width;
+            UnityEngine.Screen.height = height;
+            Device.LocationEnabled = location;
+            Activity activity = new Activity { mSaveDir = Path.GetFullPath(save) };
+            activity.mCameraPlugin.PictureFile = picture;
+            Device.JavaClasses["com.unity3d.player.TrueColorActivity"] = activity;
+
+            Player.LoadFirstLevel(level);
+            int frame = 0;
+            while (frame < frames && !Player.QuitRequested)
+            {
+                frame++;
+                Input.SetFrame(input.TouchesAt(frame), input.KeysAt(frame));
+                bool show = false;
+                foreach (string[] e in input.EventsAt(frame))
+                {
+                    if (e[0] == "type" && !Device.TypeText(e[1])) output.WriteLine("[host] frame " + frame + ": no keyboard is open for \"" + e[1] + "\"");
+                    if (e[0] == "pause") Player.Broadcast("OnApplicationPause", true);
+                    if (e[0] == "resume") Player.Broadcast("OnApplicationPause", false);
+                    if (e[0] == "show") show = true;
+                }
+                Player.Frame();
+                if (show) Show.Print(output, frame);
+            }
+            Show.Print(output, frame);
+            output.WriteLine("[host] " + frame + " frames, " + Player.ExceptionCount + " exceptions" + (Player.QuitRequested ? ", quit" : ""));
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+// The game's debug log: everything goes to Unity's log.
+public static class Dbg
+{
+	public static void Log(string _message)
+	{
+		Debug.Log(_message);
+	}
+
+	public static void Trace(string _message)
+	{
+		Debug.Log(_message);
+	}
+}
