@@ -11,6 +11,10 @@ namespace Host
     public sealed class Activity
     {
         public string mSaveDir;
+        public string mDisplayLanguage = "en";
+        public string mRegionFormat = "US";
+        public bool mUseMetric;
+        public bool mCameraAvailable = true;
         public bool mGameShouldPause;
         public MarketPlugin mMarketPlugin = new MarketPlugin();
         public CameraPlugin mCameraPlugin = new CameraPlugin();
@@ -30,7 +34,10 @@ namespace Host
     /// <summary>The camera and photo album: a shot returns the picture file that the host names.</summary>
     public sealed class CameraPlugin
     {
+        /// <summary>The picture file a shot or a pick from the album returns (--picture).</summary>
         public string PictureFile;
+        /// <summary>Where saved photos go: the photo album.</summary>
+        public string AlbumFolder;
         bool m_complete, m_valid;
 
         public void ShowCamera() { Take("camera"); }
@@ -38,6 +45,20 @@ namespace Host
         public void ResetCamera() { m_complete = m_valid = false; }
         public bool IsPhotoTaskComplete() { return m_complete; }
         public bool IsPhotoDataValid() { return m_valid; }
+
+        /// <summary>The bytes of the picture file the last shot or pick returned; null when it returned none.</summary>
+        public byte[] GetPhotoData() { return m_valid ? File.ReadAllBytes(PictureFile) : null; }
+
+        /// <summary>Saves a photo (PNG bytes) into the album as a new numbered file.</summary>
+        public void SavePhoto(byte[] png)
+        {
+            Directory.CreateDirectory(AlbumFolder);
+            string file;
+            int n = 1;
+            while (File.Exists(file = Path.Combine(AlbumFolder, "photo" + n.ToString("D3") + ".png"))) n++;
+            File.WriteAllBytes(file, png);
+            Player.Log("[album] saved " + file + " (" + png.Length + " bytes)");
+        }
 
         void Take(string what)
         {

@@ -1,7 +1,8 @@
 // The start: plays Unity's part for the game. Loads the first level, then runs frames at a fixed
 // 1/30 s of virtual time, feeding the input file, printing the game's log and what the screen shows.
 //   dotnet run --project host -- [--frames N] [--level NAME] [--input FILE] [--size WxH]
-//                                [--save DIR] [--picture FILE] [--no-location]
+//                                [--save DIR] [--picture FILE] [--no-location] [--no-camera]
+//                                [--language CODE] [--region CODE]
 using System;
 using System.IO;
 using UnityEngine;
@@ -29,6 +30,8 @@ namespace Host
             int frames = 300;
             string level = "SplashScreen", inputFile = null, picture = null;
             string save = Path.Combine(AppContext.BaseDirectory, "save");
+            string language = "en", region = "US";
+            bool camera = true;
             int width = 960, height = 640;
             bool location = true;
             for (int i = 0; i < args.Length; i++)
@@ -43,6 +46,9 @@ namespace Host
                     case "--save": save = next; i++; break;
                     case "--picture": picture = next; i++; break;
                     case "--no-location": location = false; break;
+                    case "--no-camera": camera = false; break;
+                    case "--language": language = next; i++; break;
+                    case "--region": region = next; i++; break;
                     case "--size":
                         string[] wh = next.Split('x');
                         width = int.Parse(wh[0]); height = int.Parse(wh[1]); i++;
@@ -59,8 +65,16 @@ namespace Host
             UnityEngine.Screen.width = width;
             UnityEngine.Screen.height = height;
             Device.LocationEnabled = location;
-            Activity activity = new Activity { mSaveDir = Path.GetFullPath(save) };
+            Activity activity = new Activity
+            {
+                mSaveDir = Path.GetFullPath(save),
+                mDisplayLanguage = language,
+                mRegionFormat = region,
+                mUseMetric = region != "US",
+                mCameraAvailable = camera,
+            };
             activity.mCameraPlugin.PictureFile = picture;
+            activity.mCameraPlugin.AlbumFolder = Path.Combine(activity.mSaveDir, "album");
             Device.JavaClasses["com.unity3d.player.TrueColorActivity"] = activity;
 
             Player.LoadFirstLevel(level);

@@ -12,7 +12,7 @@ namespace GameCodeShared
         public SkippingChallengeReward() {}
         public SkippingChallengeReward( uint _skipsNeeded ) { PointsNeeded = _skipsNeeded; }
 
-        [XmlAttribute("Skipping")]
+        [XmlElement("Skipping")]
         public TrickID? RewardTrick { get; set; }
         public uint SkipsNeeded { get { return PointsNeeded; } }
 
@@ -138,7 +138,7 @@ namespace GameCodeShared
         public MiniGameID   Game{ get{ return MiniGameID.SkippingGame; } }
         public UnlockableItemID PlayItem{ get{ return UnlockableItemID.Skipping_Basic; } }
         public bool         UseTutorialGUI { get { return false; } }
-        [XmlAttribute("environment")]
+        [XmlElement("environment")]
         public UnlockableItemID? Environment { get; set; }
 
         public ChallengeReward BronzeReward { get{ return m_bronze; } }

@@ -8,6 +8,7 @@ namespace GameCodeShared
     public class ChallengeReward
     {
         public ChallengeReward() {}
+        public ChallengeReward( uint _points ) { PointsNeeded = _points; }
         public ChallengeReward( uint _points, UnlockableItemID? _id, uint _coins )
         {
             PointsNeeded    = _points;
@@ -17,7 +18,7 @@ namespace GameCodeShared
 
         [XmlAttribute("pointsNeeded")]
         public uint PointsNeeded { get; set; }
-        [XmlAttribute("item")]
+        [XmlElement("item")]
         public UnlockableItemID? RewardItem { get; set;}
         [XmlAttribute("coins")]
         public uint RewardGold { get; set; }

@@ -6,6 +6,7 @@ namespace GameCodeShared
 		Hunger = 1,
 		Dirtiness = 2,
 		Affection = 3,
-		Playfulness = 4
+		Playfulness = 4,
+		NumDesires
 	}
 }

@@ -70,7 +70,7 @@ public class BattingChallengeSetup : IChallengeSetup {
         get { return MiniGameID.BattingGame; }
     }
 
-    [XmlAttribute("environment")]  public UnlockableItemID? Environment { get; set; }
+    [XmlElement("environment")]  public UnlockableItemID? Environment { get; set; }
 
     public UnlockableItemID PlayItem
     {

@@ -22,7 +22,12 @@ namespace UnityEngine
         /// <summary>The last clip started on this source, for the host's log.</summary>
         public AudioClip lastClip { get; private set; }
 
-        public void Play() { if (clip == null) return; m_playing = true; m_paused = false; time = 0; lastClip = clip; }
+        public void Play()
+        {
+            if (clip == null) return;
+            if (m_paused && m_playing) { m_paused = false; return; }
+            m_playing = true; m_paused = false; time = 0; lastClip = clip;
+        }
         public void Stop() { m_playing = false; m_paused = false; time = 0; }
         public void Pause() { m_paused = true; }
         public void PlayOneShot(AudioClip c) { lastClip = c; }

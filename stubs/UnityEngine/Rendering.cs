@@ -108,6 +108,8 @@ namespace UnityEngine
         {
             DrawMesh(mesh, matrix, material, layer, null, 0, null);
         }
+        /// <summary>Copies a texture into a render target; nothing renders here, so it does nothing.</summary>
+        public static void Blit(Texture source, RenderTexture dest) { }
     }
 
     public static class Gizmos

@@ -123,7 +123,7 @@ namespace GameCodeShared
 					{
 						bool haveToy = false, haveFood = false;
 
-						for( StackableItemID id = StackableItemID.Food_Banana; id <= StackableItemID.Food_Tuna; ++id )
+						for( StackableItemID id = StackableItemID.Food_Banana; id <= StackableItemID.Food_ChickenDrumstick; ++id )
 						{
 							if ( GameState.StackableItems.ContainsKey( id ) && GameState.StackableItems[ id ].History.PlayCount > 0 )
 							{
@@ -132,7 +132,7 @@ namespace GameCodeShared
 							}
 						}
 
-						for( UnlockableItemID id = UnlockableItemID.Cleaning_NylonBrush; id <= UnlockableItemID.Toy_Torch; ++id )
+						for( UnlockableItemID id = UnlockableItemID.Cleaning_NylonBrush; id <= UnlockableItemID.Cleaning_SpongePaw; ++id )
 						{
 							if ( GameState.UnlockedItems.ContainsKey( id ) && GameState.UnlockedItems[ id ].PlayCount > 0 )
 							{
@@ -153,7 +153,7 @@ namespace GameCodeShared
 					{	
 						uint medalCount = 0;
 
-						for( ChallengeID id = ChallengeID.Tricks_Tutorial_Jump; id <= ChallengeID.Multiplayer_Free3; ++id )
+						for( ChallengeID id = ChallengeID.Tricks_Tutorial_Jump; id <= ChallengeID.PhotoCat_Vacation; ++id )
 						{
 							if ( GameState.UnlockedChallenges.ContainsKey( id ) && GameState.UnlockedChallenges[ id ].BestMedal == ChallengeHistory.Medal.Gold )
 							{
@@ -166,7 +166,7 @@ namespace GameCodeShared
 
 				case AchievementID.TheRingMaster:
 					{
-						for( TrickID id = TrickID.Jump; id <= TrickID.GraceLand; ++id )
+						for( TrickID id = TrickID.Jump; id <= TrickID.SittingJump; ++id )
 						{
 							if( !GameState.UnlockedTricks.ContainsKey( id ) ||
 							    GameState.UnlockedTricks[ id ].PlayCount == 0 )

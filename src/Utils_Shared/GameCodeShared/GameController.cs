@@ -217,11 +217,11 @@ namespace GameCodeShared
 			{
 				GameState.UnlockItem(id);
 			}
-			for (StackableItemID iter = StackableItemID.Food_Banana; iter <= StackableItemID.Food_Tuna; ++iter)
+			for (StackableItemID iter = StackableItemID.Food_Banana; iter <= StackableItemID.Food_ChickenDrumstick; ++iter)
 			{
 				GameState.AddToShop(iter);
 			}
-			for (StackableItemID iter = StackableItemID.Drink_Water; iter <= StackableItemID.Drink_OliveOil; ++iter)
+			for (StackableItemID iter = StackableItemID.Drink_Water; iter <= StackableItemID.Drink_Milk; ++iter)
 			{
 				GameState.AddToShop(iter);
 			}
@@ -454,25 +454,25 @@ namespace GameCodeShared
 			{
 				LevelLoader.LoadLevel("MainInteraction");
 			}
-			else if (_item <= UnlockableItemID.SmallBall_Max)
+			else if (_item <= UnlockableItemID.SmallBall_Wooden)
 			{
 				LevelLoader.LoadLevel("ThrowingGame");
 			}
-			else if (_item <= UnlockableItemID.LargeBall_Max)
+			else if (_item <= UnlockableItemID.LargeBall_Snowball)
 			{ // Also not yet in the game!
 			}
-			else if (_item <= UnlockableItemID.FlyingDisc_Max)
+			else if (_item <= UnlockableItemID.FlyingDisc_Wheel)
 			{ // Not yet there!
 			}
-			else if (_item <= UnlockableItemID.Skipping_Max)
+			else if (_item <= UnlockableItemID.Skipping_Tech)
 			{
 				LevelLoader.LoadLevel("SkippingGame");
 			}
-			else if (_item <= UnlockableItemID.Collar_Max)
+			else if (_item <= UnlockableItemID.Collar_StitchedPink)
 			{
 				LevelLoader.LoadLevel("MainInteraction");
 			}
-			else if (_item <= UnlockableItemID.Cleaning_Max)
+			else if (_item <= UnlockableItemID.Cleaning_SpongePaw)
 			{
 				LevelLoader.LoadLevel("MainInteraction");
 			}
@@ -574,55 +574,55 @@ namespace GameCodeShared
 			TryUnlockItem(UnlockableItemID.Stopwatch);
 
 			// Balls
-			for (UnlockableItemID _iter = UnlockableItemID.SmallBall_BaseballRWB; _iter <= UnlockableItemID.SmallBall_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.SmallBall_BaseballRWB; _iter <= UnlockableItemID.SmallBall_Wooden; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Large balls
-			for (UnlockableItemID _iter = UnlockableItemID.LargeBall_Basket; _iter <= UnlockableItemID.LargeBall_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.LargeBall_Basket; _iter <= UnlockableItemID.LargeBall_Snowball; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Discs
-			for (UnlockableItemID _iter = UnlockableItemID.FlyingDisc_HooplaRing; _iter <= UnlockableItemID.FlyingDisc_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.FlyingDisc_HooplaRing; _iter <= UnlockableItemID.FlyingDisc_Wheel; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Skipping
-			for (UnlockableItemID _iter = UnlockableItemID.Skipping_Basic; _iter <= UnlockableItemID.Skipping_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.Skipping_Basic; _iter <= UnlockableItemID.Skipping_Tech; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Collars
-			for (UnlockableItemID _iter = UnlockableItemID.Collar_None; _iter <= UnlockableItemID.Collar_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.Collar_None; _iter <= UnlockableItemID.Collar_StitchedPink; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Pendants
-			for (UnlockableItemID _iter = UnlockableItemID.Pendant_None; _iter <= UnlockableItemID.Pendant_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.Pendant_None; _iter <= UnlockableItemID.Pendant_StarGold; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Cleaning
-			for (UnlockableItemID _iter = UnlockableItemID.Cleaning_NylonBrush; _iter <= UnlockableItemID.Cleaning_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.Cleaning_NylonBrush; _iter <= UnlockableItemID.Cleaning_SpongePaw; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Environments
-			for (UnlockableItemID _iter = UnlockableItemID.Environment_Beach; _iter <= UnlockableItemID.Environment_Max; ++_iter)
+			for (UnlockableItemID _iter = UnlockableItemID.Environment_Beach; _iter <= UnlockableItemID.Environment_MountainLake; ++_iter)
 			{
 				TryUnlockItem(_iter);
 			}
 
 			// Stackable items : add and stock up
-			for (StackableItemID _iter = StackableItemID.Food_Banana; _iter <= StackableItemID.Drink_OliveOil; ++_iter)
+			for (StackableItemID _iter = StackableItemID.Food_Banana; _iter <= StackableItemID.Drink_Milk; ++_iter)
 			{
 				if (Enum.IsDefined(typeof(StackableItemID), _iter))
 				{
@@ -638,7 +638,7 @@ namespace GameCodeShared
 			}
 
 			// Cats
-			for (CatID _iter = CatID.Cheetah; _iter <= CatID.Max; ++_iter)
+			for (CatID _iter = CatID.Cheetah; _iter <= CatID.SandCat; ++_iter)
 			{
 				if (!GameState.UnlockedCats.ContainsKey(_iter))
 				{
@@ -647,7 +647,7 @@ namespace GameCodeShared
 			}
 
 			// Challenges
-			for (ChallengeID _iter = ChallengeID.Tricks_Tutorial_Jump; _iter <= ChallengeID.VeryLastChallengeCode; ++_iter)
+			for (ChallengeID _iter = ChallengeID.Tricks_Tutorial_Jump; _iter <= ChallengeID.PhotoCat_Vacation; ++_iter)
 			{
 				if (!GameState.UnlockedChallenges.ContainsKey(_iter))
 				{
@@ -656,7 +656,7 @@ namespace GameCodeShared
 			}
 
 			// Tricks
-			for (TrickID _iter = TrickID.Jump; _iter <= TrickID.CloseCaughtFrisbee; ++_iter)
+			for (TrickID _iter = TrickID.Jump; _iter <= TrickID.SittingJump; ++_iter)
 			{
 				if (!GameState.UnlockedTricks.ContainsKey(_iter))
 				{
@@ -671,7 +671,7 @@ namespace GameCodeShared
 		{
 			UnlockCheat();
 
-			for (UnlockableItemID iter = UnlockableItemID.Trick_Whistle; iter <= UnlockableItemID.Environment_Max; ++iter)
+			for (UnlockableItemID iter = UnlockableItemID.Trick_Whistle; iter <= UnlockableItemID.Environment_MountainLake; ++iter)
 			{
 				TryUnlockItem(iter);
 			}

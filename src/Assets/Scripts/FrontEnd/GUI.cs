@@ -332,7 +332,7 @@ namespace FrontEnd
 
             if (cs.GoldReward != null && cs.GoldReward.PointsNeeded <= _score)
             {
-                medal = cs.UseTutorialGUI ? GameCodeShared.ChallengeHistory.Medal.PawPrint : GameCodeShared.ChallengeHistory.Medal.Gold;
+                medal = cs.UseTutorialGUI ? GameCodeShared.ChallengeHistory.Medal.Completed : GameCodeShared.ChallengeHistory.Medal.Gold;
                 reward = cs.GoldReward;
 
                 reward.GiveRewards();

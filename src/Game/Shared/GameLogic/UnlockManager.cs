@@ -231,18 +231,18 @@ namespace GameCodeShared
         public class UnlockRule
         {
 			// Unlock flags and items
-			[XmlAttribute]
+			[XmlElement]
 			public UnlockableItemID? UnlockItemToShop;
-			[XmlAttribute]
+			[XmlElement]
 			public UnlockableItemID? UnlockItemToInventory;
-            [XmlAttribute]
+            [XmlElement]
             public StackableItemID? UnlockStackableItemToShop;
 
-            [XmlAttribute]
+            [XmlElement]
 			public CatID? UnlockCat;
-			[XmlAttribute]
+			[XmlElement]
 			public ChallengeID? UnlockChallenge;
-            [XmlAttribute]
+            [XmlElement]
             public TrickID? UnlockTrick;
 			[XmlAttribute]
 			public bool IsRankReward;
@@ -443,7 +443,7 @@ namespace GameCodeShared
 						}
 						// Don't bother with the most basic items.  Don't want spam.
 						// Assumes shop and inventory IDs are stable
-						if ((int)item >= (int)UnlockableItemID.Environment_TheWorkshop && (int)item <= (int)UnlockableItemID.Environment_UFO) {
+						if ((int)item >= (int)UnlockableItemID.Environment_Beach && (int)item <= (int)UnlockableItemID.Environment_MountainLake) {
 							NewEnvironments.Enqueue(item);
 						} else {
 							NewItems.Enqueue(item);

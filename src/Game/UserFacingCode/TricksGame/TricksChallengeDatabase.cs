@@ -118,7 +118,7 @@ public class TricksChallengeReward : ChallengeReward
 		// Parameterless contructor.
 	}
 
-	[XmlAttribute("trick")]
+	[XmlElement("trick")]
 	public TrickID? RewardTrick {get;set;}
 	
 	// Add the rewards to the game state.
@@ -166,7 +166,7 @@ public class TricksChallengeSetup : IChallengeSetup
 		get {return UnlockableItemID.Trick_Whistle;}
 	}
 	
-	[XmlAttribute("environment")]
+	[XmlElement("environment")]
 	public UnlockableItemID? Environment
 	{
 		get;

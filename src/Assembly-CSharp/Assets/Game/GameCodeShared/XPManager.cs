@@ -15,6 +15,7 @@ public class XPManager
 	}
 	
 	public const UInt32 WildlifeGuruRank = 20;
+	public const int MaxRankIndex = (int)WildlifeGuruRank - 1;
 	
 	private const UInt32 c_maxRank = 50;
 	
@@ -201,16 +202,16 @@ public class XPManager
 		}
 
         // Played toys...
-        for ( UnlockableItemID id = UnlockableItemID.SmallBall_BaseballRWB; id <= UnlockableItemID.SmallBall_ZorbChampion; ++id )
+        for ( UnlockableItemID id = UnlockableItemID.SmallBall_BaseballRWB; id <= UnlockableItemID.SmallBall_Wooden; ++id )
             xpFromPlayedToys += IsToyUsed(id) ? 1u : 0u;
 
-        for ( UnlockableItemID id = UnlockableItemID.LargeBall_Basket; id <= UnlockableItemID.LargeBall_SpecialDelivery; ++id )
+        for ( UnlockableItemID id = UnlockableItemID.LargeBall_Basket; id <= UnlockableItemID.LargeBall_Snowball; ++id )
             xpFromPlayedToys += IsToyUsed(id) ? 1u : 0u;
 
-        for ( UnlockableItemID id = UnlockableItemID.FlyingDisc_HooplaRing; id <= UnlockableItemID.FlyingDisc_Swipe; ++id )
+        for ( UnlockableItemID id = UnlockableItemID.FlyingDisc_HooplaRing; id <= UnlockableItemID.FlyingDisc_Wheel; ++id )
             xpFromPlayedToys += IsToyUsed(id) ? 1u : 0u;
 
-        for ( UnlockableItemID id = UnlockableItemID.Skipping_Basic; id <= UnlockableItemID.Skipping_Blinky; ++id )
+        for ( UnlockableItemID id = UnlockableItemID.Skipping_Basic; id <= UnlockableItemID.Skipping_Tech; ++id )
             xpFromPlayedToys += IsToyUsed(id) ? 1u : 0u;
 
 

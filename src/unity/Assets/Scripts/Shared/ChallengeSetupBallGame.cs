@@ -32,7 +32,7 @@ namespace GameCodeShared
 		public float m_timeLimit = 30;
 		public uint m_allowedMisses = 5;
 
-		[XmlAttribute("environment")]
+		[XmlElement("environment")]
 		public UnlockableItemID? Environment { get; set; }
 
 		[XmlAttribute(AttributeName = "StartPos")]
