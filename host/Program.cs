@@ -78,7 +78,7 @@ namespace Host
             Device.JavaClasses["com.unity3d.player.TrueColorActivity"] = activity;
 
             Player.LoadFirstLevel(level);
-            int frame = 0;
+            int frame = 0, shown = -1;
             while (frame < frames && !Player.QuitRequested)
             {
                 frame++;
@@ -92,9 +92,9 @@ namespace Host
                     if (e[0] == "show") show = true;
                 }
                 Player.Frame();
-                if (show) Show.Print(output, frame);
+                if (show) { Show.Print(output, frame); shown = frame; }
             }
-            Show.Print(output, frame);
+            if (shown != frame) Show.Print(output, frame);
             output.WriteLine("[host] " + frame + " frames, " + Player.ExceptionCount + " exceptions" + (Player.QuitRequested ? ", quit" : ""));
             return 0;
         }

@@ -16,21 +16,34 @@ namespace Host
         public static void Print(TextWriter w, int frame)
         {
             w.WriteLine("== frame " + frame + ": level " + Application.loadedLevelName + ", screen " + ActiveScreen());
+            // images: the quads of one texture that touch each other (a framed image's nine slices) are one image
             List<KeyValuePair<int, string>> items = new List<KeyValuePair<int, string>>();
             foreach (Graphics.Draw d in Graphics.Draws)
             {
                 Texture tex = d.material != null ? d.material.mainTexture : null;
                 if (tex == null || d.mesh == null) continue;
                 Vector3[] v = d.mesh.vertices;
+                float[] box = null;
+                int queue = 0;
                 for (int i = 0; i + 3 < v.Length; i += 4)
                 {
                     float x0 = Math.Min(Math.Min(v[i].x, v[i + 1].x), Math.Min(v[i + 2].x, v[i + 3].x));
                     float y0 = Math.Min(Math.Min(v[i].y, v[i + 1].y), Math.Min(v[i + 2].y, v[i + 3].y));
                     float x1 = Math.Max(Math.Max(v[i].x, v[i + 1].x), Math.Max(v[i + 2].x, v[i + 3].x));
                     float y1 = Math.Max(Math.Max(v[i].y, v[i + 1].y), Math.Max(v[i + 2].y, v[i + 3].y));
-                    items.Add(new KeyValuePair<int, string>(d.material.renderQueue + i / 4, "  image " + tex.name + " " + Rect(x0, y0, x1 - x0, y1 - y0)));
+                    if (box != null && x0 <= box[2] + 0.5f && x1 >= box[0] - 0.5f && y0 <= box[3] + 0.5f && y1 >= box[1] - 0.5f)
+                    {
+                        box = new[] { Math.Min(box[0], x0), Math.Min(box[1], y0), Math.Max(box[2], x1), Math.Max(box[3], y1) };
+                        continue;
+                    }
+                    if (box != null) items.Add(new KeyValuePair<int, string>(queue, "  image " + tex.name + " " + Rect(box[0], box[1], box[2] - box[0], box[3] - box[1])));
+                    box = new[] { x0, y0, x1, y1 };
+                    queue = d.material.renderQueue + i / 4;
                 }
+                if (box != null) items.Add(new KeyValuePair<int, string>(queue, "  image " + tex.name + " " + Rect(box[0], box[1], box[2] - box[0], box[3] - box[1])));
             }
+            // texts: a drop shadow (the same text a few pixels off, drawn first) is not listed
+            List<KeyValuePair<int, string[]>> texts = new List<KeyValuePair<int, string[]>>();
             foreach (GameObject go in Player.Objects)
             {
                 TextMesh t = go.GetComponent<TextMesh>();
@@ -39,7 +52,16 @@ namespace Host
                 Vector3 ndc = r.sharedMaterial.GetMatrix("TRS").MultiplyPoint(Vector3.zero);
                 float x = (ndc.x + 1f) * UnityEngine.Screen.width / 2f, y = (1f - ndc.y) * UnityEngine.Screen.height / 2f;
                 Vector2 size = new GUIStyle { font = t.font }.CalcSize(new GUIContent(t.text)) * (t.characterSize / 10f);
-                items.Add(new KeyValuePair<int, string>(r.sharedMaterial.renderQueue, "  text \"" + t.text.Replace("\n", "\\n") + "\" " + Rect(x, y, size.x, size.y)));
+                texts.Add(new KeyValuePair<int, string[]>(r.sharedMaterial.renderQueue, new[] { t.text, x.ToString(CultureInfo.InvariantCulture), y.ToString(CultureInfo.InvariantCulture), Rect(x, y, size.x, size.y) }));
+            }
+            texts.Sort((a, b) => a.Key.CompareTo(b.Key));
+            for (int i = 0; i < texts.Count; i++)
+            {
+                string[] t = texts[i].Value;
+                bool shadow = texts.Skip(i + 1).Any(o => o.Value[0] == t[0]
+                    && Math.Abs(float.Parse(o.Value[1], CultureInfo.InvariantCulture) - float.Parse(t[1], CultureInfo.InvariantCulture)) <= 4f
+                    && Math.Abs(float.Parse(o.Value[2], CultureInfo.InvariantCulture) - float.Parse(t[2], CultureInfo.InvariantCulture)) <= 4f);
+                if (!shadow) items.Add(new KeyValuePair<int, string>(texts[i].Key, "  text \"" + t[0].Replace("\n", "\\n") + "\" " + t[3]));
             }
             foreach (var item in items.OrderBy(i => i.Key)) w.WriteLine(item.Value);
         }

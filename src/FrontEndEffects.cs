@@ -245,7 +245,7 @@ namespace FrontEnd
             NotifierButton ret = new NotifierButton("GUI_" + _id.ToString());
             ret.ButtonReleased += (_sender, _args) =>
             {
-                if (_id <= StackableItemID.Food_TastyBone)
+                if (_id <= StackableItemID.Food_ChickenDrumstick)
                     GUI.ShowInventory(Inventory.CategoryName.Food);
                 else
                     GUI.ShowInventory(Inventory.CategoryName.Drink);

@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Tests
@@ -8,8 +9,20 @@ namespace Tests
         public void TheStartLoadsTheSplashScreenAndRunsItsFrames()
         {
             string output = Start.Run("--frames", "60", "--save", Start.SaveFolder());
-            Assert.Contains("== frame 60: level SplashScreen", output);
+            Assert.Contains("== frame 60: level SplashScreen, screen \"Splash\"", output);
             Assert.Contains("[host] 60 frames, 0 exceptions", output);
+        }
+
+        [Fact]
+        public void AFirstStartAsksAboutLocationServicesThenShowsTheMainMenu()
+        {
+            string input = Path.GetTempFileName();
+            File.WriteAllLines(input, new[] { "150 show", "200 tap 627 554", "260 show" });
+            string output = Start.Run("--frames", "260", "--save", Start.SaveFolder(), "--input", input);
+            Assert.Contains("== frame 150: level MainMenu, screen \"LSP\"", output);
+            Assert.Contains("== frame 260: level MainMenu, screen \"Main Menu\"", output);
+            Assert.Contains("text \"Play game\"", output);
+            Assert.Contains("0 exceptions", output);
         }
     }
 }

@@ -185,7 +185,7 @@ namespace GUIEngine
 		public GUIPageControl(GUIPageControlType _type, GUIRectangle _bounds, object _userObject)
 		{
 			RingOfPages = _type == GUIPageControlType.HorizontalRing || _type == GUIPageControlType.VerticalRing;
-			HorizontalSlide = _type == GUIPageControlType.Horizontal || _type == GUIPageControlType.HorizontalRing;
+			HorizontalSlide = _type == GUIPageControlType.HorizontalChain || _type == GUIPageControlType.HorizontalRing;
 
 			Origin = new Vector2(_bounds.X, _bounds.Y);
 			Wrap = HorizontalSlide ? _bounds.Width : _bounds.Height;

@@ -179,6 +179,7 @@ namespace UnityEngine
         public void Emit() { particleCount += (int)minEmission; }
         public void Emit(int count) { particleCount += count; }
         public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color) { particleCount++; }
+        public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color, float rotation, float angularVelocity) { particleCount++; }
         public void Simulate(float t) { }
         public void ClearParticles() { particleCount = 0; }
     }

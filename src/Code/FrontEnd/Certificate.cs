@@ -418,7 +418,7 @@ namespace FrontEnd
 
     private string resName(UnlockableItemID _item)
     {
-      if (_item >= UnlockableItemID.Map_All && _item <= UnlockableItemID.Map_Island)
+      if (_item >= UnlockableItemID.Environment_Beach && _item <= UnlockableItemID.Environment_MountainLake)
       {
         return "GUI_MapForCertificate";
       }
@@ -464,7 +464,7 @@ namespace FrontEnd
     {
       int result = 0;
 
-      for (ChallengeID toTest = ChallengeID.Tricks_Tutorial_Jump; toTest <= ChallengeID.Map_Finish; ++toTest)
+      for (ChallengeID toTest = ChallengeID.Tricks_Tutorial_Jump; toTest <= ChallengeID.PhotoCat_Vacation; ++toTest)
       {
         if (GameState.UnlockedChallenges.ContainsKey(toTest))
         {
@@ -529,7 +529,7 @@ namespace FrontEnd
     {
       UnlockableItemID fave = UnlockableItemID.Unlockable_None;
       uint maxPlayTimes = 0;
-      for (UnlockableItemID possFave = UnlockableItemID.SmallBall_BaseballRWB; possFave <= UnlockableItemID.Small_10; ++possFave)
+      for (UnlockableItemID possFave = UnlockableItemID.SmallBall_BaseballRWB; possFave <= UnlockableItemID.SmallBall_Wooden; ++possFave)
       {
         if (GameState.UnlockedItems.ContainsKey(possFave))
         {
@@ -541,7 +541,7 @@ namespace FrontEnd
           }
         }
       }
-      for (UnlockableItemID possFave = UnlockableItemID.LargeBall_Basket; possFave <= UnlockableItemID.Large_11; ++possFave)
+      for (UnlockableItemID possFave = UnlockableItemID.LargeBall_Basket; possFave <= UnlockableItemID.LargeBall_Snowball; ++possFave)
       {
         if (GameState.UnlockedItems.ContainsKey(possFave))
         {
@@ -553,7 +553,7 @@ namespace FrontEnd
           }
         }
       }
-      for (UnlockableItemID possFave = UnlockableItemID.FlyingDisc_HooplaRing; possFave <= UnlockableItemID.Flying_23; ++possFave)
+      for (UnlockableItemID possFave = UnlockableItemID.FlyingDisc_HooplaRing; possFave <= UnlockableItemID.FlyingDisc_Wheel; ++possFave)
       {
         if (GameState.UnlockedItems.ContainsKey(possFave))
         {
@@ -565,7 +565,7 @@ namespace FrontEnd
           }
         }
       }
-      for (UnlockableItemID possFave = UnlockableItemID.Skipping_Basic; possFave <= UnlockableItemID.Skipping_Crossover_Wide; ++possFave)
+      for (UnlockableItemID possFave = UnlockableItemID.Skipping_Basic; possFave <= UnlockableItemID.Skipping_Tech; ++possFave)
       {
         if (GameState.UnlockedItems.ContainsKey(possFave))
         {

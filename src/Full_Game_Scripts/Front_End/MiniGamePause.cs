@@ -35,20 +35,11 @@ namespace FrontEnd
 					switch(MiniGameSetup.PlayItem) {
 					case UnlockableItemID.Trick_Whistle:
 						return GUI.Local("GUI_StopDoingTricks");
-					case UnlockableItemID.Kick_Ball:
-					case UnlockableItemID.Kick_Ball2:
-					case UnlockableItemID.Kick_Ball3:
-					case UnlockableItemID.Kick_Ball4:
-					case UnlockableItemID.Throw_Ball:
-					case UnlockableItemID.Throw_Ball_2:
+					case >= IDs.FirstSmallBall and <= IDs.LastLargeBall:
 						return GUI.Local("GUI_StopPlayingWithBall");
-					case UnlockableItemID.Throw_Disc:
-					case UnlockableItemID.Throw_Disc_2:
-					case UnlockableItemID.Throw_Disc_3:
-					case UnlockableItemID.Throw_Disc_4:
+					case >= IDs.FirstFlyingDisc and <= IDs.LastFlyingDisc:
 						return GUI.Local("GUI_StopPlayingWithDisc");
-					case UnlockableItemID.SkipRope:
-					case UnlockableItemID.PogoStick:
+					case >= IDs.FirstSkippingRope and <= IDs.LastSkippingRope:
 						return GUI.Local("GUI_StopSkipping");
 					}
 				return GUI.Local("GUI_EXIT_INTERACTION");

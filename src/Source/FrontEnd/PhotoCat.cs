@@ -469,7 +469,7 @@ namespace FrontEnd
             {
                 gpsString = GUI.Local( "GUI_PhotoCat_GPS_Status_Init" );
             }
-            else if ( ( gpsStatus == Location.SensorStatus.NoData ) || ( gpsStatus == Location.SensorStatus.NotAvailable ) )
+            else if ( ( gpsStatus == Location.SensorStatus.NoData ) || ( gpsStatus == Location.SensorStatus.Disabled ) )
             {
                 gpsString = GUI.Local( "GUI_PhotoCat_GPS_Status_Init_Fail" );
             }

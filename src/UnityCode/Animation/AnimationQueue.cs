@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using GameCodeShared;
@@ -5,8 +6,9 @@ using GameCodeShared;
 // Plays the cat's animations one after another on its Animation component: an animation queued
 // starts when the one playing has reached its end (a looping one at the end of its cycle); one
 // played now cuts in at once. Positions and rotations queued are applied as the next one starts.
-// Also runs the animation sequences and, after the animation, the head look.
-public class AnimationQueue : MonoBehaviour
+// Also runs the animation sequences and, after the animation, the head look. Enumerates the names
+// of the animations it can play.
+public class AnimationQueue : MonoBehaviour, IEnumerable<string>
 {
 	public delegate void AnimQueuedDelegate(AnimationQueue _queue);
 
@@ -25,6 +27,23 @@ public class AnimationQueue : MonoBehaviour
 	{
 		sequences = new AnimSequencePlayer(this);
 		m_headLook = GetComponent<HeadLookController>();
+	}
+
+	public IEnumerator<string> GetEnumerator()
+	{
+		foreach (AnimationState state in animation)
+		{
+			// Unity's own copies of the states that play queued are not animations of their own
+			if (!state.name.EndsWith(" - Queued Clone"))
+			{
+				yield return state.name;
+			}
+		}
+	}
+
+	IEnumerator IEnumerable.GetEnumerator()
+	{
+		return GetEnumerator();
 	}
 
 	public bool ContainsAnim(string _name)

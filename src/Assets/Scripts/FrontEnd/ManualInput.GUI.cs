@@ -78,7 +78,7 @@ namespace FrontEnd
         public override void OnInboundBegin()
         {
             // Top bar
-            float title_h = this.GUI.Bounds.Height * 0.2f;
+            float title_h = GUI.Bounds.Height * 0.2f;
             TopFrame = new GUIEngine.GUIContainer(new GUIEngine.GUIRectangle(0, 0, GUI.Bounds.Width, title_h));
             TopFrame.TextPadding = new UnityEngine.Vector2(16f, 8f);
             TopFrame.Background = new GUIEngine.GUIImage(Rendering.ResTexture2D.Get("GUI_header_blue"));
@@ -311,14 +311,14 @@ namespace FrontEnd
                         new GUIEngine.GUIImage(Rendering.ResTexture2D.Get("GUI_ButtonBannerBackground")),
                         new GUIEngine.GUIImage(Rendering.ResTexture2D.Get("GUI_ButtonBannerBackgroundhighlight")),
                         new GUIEngine.GUIImage(Rendering.ResTexture2D.Get("GUI_icon_tick")));
-                    closeButton.ButtonReleased += (_sender, _args) => { this.GUI.ScreenManager.UnshowScreen(); return; };
+                    closeButton.ButtonReleased += (_sender, _args) => { GUI.ScreenManager.UnshowScreen(); return; };
                     GUIEngine.GUIContainer failedPopup = new GUIEngine.GUIContainer();
                     failedPopup.ASize = new UnityEngine.Vector2(GUI.Bounds.Width * 0.75f, GUI.Bounds.Height * 0.5f);
                     failedPopup.Background = new GUIEngine.GUIImageFramed(Rendering.ResTexture2D.Get("GUI_dialog_blue"), 12, 16);
                     failedPopup.Layout.Add(label, GUIEngine.GUILocation.Centre);
                     failedPopup.Layout.Add(closeButton, GUIEngine.GUILocation.BottomRight, new UnityEngine.Vector2(-24, -24));
-                    this.GUI.DeclarePopupBackButton(closeButton);
-                    this.GUI.ShowPopup(failedPopup);
+                    GUI.DeclarePopupBackButton(closeButton);
+                    GUI.ShowPopup(failedPopup);
 
                     Code = string.Empty;
                     CodeText.Text = Code;
@@ -327,7 +327,7 @@ namespace FrontEnd
                 }
             }
 
-            this.GUI.ScreenManager.UnshowScreen();
+            GUI.ScreenManager.UnshowScreen();
         }
         #endregion
         #region keyboard button implementation
@@ -372,7 +372,7 @@ namespace FrontEnd
             /// <param name="_args">The standard arguments</param>
             public virtual void ReleasedHandler(object _sender, GUIEngine.GUIButton.ButtonEventArgs _args)
             {
-                this.GUI.PlayOneShot(GUISounds.Keypress);
+                GUI.PlayOneShot(GUISounds.Keypress);
             }
         }
         #endregion

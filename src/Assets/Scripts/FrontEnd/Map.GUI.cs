@@ -240,7 +240,7 @@ namespace FrontEnd
         public override void Update(GUIEngine.GUIUpdateContext _context)
         {
             // Do the flip after the YAH has finished.
-            if (this.State == GUIEngine.GUIEffectState.Shown && GoTime >= 0.0f && this.GUI.ElapsedTime >= GoTime)
+            if (this.State == GUIEngine.GUIEffectState.Shown && GoTime >= 0.0f && GUI.ElapsedTime >= GoTime)
             {
                 GoTime = -1.0f;
 
@@ -250,7 +250,7 @@ namespace FrontEnd
                 }
                 else
                 {
-                    this.GUI.LoadingScreen.Go(GoToPlace, "Home", true);
+                    GUI.LoadingScreen.Go(GoToPlace, "Home", true);
                 }
             }
 
@@ -293,7 +293,7 @@ namespace FrontEnd
                         case GUIEngine.GUITouchState.Release:
                             GUI.PlayOneShot(GUISounds.SelectMap);
                             ChosenPlace = place;
-                            GoTime = this.GUI.ElapsedTime + 1.0f;
+                            GoTime = GUI.ElapsedTime + 1.0f;
                             if (PlaceLabel == null)
                             {
                                 ShowPlaceLabel(place);
@@ -348,7 +348,7 @@ namespace FrontEnd
             for (int h = 0; h < NumMapHotspots; ++h)
             {
                 int p = MapHotspots[h].piece;
-                this.GUI.Renderer.DrawQuad(
+                GUI.Renderer.DrawQuad(
                     new GUIEngine.GUIRectangle(
                         MapPieces[p].x + MapHotspots[h].x - 0.5f * MapHotspots[h].width,
                         MapPieces[p].y + MapHotspots[h].y - 0.5f * MapHotspots[h].height,

@@ -25,7 +25,7 @@ namespace FrontEnd
             // Challenges button
             this.ChallengesButton = new GUIBannerScreenButton(GUI.ChallengesScreen, new GUIEngine.GUIImage(Rendering.ResTexture2D.Get("GUI_ChallengesIcon")));
             this.ChallengesButton.ReleasedSound = GUISounds.SelectChallenge;
-            this.ChallengesButton.ButtonReleased += (o, a) => { this.GUI.ChallengesScreen.ItemSpecificChallenges = true; };
+            this.ChallengesButton.ButtonReleased += (o, a) => { GUI.ChallengesScreen.ItemSpecificChallenges = true; };
             this.Root.Layout.Add(
                 this.ChallengesButton,
                 GUIEngine.GUILocation.TopRight,
@@ -52,7 +52,7 @@ namespace FrontEnd
         public override void OnInboundBegin()
         {
             // Not sure why this isn't done elsewhere in the UI, but...
-            this.GUI.Pause(false);
+            GUI.Pause(false);
             
             // Perform lazy-initialisation of the back button.
             if (this.BackButton == null)
@@ -74,7 +74,7 @@ namespace FrontEnd
 
         public override void OnOutboundBegin()
         {
-            this.GUI.Pause(true);
+            GUI.Pause(true);
             base.OnOutboundBegin();
         }
 
@@ -86,7 +86,7 @@ namespace FrontEnd
         public override void Update(GUIEngine.GUIUpdateContext _context)
         {
             // The pause screen link
-            if (this.GUI.ShouldPauseDueToSystemMessage())
+            if (GUI.ShouldPauseDueToSystemMessage())
             {
                 this.ScreenManager.ShowScreen(GUI.MiniGamePauseScreen);
             }

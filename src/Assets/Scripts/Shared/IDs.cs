@@ -24,9 +24,9 @@ namespace GameCodeShared
 		public const UnlockableItemID LastUnlockableItem = UnlockableItemID.Environment_MountainLake;
 
 		public const StackableItemID FirstStackableItem = (StackableItemID)1000;
-		public const StackableItemID FirstFoodItem = StackableItemID.Food_Raw;
-		public const StackableItemID LastFoodItem = StackableItemID.Food_EmeraldRoe;
-		public const StackableItemID FirstDrinkItem = StackableItemID.Drink_VeggieSmoothie;
+		public const StackableItemID FirstFoodItem = StackableItemID.Food_Banana;
+		public const StackableItemID LastFoodItem = StackableItemID.Food_ChickenDrumstick;
+		public const StackableItemID FirstDrinkItem = StackableItemID.Drink_Water;
 		public const StackableItemID LastDrinkItem = (StackableItemID)2002;
 		
 		public const StackableItemID LastStackableItem = (StackableItemID)2002;
@@ -34,14 +34,14 @@ namespace GameCodeShared
         public const ChallengeID FirstChallenge = (ChallengeID)0;
         public const ChallengeID LastChallenge = ChallengeID.BallGame_Hard;
 
-        public const CatID FirstActualCat = CatID.Abyssinian;
-        public const CatID LastActualCat = CatID.Sphynx;
+        public const CatID FirstActualCat = CatID.Cheetah;
+        public const CatID LastActualCat = CatID.SandCat;
 
-        public const CatID FirstCub = CatID.Abyssinian;
-        public const CatID LastCub = CatID.Sphynx;
+        public const CatID FirstCub = CatID.Cheetah;
+        public const CatID LastCub = CatID.SandCat;
 
-        public const TrickID FirstTrick = TrickID.Spin;
-        public const TrickID LastTrick = TrickID.Wand;
-        public const TrickID FirstTrickDummy = TrickID.Whistle;
+        public const TrickID FirstTrick = TrickID.Jump;
+        public const TrickID LastTrick = TrickID.SittingJump;
+        public const TrickID FirstTrickDummy = TrickID.BallerinaDummy;
 	}
 }

@@ -30,7 +30,7 @@ public class SplashScreenScript : MonoBehaviour
 				// Move onto (and read into) <commit revision="...">
 				if (reader.ReadToFollowing("commit"))
 				{
-					GameController.BuildVersion = reader["revision"];
+					GameCodeShared.GameController.BuildVersion = reader["revision"];
 				}
 			}
 		}

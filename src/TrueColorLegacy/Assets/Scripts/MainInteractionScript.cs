@@ -477,7 +477,7 @@ public class MainInteractionScript : MonoBehaviour
 						yield return null;
 					}
 
-					if (m_actionOnStart.stackableItem != GameCodeShared.StackableItemID.None)
+					if (m_actionOnStart.stackableItem != GameCodeShared.StackableItemID.Stackable_None)
 					{
 						GameCodeShared.StackableState stackableState;
 						if (GameCodeShared.GameState.StackableItems.TryGetValue(m_actionOnStart.stackableItem, out stackableState))

@@ -73,14 +73,14 @@ public class CameraAngleSwitcher : MonoBehaviour {
     /// The coroutine that moves the camera as the camera appears in the current bind pose
     private IEnumerator RunLockToAnimBonePos(CubUtils _cub, QueuedAnimation _anim) {
         //wait for the animation to start
-        while(_anim.state < QueuedAnimation.State.Active) {
+        while(_anim.state < QueuedAnimState.Playing) {
             yield return null;
         }
 
         //Register a unique id so we cannot collide with any other camera tansitions in this script.
         int transition = ++m_activeTransition;
         while (transition == m_activeTransition                     // wait for another transition to start 
-            && _anim.state < QueuedAnimation.State.CleaningUp ) {   //wait for the animation end
+            && _anim.state < QueuedAnimState.Finished ) {   //wait for the animation end
             //Get the bone position and roatation from the cub.
             Vector3? pos = _cub.GetBonePos(CubUtils.Bone.CameraBone);
             Quaternion? _boneRot = _cub.GetBoneRot(CubUtils.Bone.CameraBone);

@@ -239,7 +239,7 @@ public class StrokeAndCleanScript : MonoBehaviour
 				succeeded = true;
 				++positionsCompleted;
 				
-				if (_item != UnlockableItemID.None)
+				if (_item != UnlockableItemID.Unlockable_None)
 				{
 					DesiresScript.ApplyActionNow(_item.ToString() + positionsCompleted, forceXPForCleaning);
 				}
@@ -252,14 +252,14 @@ public class StrokeAndCleanScript : MonoBehaviour
 			}
 		}
 		
-		if (_item == UnlockableItemID.None && positionsCompleted > 0)
+		if (_item == UnlockableItemID.Unlockable_None && positionsCompleted > 0)
 		{
 			DesiresScript.ApplyActionNow("Stroked" + positionsCompleted, false);
 		}
 		
 		if (curStrokePos != null)
 		{
-			if (!succeeded && _item != UnlockableItemID.None)
+			if (!succeeded && _item != UnlockableItemID.Unlockable_None)
 			{
 				yield return new WaitForSeconds(0.4f);
 			}

@@ -197,7 +197,7 @@ public class ItemCarryingTesterScript : MonoBehaviour
 
 
 				// Wait until done
-				while(m_currentOutAnim != null && m_currentOutAnim.state < QueuedAnimation.State.kFeedingOut
+				while(m_currentOutAnim != null && m_currentOutAnim.state < QueuedAnimState.Finished
 				      && m_currentOutAnim.normalizedTime < 0.999f)
 				{
 					yield return null;
