@@ -296,7 +296,7 @@ namespace GameCodeShared
 		{
 			_queue = false;
 
-			if (m_curInst == null || m_curInst.state < AnimSequenceState.Frozen || m_seqPos < 0)
+			if (m_curInst == null || m_curInst.state < AnimSequenceState.Playing || m_seqPos < 0)
 			{
 				return null;
 			}
