@@ -10,23 +10,23 @@ using UnityStandIn;
 
 namespace Host
 {
-    public static class Levels
+    public static partial class Levels
     {
         static readonly HashSet<string> s_missing = new HashSet<string>();
 
         static readonly Dictionary<string, Action> s_table = new Dictionary<string, Action>
         {
             { "SplashScreen", () => { Common(); Script(Obj("Splash"), "SplashScreenScript"); } },
-            { "StartScreen", () => { Common(); } },
             { "MainMenu", () => { Common(); Script(Obj("MainMenu"), "MainMenuScript"); } },
-            { "MainInteraction", () => { Common(); } },
-            { "Adoption", () => { Common(); } },
-            { "ThrowingGame", () => { Common(); } },
-            { "TricksGame", () => { Common(); } },
-            { "SkippingGame", () => { Common(); } },
-            { "PhotoCat", () => { Common(); } },
-            { "AnimationTest", () => { Common(); } },
-            { "ItemCarryingTest", () => { Common(); } },
+            { "MainInteraction", MainInteraction },
+            { "StartScreen", StartScreen },
+            { "Adoption", Adoption },
+            { "ThrowingGame", ThrowingGame },
+            { "TricksGame", TricksGame },
+            { "SkippingGame", SkippingGame },
+            { "PhotoCat", PhotoCat },
+            { "AnimationTest", AnimationTest },
+            { "ItemCarryingTest", ItemCarryingTest },
         };
 
         /// <summary>Player.LevelBuilder: builds a level by name; false for a level the game does not have.</summary>
@@ -39,7 +39,7 @@ namespace Host
         }
 
         // Every level: the scene's common script and a main camera.
-        static void Common()
+        internal static void Common()
         {
             Script(Obj("SceneCommon"), "SceneCommonScript");
             GameObject cam = Obj("Main Camera", "MainCamera");
@@ -47,7 +47,7 @@ namespace Host
             cam.AddComponent<AudioSource>();
         }
 
-        static GameObject Obj(string name, string tag = null, GameObject parent = null)
+        internal static GameObject Obj(string name, string tag = null, GameObject parent = null)
         {
             GameObject go = new GameObject(name);
             if (tag != null) go.tag = tag;
@@ -56,7 +56,7 @@ namespace Host
         }
 
         /// <summary>Adds the game's script of that type name, if it is in the build yet.</summary>
-        static Component Script(GameObject go, string type, params object[] fields)
+        internal static Component Script(GameObject go, string type, params object[] fields)
         {
             Type t = Type.GetType(type + ", Game");
             if (t == null)
@@ -70,7 +70,7 @@ namespace Host
         }
 
         /// <summary>An inspector field of a script.</summary>
-        static void Set(Component c, string field, object value)
+        internal static void Set(Component c, string field, object value)
         {
             FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (f == null) throw new MissingFieldException(c.GetType().Name, field);
