@@ -1,5 +1,5 @@
 // The level table, continued: the cat at home (MainInteraction; StartScreen, the same scene behind
-// the intro) and the adoption.
+// the intro), the adoption and the environments loaded into them.
 namespace Host
 {
     public static partial class Levels
@@ -17,6 +17,11 @@ namespace Host
         static void Adoption()
         {
             Common();
+        }
+
+        // An environment, loaded additively into a scene that has the cat.
+        static void Environment(string _name)
+        {
         }
     }
 }

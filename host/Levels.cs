@@ -27,6 +27,12 @@ namespace Host
             { "PhotoCat", PhotoCat },
             { "AnimationTest", AnimationTest },
             { "ItemCarryingTest", ItemCarryingTest },
+            { "Environment_Beach", () => Environment("Environment_Beach") },
+            { "Environment_CherryBlossom", () => Environment("Environment_CherryBlossom") },
+            { "Environment_Glacier", () => Environment("Environment_Glacier") },
+            { "Environment_Glade", () => Environment("Environment_Glade") },
+            { "Environment_Jungle", () => Environment("Environment_Jungle") },
+            { "Environment_MountainLake", () => Environment("Environment_MountainLake") },
         };
 
         /// <summary>Player.LevelBuilder: builds a level by name; false for a level the game does not have.</summary>
