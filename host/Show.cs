@@ -31,7 +31,7 @@ namespace Host
                     float y0 = Math.Min(Math.Min(v[i].y, v[i + 1].y), Math.Min(v[i + 2].y, v[i + 3].y));
                     float x1 = Math.Max(Math.Max(v[i].x, v[i + 1].x), Math.Max(v[i + 2].x, v[i + 3].x));
                     float y1 = Math.Max(Math.Max(v[i].y, v[i + 1].y), Math.Max(v[i + 2].y, v[i + 3].y));
-                    if (box != null && x0 <= box[2] + 0.5f && x1 >= box[0] - 0.5f && y0 <= box[3] + 0.5f && y1 >= box[1] - 0.5f)
+                    if (box != null && x0 <= box[2] + 1.5f && x1 >= box[0] - 1.5f && y0 <= box[3] + 1.5f && y1 >= box[1] - 1.5f)
                     {
                         box = new[] { Math.Min(box[0], x0), Math.Min(box[1], y0), Math.Max(box[2], x1), Math.Max(box[3], y1) };
                         continue;

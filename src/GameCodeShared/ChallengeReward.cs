@@ -34,7 +34,7 @@ namespace GameCodeShared
             {
                 if( !GameState.UnlockedItems.ContainsKey( RewardItem.Value ) )
                 {
-                    GameState.UnlockItem( RewardItem.Value );
+                    GameState.UnlockAndRemoveFromShop( RewardItem.Value );
                     UnlockManager.NewItems.Enqueue( RewardItem.Value );
                 }
             }

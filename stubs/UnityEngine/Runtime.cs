@@ -148,7 +148,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
+        public static bool isDebugBuild { get { return false; } }
         public static void Log(object message) { Player.Log(message == null ? "Null" : message.ToString()); }
         public static void LogWarning(object message) { Player.Log("Warning: " + message); }
         public static void LogError(object message) { Player.Log("Error: " + message); }

@@ -517,7 +517,7 @@ namespace GameCodeShared
 			ChangePendant(_pendant);
 			if (!GameState.UnlockedItems.ContainsKey(_environment))
 			{
-				GameState.UnlockItem(_environment);
+				GameState.UnlockAndRemoveFromShop(_environment);
 			}
 			LoadHomeEnvironment(_environment);
 			if (!s_givenSyncBonus)
