@@ -1,6 +1,7 @@
 // The start's input file: one event a line, "<frame> <event> <arguments>", in screen pixels
 // from the top left (as `show` prints them):
 //   30 tap 480 320            a touch at one point, lifted on the next frame
+//   30 tap "Play game"        a tap on the topmost text, or else image, of that name drawn the frame before
 //   40 drag 100 300 500 300 8 a touch moved from one point to another over 8 frames, then lifted
 //   50 key Escape             a key pressed for one frame (Escape is the back button)
 //   60 type Whiskers          text typed into the open on-screen keyboard
@@ -22,6 +23,7 @@ namespace Host
         readonly List<Stroke> m_strokes = new List<Stroke>();
         readonly Dictionary<int, List<KeyCode>> m_keys = new Dictionary<int, List<KeyCode>>();
         readonly Dictionary<int, List<string[]>> m_events = new Dictionary<int, List<string[]>>();
+        readonly Dictionary<int, List<string>> m_namedTaps = new Dictionary<int, List<string>>();
         public int LastFrame { get; private set; }
 
         public static InputScript Parse(IEnumerable<string> lines)
@@ -41,6 +43,12 @@ namespace Host
                 switch (w[1])
                 {
                     case "tap":
+                        if (w.Length > 2 && w[2].StartsWith("\""))
+                        {
+                            if (!s.m_namedTaps.ContainsKey(frame)) s.m_namedTaps[frame] = new List<string>();
+                            s.m_namedTaps[frame].Add(w[2].Trim('"'));
+                            break;
+                        }
                         s.m_strokes.Add(new Stroke { start = frame, frames = 0, from = Point(args, 0, n), to = Point(args, 0, n) });
                         break;
                     case "drag":
@@ -118,6 +126,21 @@ namespace Host
                 });
             }
             return touches.ToArray();
+        }
+
+        /// <summary>The names tapped at a frame, to be found on the screen the frame before.</summary>
+        public IEnumerable<string> NamedTapsAt(int frame)
+        {
+            List<string> n;
+            return m_namedTaps.TryGetValue(frame, out n) ? n : Enumerable.Empty<string>();
+        }
+
+        /// <summary>A tap found on the screen: a touch at one point, lifted on the next frame.</summary>
+        public void AddTap(int frame, Vector2 at)
+        {
+            int finger = 0;
+            while (m_strokes.Any(o => o.finger == finger && o.start <= frame && o.start + o.frames + 1 >= frame)) finger++;
+            m_strokes.Add(new Stroke { start = frame, frames = 0, from = at, to = at, finger = finger });
         }
 
         public IEnumerable<KeyCode> KeysAt(int frame)

@@ -65,14 +65,14 @@ namespace Host
             UnityEngine.Screen.width = width;
             UnityEngine.Screen.height = height;
             Device.LocationEnabled = location;
-            Activity activity = new Activity
-            {
-                mSaveDir = Path.GetFullPath(save),
-                mDisplayLanguage = language,
-                mRegionFormat = region,
-                mUseMetric = region != "US",
-                mCameraAvailable = camera,
-            };
+            // one activity a process, as on the device (the game keeps what it reads of it)
+            object known;
+            Activity activity = Device.JavaClasses.TryGetValue("com.unity3d.player.TrueColorActivity", out known) ? (Activity)known : new Activity();
+            activity.mSaveDir = Path.GetFullPath(save);
+            activity.mDisplayLanguage = language;
+            activity.mRegionFormat = region;
+            activity.mUseMetric = region != "US";
+            activity.mCameraAvailable = camera;
             activity.mCameraPlugin.PictureFile = picture;
             activity.mCameraPlugin.AlbumFolder = Path.Combine(activity.mSaveDir, "album");
             Device.JavaClasses["com.unity3d.player.TrueColorActivity"] = activity;
@@ -82,6 +82,12 @@ namespace Host
             while (frame < frames && !Player.QuitRequested)
             {
                 frame++;
+                foreach (string name in input.NamedTapsAt(frame))
+                {
+                    Vector2? at = Show.Find(name);
+                    if (at.HasValue) input.AddTap(frame, at.Value);
+                    else output.WriteLine("[host] frame " + frame + ": nothing called \"" + name + "\" on the screen to tap");
+                }
                 Input.SetFrame(input.TouchesAt(frame), input.KeysAt(frame));
                 bool show = false;
                 foreach (string[] e in input.EventsAt(frame))

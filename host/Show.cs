@@ -13,57 +13,76 @@ namespace Host
 {
     public static class Show
     {
+        /// <summary>One image or text drawn this frame, with its rectangle in screen pixels from the top left.</summary>
+        public sealed class Item
+        {
+            public int Queue; public bool IsText; public string Name; public float X, Y, W, H;
+            public override string ToString()
+            {
+                return IsText ? "  text \"" + Name.Replace("\n", "\\n") + "\" " + Rect(X, Y, W, H) : "  image " + Name + " " + Rect(X, Y, W, H);
+            }
+        }
+
         public static void Print(TextWriter w, int frame)
         {
             w.WriteLine("== frame " + frame + ": level " + Application.loadedLevelName + ", screen " + ActiveScreen());
+            foreach (Item item in Items()) w.WriteLine(item);
+        }
+
+        /// <summary>What the last frame drew, back to front.</summary>
+        public static List<Item> Items()
+        {
             // images: the quads of one texture that touch each other (a framed image's nine slices) are one image
-            List<KeyValuePair<int, string>> items = new List<KeyValuePair<int, string>>();
+            List<Item> items = new List<Item>();
             foreach (Graphics.Draw d in Graphics.Draws)
             {
                 Texture tex = d.material != null ? d.material.mainTexture : null;
                 if (tex == null || d.mesh == null) continue;
                 Vector3[] v = d.mesh.vertices;
-                float[] box = null;
-                int queue = 0;
+                Item box = null;
                 for (int i = 0; i + 3 < v.Length; i += 4)
                 {
                     float x0 = Math.Min(Math.Min(v[i].x, v[i + 1].x), Math.Min(v[i + 2].x, v[i + 3].x));
                     float y0 = Math.Min(Math.Min(v[i].y, v[i + 1].y), Math.Min(v[i + 2].y, v[i + 3].y));
                     float x1 = Math.Max(Math.Max(v[i].x, v[i + 1].x), Math.Max(v[i + 2].x, v[i + 3].x));
                     float y1 = Math.Max(Math.Max(v[i].y, v[i + 1].y), Math.Max(v[i + 2].y, v[i + 3].y));
-                    if (box != null && x0 <= box[2] + 1.5f && x1 >= box[0] - 1.5f && y0 <= box[3] + 1.5f && y1 >= box[1] - 1.5f)
+                    if (box != null && x0 <= box.X + box.W + 1.5f && x1 >= box.X - 1.5f && y0 <= box.Y + box.H + 1.5f && y1 >= box.Y - 1.5f)
                     {
-                        box = new[] { Math.Min(box[0], x0), Math.Min(box[1], y0), Math.Max(box[2], x1), Math.Max(box[3], y1) };
+                        float bx1 = Math.Max(box.X + box.W, x1), by1 = Math.Max(box.Y + box.H, y1);
+                        box.X = Math.Min(box.X, x0); box.Y = Math.Min(box.Y, y0); box.W = bx1 - box.X; box.H = by1 - box.Y;
                         continue;
                     }
-                    if (box != null) items.Add(new KeyValuePair<int, string>(queue, "  image " + tex.name + " " + Rect(box[0], box[1], box[2] - box[0], box[3] - box[1])));
-                    box = new[] { x0, y0, x1, y1 };
-                    queue = d.material.renderQueue + i / 4;
+                    if (box != null) items.Add(box);
+                    box = new Item { Queue = d.material.renderQueue + i / 4, Name = tex.name, X = x0, Y = y0, W = x1 - x0, H = y1 - y0 };
                 }
-                if (box != null) items.Add(new KeyValuePair<int, string>(queue, "  image " + tex.name + " " + Rect(box[0], box[1], box[2] - box[0], box[3] - box[1])));
+                if (box != null) items.Add(box);
             }
             // texts: a drop shadow (the same text a few pixels off, drawn first) is not listed
-            List<KeyValuePair<int, string[]>> texts = new List<KeyValuePair<int, string[]>>();
+            List<Item> texts = new List<Item>();
             foreach (GameObject go in Player.Objects)
             {
                 TextMesh t = go.GetComponent<TextMesh>();
                 MeshRenderer r = go.GetComponent<MeshRenderer>();
                 if (t == null || r == null || !r.enabled || string.IsNullOrEmpty(t.text) || r.sharedMaterial == null) continue;
                 Vector3 ndc = r.sharedMaterial.GetMatrix("TRS").MultiplyPoint(Vector3.zero);
-                float x = (ndc.x + 1f) * UnityEngine.Screen.width / 2f, y = (1f - ndc.y) * UnityEngine.Screen.height / 2f;
                 Vector2 size = new GUIStyle { font = t.font }.CalcSize(new GUIContent(t.text)) * (t.characterSize / 10f);
-                texts.Add(new KeyValuePair<int, string[]>(r.sharedMaterial.renderQueue, new[] { t.text, x.ToString(CultureInfo.InvariantCulture), y.ToString(CultureInfo.InvariantCulture), Rect(x, y, size.x, size.y) }));
+                texts.Add(new Item { Queue = r.sharedMaterial.renderQueue, IsText = true, Name = t.text, X = (ndc.x + 1f) * UnityEngine.Screen.width / 2f, Y = (1f - ndc.y) * UnityEngine.Screen.height / 2f, W = size.x, H = size.y });
             }
-            texts.Sort((a, b) => a.Key.CompareTo(b.Key));
+            texts.Sort((a, b) => a.Queue.CompareTo(b.Queue));
             for (int i = 0; i < texts.Count; i++)
             {
-                string[] t = texts[i].Value;
-                bool shadow = texts.Skip(i + 1).Any(o => o.Value[0] == t[0]
-                    && Math.Abs(float.Parse(o.Value[1], CultureInfo.InvariantCulture) - float.Parse(t[1], CultureInfo.InvariantCulture)) <= 4f
-                    && Math.Abs(float.Parse(o.Value[2], CultureInfo.InvariantCulture) - float.Parse(t[2], CultureInfo.InvariantCulture)) <= 4f);
-                if (!shadow) items.Add(new KeyValuePair<int, string>(texts[i].Key, "  text \"" + t[0].Replace("\n", "\\n") + "\" " + t[3]));
+                Item t = texts[i];
+                if (!texts.Skip(i + 1).Any(o => o.Name == t.Name && Math.Abs(o.X - t.X) <= 4f && Math.Abs(o.Y - t.Y) <= 4f)) items.Add(t);
             }
-            foreach (var item in items.OrderBy(i => i.Key)) w.WriteLine(item.Value);
+            return items.OrderBy(i => i.Queue).ToList();
+        }
+
+        /// <summary>The centre of the topmost text, or else image, of that name drawn in the last frame.</summary>
+        public static Vector2? Find(string name)
+        {
+            List<Item> items = Items();
+            Item found = items.LastOrDefault(i => i.IsText && i.Name == name) ?? items.LastOrDefault(i => !i.IsText && i.Name == name);
+            return found == null ? (Vector2?)null : new Vector2(found.X + found.W / 2f, found.Y + found.H / 2f);
         }
 
         static string Rect(float x, float y, float wd, float ht)

@@ -4,7 +4,7 @@ using System.Xml;
 using UnityEngine;
 
 // The game's string tables: Resources/Text/<language code>.xml, each a list of
-// <String id="...">text</String>. One language is loaded at a time.
+// <String id="...">text</String>. One language is loaded at a time, over English.
 public static class LocalisedText
 {
 	private const string c_defaultLanguage = "en";
@@ -33,30 +33,37 @@ public static class LocalisedText
 		return null;
 	}
 
-	// Loads the language's strings; a language the game does not have loads English instead.
+	// Loads the language's strings over the English ones, so that an entry the language lacks reads
+	// in English; a language the game does not have loads English alone.
 	public static void SafeLoadLanguage(string _langCode)
+	{
+		s_strings = new Dictionary<string, string>();
+		ReadTable(c_defaultLanguage);
+		if (_langCode != c_defaultLanguage && !ReadTable(_langCode))
+		{
+			Dbg.Log("No strings for language '" + _langCode + "', using " + c_defaultLanguage);
+			_langCode = c_defaultLanguage;
+		}
+		LoadedLanguage = _langCode;
+	}
+
+	private static bool ReadTable(string _langCode)
 	{
 		TextAsset table = Resources.Load(TablePath(_langCode)) as TextAsset;
 		if (table == null)
 		{
-			Dbg.Log("No strings for language '" + _langCode + "', using " + c_defaultLanguage);
-			_langCode = c_defaultLanguage;
-			table = Resources.Load(TablePath(_langCode)) as TextAsset;
+			return false;
 		}
 
-		s_strings = new Dictionary<string, string>();
-		if (table != null)
+		using (XmlReader reader = XmlReader.Create(new MemoryStream(table.bytes)))
 		{
-			using (XmlReader reader = XmlReader.Create(new MemoryStream(table.bytes)))
+			while (reader.ReadToFollowing("String"))
 			{
-				while (reader.ReadToFollowing("String"))
-				{
-					string id = reader["id"];
-					s_strings[id] = reader.ReadElementContentAsString();
-				}
+				string id = reader["id"];
+				s_strings[id] = reader.ReadElementContentAsString();
 			}
 		}
-		LoadedLanguage = _langCode;
+		return true;
 	}
 
 	// The text for the id; false, with the id itself as the text, when the table has no entry.

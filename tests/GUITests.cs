@@ -32,10 +32,10 @@ namespace Tests
         {
             string input = Path.GetTempFileName();
             File.WriteAllLines(input, new[] {
-                "200 tap 627 554",            // location services: yes
-                "260 tap 480 320", "320 show", // Options, pushed
+                "200 tap \"GUI_icon_tick\"",    // location services: yes
+                "260 tap \"Options\"", "320 show", // pushed
                 "330 key Escape", "390 show",  // back to the main menu
-                "400 tap 480 436", "460 show", // Exit game: a popup over the main menu
+                "400 tap \"Exit game\"", "460 show", // a popup over the main menu
                 "470 key Escape", "520 show",  // the popup goes
             });
             string output = Start.Run("--frames", "520", "--save", Start.SaveFolder(), "--input", input);

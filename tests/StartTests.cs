@@ -17,7 +17,7 @@ namespace Tests
         public void AFirstStartAsksAboutLocationServicesThenShowsTheMainMenu()
         {
             string input = Path.GetTempFileName();
-            File.WriteAllLines(input, new[] { "150 show", "200 tap 627 554", "260 show" });
+            File.WriteAllLines(input, new[] { "150 show", "200 tap \"GUI_icon_tick\"", "260 show" });
             string output = Start.Run("--frames", "260", "--save", Start.SaveFolder(), "--input", input);
             Assert.Contains("== frame 150: level MainMenu, screen \"LSP\"", output);
             Assert.Contains("== frame 260: level MainMenu, screen \"Main Menu\"", output);

@@ -1,0 +1,77 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    // The main menu, options and settings screens, from the start.
+    public class MenuTests
+    {
+        static readonly string[] ToMainMenu = { "200 tap \"GUI_icon_tick\"" };
+
+        static string Run(string save, int frames, params string[] events)
+        {
+            string input = Path.GetTempFileName();
+            File.WriteAllLines(input, events);
+            return Start.Run("--frames", frames.ToString(), "--save", save, "--input", input);
+        }
+
+        static string[] Then(params string[] events)
+        {
+            string[] all = new string[ToMainMenu.Length + events.Length];
+            ToMainMenu.CopyTo(all, 0);
+            events.CopyTo(all, ToMainMenu.Length);
+            return all;
+        }
+
+        [Fact]
+        public void TheMusicSliderStoresTheVolumeInTheSave()
+        {
+            string save = Start.SaveFolder();
+            string output = Run(save, 420, Then("260 tap \"Options\"", "320 tap \"Settings\"", "380 show", "390 drag 779 230 500 230 6", "410 pause"));
+            Assert.Contains("screen \"Audio Options\"", output);
+            string saved = File.ReadAllText(Path.Combine(save, "gamestate.sav"));
+            Assert.Equal("0", Regex.Match(saved, "<m_musicVolume>([^<]*)</m_musicVolume>").Groups[1].Value);
+            Assert.Contains("<m_effectVolume>1</m_effectVolume>", saved);
+        }
+
+        [Fact]
+        public void ALanguageChosenInTheSettingsReloadsTheStrings()
+        {
+            string output = Run(Start.SaveFolder(), 620, Then("260 tap \"Options\"", "320 tap \"Settings\"",
+                "380 tap \"English\"", "390 tap \"Deutsch\"", "400 tap \"Español\"", "410 show",
+                "420 tap \"GUI_BackIcon\"", "460 show", "470 tap \"GUI_icon_tick\"", "620 show"));
+            Assert.Contains("text \"Français\"", output.Substring(output.IndexOf("== frame 410")));
+            Assert.Contains("The game returns", output.Substring(output.IndexOf("== frame 460")));
+            string menu = output.Substring(output.IndexOf("== frame 620"));
+            Assert.Contains("screen \"Main Menu\"", menu);
+            Assert.Contains("text \"Jouer\"", menu);
+            Assert.Contains("text \"Quitter le jeu\"", menu);
+        }
+
+        [Fact]
+        public void DeletingTheSaveStartsANewGame()
+        {
+            string save = Start.SaveFolder();
+            Run(save, 210, Then("205 pause"));
+            string file = Path.Combine(save, "gamestate.sav");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<m_money>0</m_money>", "<m_money>500</m_money>"));
+
+            string output = Run(save, 400, "150 show", "200 tap \"Options\"", "260 tap \"Delete save\"", "320 tap \"GUI_icon_tick\"", "390 pause");
+
+            Assert.Contains("Read ok: gamestate.sav", output);
+            Assert.Contains("<m_money>0</m_money>", File.ReadAllText(file));
+            Assert.Contains("== frame 400: level MainMenu, screen \"Main Menu\"", output);
+        }
+
+        [Fact]
+        public void ExitingFromTheMainMenuSavesAndQuits()
+        {
+            string save = Start.SaveFolder();
+            string output = Run(save, 500, Then("260 tap \"Exit game\"", "320 tap \"GUI_icon_tick\""));
+            Assert.Contains("[Application.Quit]", output);
+            Assert.Matches("\\[host\\] 3[2-9]\\d frames, 0 exceptions, quit", output);
+            Assert.True(File.Exists(Path.Combine(save, "gamestate.sav")));
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.IO;
+using GameCodeShared;
+using Xunit;
+
+namespace Tests
+{
+    // Trial mode is set by nothing in the game: only this test's own call sets it, in-process.
+    public class TrialTests
+    {
+        [Fact]
+        public void InTrialTheMenuOffersTheFullGameAndBuyingNeverCompletes()
+        {
+            string input = Path.GetTempFileName();
+            File.WriteAllLines(input, new[] {
+                "200 tap \"GUI_icon_tick\"", "260 show",
+                "270 tap \"Purchase game\"", "330 show",
+            });
+            StringWriter output = new StringWriter();
+            InProcess.NewGame();
+            GameController.IsTrialMode = true;
+            try
+            {
+                Host.Program.Run(new[] { "--frames", "330", "--save", InProcess.SaveDir, "--input", input }, output);
+            }
+            finally
+            {
+                GameController.IsTrialMode = false;
+            }
+            string log = output.ToString();
+            Assert.Contains("text \"Purchase game\"", log.Substring(log.IndexOf("== frame 260")));
+            Assert.Contains("[market] market://details?id=com.microsoft.kinectimals (no purchase)", log);
+            Assert.Contains("== frame 330: level MainMenu, screen \"Main Menu\"", log);
+            Assert.Contains("0 exceptions", log);
+        }
+    }
+}
