@@ -50,6 +50,26 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCreditsPageThemselvesAndCloseAfterTheLast()
+        {
+            string output = Run(Start.SaveFolder(), 900, Then("260 tap \"Options\"", "320 tap \"View Credits\"", "400 show", "560 show", "900 show"));
+            Assert.Contains("text \"Game design\"", output.Substring(output.IndexOf("== frame 400")));
+            Assert.Contains("text \"Art and animation\"", output.Substring(output.IndexOf("== frame 560")));
+            Assert.Contains("== frame 900: level MainMenu, screen \"Options\"", output);
+        }
+
+        [Fact]
+        public void HowToPlayOpensAnEntryAndBackReturns()
+        {
+            string output = Run(Start.SaveFolder(), 580, Then("260 tap \"Options\"", "320 tap \"How to play\"", "380 show",
+                "390 tap \"GUI_Help_Stroking_Icon\"", "450 show", "460 key Escape", "520 key Escape", "580 show"));
+            Assert.Contains("== frame 380: level MainMenu, screen \"GenericHelp\"", output);
+            Assert.Contains("image GUI_Help_Stroking_Detail", output.Substring(output.IndexOf("== frame 450")));
+            Assert.Contains("== frame 580: level MainMenu, screen \"Options\"", output);
+            Assert.DoesNotContain("unknown group", output);
+        }
+
+        [Fact]
         public void DeletingTheSaveStartsANewGame()
         {
             string save = Start.SaveFolder();
