@@ -1,5 +1,6 @@
-// What the screen shows: the level, the active GUI screen, and every image (by resource name)
-// and text drawn in the last frame with its rectangle in screen pixels from the top left.
+// What the screen shows: the level, the active GUI screen, and every image (by resource name, or a
+// picture the game made by the PNG file it is saved as) and text drawn in the last frame with its
+// rectangle in screen pixels from the top left.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,7 +54,7 @@ namespace Host
                         continue;
                     }
                     if (box != null) items.Add(box);
-                    box = new Item { Queue = d.material.renderQueue + i / 4, Name = tex.name, X = x0, Y = y0, W = x1 - x0, H = y1 - y0 };
+                    box = new Item { Queue = d.material.renderQueue + i / 4, Name = Name(tex), X = x0, Y = y0, W = x1 - x0, H = y1 - y0 };
                 }
                 if (box != null) items.Add(box);
             }
@@ -83,6 +84,25 @@ namespace Host
             List<Item> items = Items();
             Item found = items.LastOrDefault(i => i.IsText && i.Name == name) ?? items.LastOrDefault(i => !i.IsText && i.Name == name);
             return found == null ? (Vector2?)null : new Vector2(found.X + found.W / 2f, found.Y + found.H / 2f);
+        }
+
+        static readonly Dictionary<Texture, string> s_made = new Dictionary<Texture, string>();
+
+        /// <summary>A texture's resource name; a picture the game made at run time has none (the QR code of
+        /// Sync To Xbox): it is saved once as a PNG file in the save folder and named by that file.</summary>
+        static string Name(Texture tex)
+        {
+            Texture2D t = tex as Texture2D;
+            object activity;
+            if (tex.name != "" || t == null || !Device.JavaClasses.TryGetValue("com.unity3d.player.TrueColorActivity", out activity)) return tex.name;
+            string file;
+            if (!s_made.TryGetValue(tex, out file))
+            {
+                s_made[tex] = file = Path.Combine(((Activity)activity).mSaveDir, "shown", "picture" + (s_made.Count + 1) + ".png");
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllBytes(file, t.EncodeToPNG());
+            }
+            return file;
         }
 
         static string Rect(float x, float y, float wd, float ht)

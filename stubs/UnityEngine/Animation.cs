@@ -139,7 +139,7 @@ namespace UnityEngine
 
         void FadeOthers(AnimationState keep, float fade)
         {
-            foreach (AnimationState o in m_states)
+            foreach (AnimationState o in m_states.ToArray())
                 if (o != keep && o && o.enabled && !o.m_pending && o.layer == keep.layer)
                 {
                     o.m_targetWeight = 0f;

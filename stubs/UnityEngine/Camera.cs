@@ -105,6 +105,10 @@ namespace UnityEngine
             return new Vector3((s.x - r.x) / r.width, (s.y - r.y) / r.height, s.z);
         }
 
-        public void Render() { renderCount++; }
+        public void Render()
+        {
+            renderCount++;
+            if (targetTexture != null) targetTexture.Create();    // as Unity makes a render texture when a camera first draws into it
+        }
     }
 }

@@ -313,12 +313,15 @@ namespace UnityStandIn
         static void ProcessLoads()
         {
             foreach (LoadRequest r in s_loads.ToArray())
+                if (r.delay > 0) { r.delay--; r.op.m_progress = 0.5f; }
+            // a level that a loading level asks for (an environment added to it) loads with it
+            LoadRequest next;
+            while ((next = s_loads.FirstOrDefault(r => r.delay == 0)) != null)
             {
-                if (r.delay > 0) { r.delay--; r.op.m_progress = 0.5f; continue; }
-                s_loads.Remove(r);
-                Load(r.name, r.additive);
-                r.op.m_progress = 1f;
-                r.op.m_done = true;
+                s_loads.Remove(next);
+                Load(next.name, next.additive);
+                next.op.m_progress = 1f;
+                next.op.m_done = true;
             }
         }
 

@@ -6,8 +6,9 @@ using GameCodeShared;
 // Plays the cat's animations one after another on its Animation component: an animation queued
 // starts when the one playing has reached its end (a looping one at the end of its cycle); one
 // played now cuts in at once. Positions and rotations queued are applied as the next one starts.
-// Also runs the animation sequences and, after the animation, the head look. Enumerates the names
-// of the animations it can play.
+// Also runs the animation sequences and, after the animation, the head look; tells the proxies on the
+// cat (ProxyAnimatingComponent: items, camera) of each animation it queues. Enumerates the names of
+// the animations it can play.
 public class AnimationQueue : MonoBehaviour, IEnumerable<string>
 {
 	public delegate void AnimQueuedDelegate(AnimationQueue _queue);
@@ -179,6 +180,12 @@ public class AnimationQueue : MonoBehaviour, IEnumerable<string>
 		QueuedAnimation anim = new QueuedAnimation(this, animation[_name], _fadeTime, _loop, m_queuedPos, m_queuedRot, null);
 		m_queuedPos = null;
 		m_queuedRot = null;
+
+		// the items and cameras that animate along with the cat follow its animations
+		foreach (ProxyAnimatingComponent proxy in GetComponents<ProxyAnimatingComponent>())
+		{
+			proxy.NewAnimationQueued(_name, anim);
+		}
 		return anim;
 	}
 

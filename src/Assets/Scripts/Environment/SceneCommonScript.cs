@@ -73,7 +73,7 @@ public class SceneCommonScript : MonoBehaviour
         if (scenescape)
         {
             Destroy(scenescape);
-            LoadEnvironment(GameController.LoadedEnvironment);                // Now add the actual environment we need
+            LoadEnvironment((GameController.LoadedEnvironment == 0) ? GameState.HomeEnvironment : GameController.LoadedEnvironment);                // Now add the actual environment we need (none loaded: the home one)
 		}
 
         s_catCollar = (cubInScene != null) ? cubInScene.GetComponent<CollarSwitcher>() : null;

@@ -19,6 +19,11 @@ public class HeadLookBehaviour : MonoBehaviour
             m_active = _active;
         }
 
+        public Target(float _minDuration, float _randDuration, Vector3 _worldPosition, int _selectionWeight)
+            : this(_minDuration, _randDuration, _worldPosition, _selectionWeight, true)
+        {
+        }
+
         public Target()
         {
             MinDuration = 0f;

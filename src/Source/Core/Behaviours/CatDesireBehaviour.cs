@@ -198,6 +198,8 @@ public class CatDesireBehaviour
                     if (gobj != null)
                     {
                         attached = gobj.GetComponent<MainInteractionProp>();
+                        attachedPos = gobj.transform.position;
+                        attachedRot = gobj.transform.rotation;
                     }
                 }
             }

@@ -194,7 +194,7 @@ public class MainInteractionScript : MonoBehaviour
 		}
 
 		// this code is attempting to give the IntroSceneStarted tutorials a chance to load before sending the message
-		if (GameCodeShared.GameState.FastBootEnabled)
+		if (GameCodeShared.GameState.FastBootEnabled || Application.loadedLevelName == "StartScreen")
 		{
 			StartCoroutine(DeferredSendIntroStarted());
 		}

@@ -7,7 +7,7 @@ public enum QueuedAnimState
 	Pending,
 	Playing,
 	Finished,
-	Disposable,
-	Trashed,
+	Disposable = Finished,	// a finished animation's state is gone: it is disposable and trashed at once
+	Trashed = Finished,
 	Invalid
 }

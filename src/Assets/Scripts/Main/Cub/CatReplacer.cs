@@ -7,6 +7,11 @@ using GameCodeShared;
 public class CatReplacer : MonoBehaviour
 {
 	private const string c_backdropPrefix = "Environment_";
+	private const string c_catName = "Cub";
+
+	// the cat model shown now (named "Cub" while it is) and its breed
+	private GameObject m_cat;
+	private string m_catBreed;
 
 	// the one in the level, or null when the level has none
 	public static CatReplacer Get()
@@ -14,9 +19,15 @@ public class CatReplacer : MonoBehaviour
 		return (CatReplacer)Object.FindObjectOfType(typeof(CatReplacer));
 	}
 
-	// show the cat of the given breed and hide the others; null if there is no model for that breed
+	// show the cat of the given breed, named "Cub" as the scripts look it up, and hide the others; null if
+	// there is no model for that breed
 	public GameObject GetCat(CatID _breed)
 	{
+		if (m_cat != null)
+		{
+			m_cat.name = m_catBreed;
+		}
+
 		GameObject cat = null;
 		foreach (Transform child in transform)
 		{
@@ -35,6 +46,12 @@ public class CatReplacer : MonoBehaviour
 		{
 			Debug.LogWarning("CatReplacer: no cat model " + _breed);
 		}
+		else
+		{
+			m_catBreed = cat.name;
+			cat.name = c_catName;
+		}
+		m_cat = cat;
 
 		return cat;
 	}

@@ -50,9 +50,10 @@ namespace FrontEnd
 			okButton.Legend = new GUIText(GUIFonts.LargeB, GUI.Local("GUI_OK"));
 			okButton.ButtonReleased += delegate(object s, GUIButton.ButtonEventArgs a)
 				{
-					ScreenManager.ShowScreenNoPush(ShowScreenOnOK);
+					GUIScreen screen = ShowScreenOnOK;
 					Clear_();
 					InstructionsShown = true;
+					ScreenManager.ShowScreenNoPush(screen);
 				};
 			Root.Layout.Add(okButton, GUILocation.Bottom, new Vector2(0.0f, -16.0f));
             
