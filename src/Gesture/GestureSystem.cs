@@ -88,7 +88,7 @@ namespace GestureLib
 		{
 			m_timeStamp++;
 
-			int posTimeMs = (int)((System.DateTime.Now.Ticks - m_baseTickCount) / (long)TimeSpan.TicksPerMillisecond);
+			int posTimeMs = (int)(Time.realtimeSinceStartup * 1000.0f);
 
 			// Collect mouse and touches into a collection of newly changed GestureStates.
 			GestureStateCollection newGestureStates = null;
@@ -421,7 +421,7 @@ namespace GestureLib
 					m_prevSimplifiedPointSourceIdx = m_simplifiedPointSourceIdx;
 					m_simplifiedPointSourceIdx = srcIdx;
 
-					int timeUtcMilliseconds = (int)(DateTime.Now.Ticks / (long) TimeSpan.TicksPerMillisecond);
+					int timeUtcMilliseconds = (int)(Time.realtimeSinceStartup * 1000.0f);
 					Vector2 start = simp[simpPointCount-2];
 					Vector2 p0 = simp[simpPointCount-1];
 					float dl = Vector2.Distance(start, p0);

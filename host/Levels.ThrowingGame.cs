@@ -1,0 +1,11 @@
+// The level table, continued: the ThrowingGame level.
+namespace Host
+{
+    public static partial class Levels
+    {
+        static void ThrowingGame()
+        {
+            Common();
+        }
+    }
+}

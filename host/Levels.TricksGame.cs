@@ -1,0 +1,11 @@
+// The level table, continued: the TricksGame level.
+namespace Host
+{
+    public static partial class Levels
+    {
+        static void TricksGame()
+        {
+            Common();
+        }
+    }
+}
