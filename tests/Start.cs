@@ -27,6 +27,30 @@ namespace Tests
             }
         }
 
+        static string s_adopted;
+
+        /// <summary>A save folder in which a first start adopted a cat ("Whiskers", the Cheetah, at home in
+        /// the Glade, on a device without a camera); each call gets a copy of its own.</summary>
+        public static string AdoptedCat()
+        {
+            if (s_adopted == null)
+            {
+                string save = SaveFolder(), input = Path.GetTempFileName();
+                File.WriteAllLines(input, new[] { "200 tap \"Play game\"", "260 tap \"GUI_Cheetah\"", "440 tap \"GUI_icon_tick\"",
+                    "490 tap \"GUI_icon_tick\"", "530 type Whiskers", "610 pause" });
+                string output = Run("--frames", "612", "--save", save, "--input", input, "--no-camera");
+                if (!output.Contains("level MainInteraction, screen \"Home\"")) throw new Exception("the adoption did not reach Home:\n" + output);
+                s_adopted = save;
+            }
+            string copy = SaveFolder();
+            foreach (string f in Directory.GetFiles(s_adopted)) File.Copy(f, Path.Combine(copy, Path.GetFileName(f)));
+            return copy;
+        }
+
+        /// <summary>A later start's way to the cat at home: a tap through the intro, then the main menu's
+        /// play button; Home shows by frame 330.</summary>
+        public static readonly string[] ToHome = { "200 tap 480 320", "260 tap \"GUI_Play\"" };
+
         /// <summary>A fresh save folder for one run.</summary>
         public static string SaveFolder()
         {
