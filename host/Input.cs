@@ -7,6 +7,7 @@
 //   60 type Whiskers          text typed into the open on-screen keyboard
 //   70 show                   print what the screen shows after this frame
 //   80 pause / 90 resume      the application is sent to the background and back
+//   95 location 47.6 -122.1   the device is now at that latitude and longitude
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,6 +69,10 @@ namespace Host
                     case "pause":
                     case "resume":
                         s.Add(frame, new[] { w[1] });
+                        break;
+                    case "location":
+                        Point(args, 0, n);
+                        s.Add(frame, new[] { "location", args[0], args[1] });
                         break;
                     default:
                         throw new FormatException("input line " + n + ": unknown event '" + w[1] + "'");

@@ -65,6 +65,8 @@ namespace Host
             UnityEngine.Screen.width = width;
             UnityEngine.Screen.height = height;
             Device.LocationEnabled = location;
+            Device.Latitude = 47.64f;
+            Device.Longitude = -122.13f;
             // one activity a process, as on the device (the game keeps what it reads of it)
             object known;
             Activity activity = Device.JavaClasses.TryGetValue("com.unity3d.player.TrueColorActivity", out known) ? (Activity)known : new Activity();
@@ -96,6 +98,11 @@ namespace Host
                     if (e[0] == "pause") Player.Broadcast("OnApplicationPause", true);
                     if (e[0] == "resume") Player.Broadcast("OnApplicationPause", false);
                     if (e[0] == "show") show = true;
+                    if (e[0] == "location")
+                    {
+                        Device.Latitude = float.Parse(e[1], System.Globalization.CultureInfo.InvariantCulture);
+                        Device.Longitude = float.Parse(e[2], System.Globalization.CultureInfo.InvariantCulture);
+                    }
                 }
                 Player.Frame();
                 if (show) { Show.Print(output, frame); shown = frame; }
