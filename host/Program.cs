@@ -27,7 +27,28 @@ namespace Host
 
         public static int Run(string[] args, TextWriter output)
         {
-            int frames = 300;
+            Session session = new Session(args, output);
+            while (!session.Finished) session.Step();
+            session.End();
+            return 0;
+        }
+    }
+
+    /// <summary>One run of the game from its start, a frame at a time (tests step it in-process).</summary>
+    public sealed class Session
+    {
+        readonly TextWriter m_output;
+        readonly InputScript m_input;
+        readonly int m_frames;
+        int m_shown = -1;
+
+        public int Frame { get; private set; }
+        public bool Finished { get { return Frame >= m_frames || Player.QuitRequested; } }
+
+        public Session(string[] args, TextWriter output)
+        {
+            m_output = output;
+            m_frames = 300;
             string level = "SplashScreen", inputFile = null, picture = null;
             string save = Path.Combine(AppContext.BaseDirectory, "save");
             string language = "en", region = "US";
@@ -40,7 +61,7 @@ namespace Host
                 string next = i + 1 < args.Length ? args[i + 1] : null;
                 switch (a)
                 {
-                    case "--frames": frames = int.Parse(next); i++; break;
+                    case "--frames": m_frames = int.Parse(next); i++; break;
                     case "--level": level = next; i++; break;
                     case "--input": inputFile = next; i++; break;
                     case "--save": save = next; i++; break;
@@ -56,7 +77,7 @@ namespace Host
                     default: throw new FormatException("unknown option " + a);
                 }
             }
-            InputScript input = inputFile != null ? InputScript.Load(inputFile) : InputScript.Parse(new string[0]);
+            m_input = inputFile != null ? InputScript.Load(inputFile) : InputScript.Parse(new string[0]);
             Directory.CreateDirectory(save);
 
             Player.Reset();
@@ -80,36 +101,47 @@ namespace Host
             Device.JavaClasses["com.unity3d.player.TrueColorActivity"] = activity;
 
             Player.LoadFirstLevel(level);
-            int frame = 0, shown = -1;
-            while (frame < frames && !Player.QuitRequested)
+        }
+
+        /// <summary>Runs the next frame with its input.</summary>
+        public void Step()
+        {
+            int frame = ++Frame;
+            foreach (string name in m_input.NamedTapsAt(frame))
             {
-                frame++;
-                foreach (string name in input.NamedTapsAt(frame))
-                {
-                    Vector2? at = Show.Find(name);
-                    if (at.HasValue) input.AddTap(frame, at.Value);
-                    else output.WriteLine("[host] frame " + frame + ": nothing called \"" + name + "\" on the screen to tap");
-                }
-                Input.SetFrame(input.TouchesAt(frame), input.KeysAt(frame));
-                bool show = false;
-                foreach (string[] e in input.EventsAt(frame))
-                {
-                    if (e[0] == "type" && !Device.TypeText(e[1])) output.WriteLine("[host] frame " + frame + ": no keyboard is open for \"" + e[1] + "\"");
-                    if (e[0] == "pause") Player.Broadcast("OnApplicationPause", true);
-                    if (e[0] == "resume") Player.Broadcast("OnApplicationPause", false);
-                    if (e[0] == "show") show = true;
-                    if (e[0] == "location")
-                    {
-                        Device.Latitude = float.Parse(e[1], System.Globalization.CultureInfo.InvariantCulture);
-                        Device.Longitude = float.Parse(e[2], System.Globalization.CultureInfo.InvariantCulture);
-                    }
-                }
-                Player.Frame();
-                if (show) { Show.Print(output, frame); shown = frame; }
+                Vector2? at = Show.Find(name);
+                if (at.HasValue) m_input.AddTap(frame, at.Value);
+                else m_output.WriteLine("[host] frame " + frame + ": nothing called \"" + name + "\" on the screen to tap");
             }
-            if (shown != frame) Show.Print(output, frame);
-            output.WriteLine("[host] " + frame + " frames, " + Player.ExceptionCount + " exceptions" + (Player.QuitRequested ? ", quit" : ""));
-            return 0;
+            Input.SetFrame(m_input.TouchesAt(frame), m_input.KeysAt(frame));
+            bool show = false;
+            foreach (string[] e in m_input.EventsAt(frame))
+            {
+                if (e[0] == "type" && !Device.TypeText(e[1])) m_output.WriteLine("[host] frame " + frame + ": no keyboard is open for \"" + e[1] + "\"");
+                if (e[0] == "pause") Player.Broadcast("OnApplicationPause", true);
+                if (e[0] == "resume") Player.Broadcast("OnApplicationPause", false);
+                if (e[0] == "show") show = true;
+                if (e[0] == "location")
+                {
+                    Device.Latitude = float.Parse(e[1], System.Globalization.CultureInfo.InvariantCulture);
+                    Device.Longitude = float.Parse(e[2], System.Globalization.CultureInfo.InvariantCulture);
+                }
+            }
+            Player.Frame();
+            if (show) { Show.Print(m_output, frame); m_shown = frame; }
+        }
+
+        /// <summary>Runs frames up to that one (or the end of the run).</summary>
+        public void RunTo(int frame)
+        {
+            while (Frame < frame && !Finished) Step();
+        }
+
+        /// <summary>What the screen shows at the end, and the summary line.</summary>
+        public void End()
+        {
+            if (m_shown != Frame) Show.Print(m_output, Frame);
+            m_output.WriteLine("[host] " + Frame + " frames, " + Player.ExceptionCount + " exceptions" + (Player.QuitRequested ? ", quit" : ""));
         }
     }
 }

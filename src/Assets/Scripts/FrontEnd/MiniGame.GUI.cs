@@ -25,7 +25,10 @@ namespace FrontEnd
             // Challenges button
             this.ChallengesButton = new GUIBannerScreenButton(GUI.ChallengesScreen, new GUIEngine.GUIImage(Rendering.ResTexture2D.Get("GUI_ChallengesIcon")));
             this.ChallengesButton.ReleasedSound = GUISounds.SelectChallenge;
+            // the list is built as the screen shows: the filter must be set before the button shows it
+            this.ChallengesButton.ButtonReleased -= this.ChallengesButton.ReleasedHandler;
             this.ChallengesButton.ButtonReleased += (o, a) => { GUI.ChallengesScreen.ItemSpecificChallenges = true; };
+            this.ChallengesButton.ButtonReleased += this.ChallengesButton.ReleasedHandler;
             this.Root.Layout.Add(
                 this.ChallengesButton,
                 GUIEngine.GUILocation.TopRight,
