@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Tests
@@ -6,19 +7,52 @@ namespace Tests
     // Cat selection and naming, and the screens reached from Home.
     public class HomeScreensTests
     {
-        static string Run(string save, int frames, params string[] events)
+        static string Run(string save, int frames, string[] events, params string[] options)
         {
             string input = Path.GetTempFileName();
             File.WriteAllLines(input, events);
-            return Start.Run("--frames", frames.ToString(), "--save", save, "--input", input);
+            return Start.Run(new[] { "--frames", frames.ToString(), "--save", save, "--input", input }.Concat(options).ToArray());
+        }
+
+        static string SaveWithMoney(uint money)
+        {
+            string save = Start.AdoptedCat(), file = Path.Combine(save, "gamestate.sav");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<m_money>0</m_money>", "<m_money>" + money + "</m_money>"));
+            return save;
+        }
+
+        static readonly string[] ToTheShopsBalls = { "340 tap \"GUI_InventoryIcon\"", "410 tap \"Shop\"", "480 tap \"Balls\"", "550 tap \"Cricket jade\"" };
+
+        [Fact]
+        public void BuyingABallTakesItsPriceAndPutsItInTheInventory()
+        {
+            string save = SaveWithMoney(500);
+            string output = Run(save, 692, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show", "620 tap \"Buy\"", "680 show", "690 pause" }).ToArray(), "--no-camera");
+            Assert.Contains("text \"Buy\"", output.Substring(output.IndexOf("== frame 610")));
+            string shop = output.Substring(output.IndexOf("== frame 680"));
+            Assert.Contains("screen \"Shop\"", shop);
+            Assert.Contains("text \"470\"", shop);
+            string saved = File.ReadAllText(Path.Combine(save, "gamestate.sav"));
+            Assert.Contains("<m_money>470</m_money>", saved);
+            Assert.Contains("<UnlockableItemID>SmallBall_CricketJade</UnlockableItemID>", saved);
+        }
+
+        [Fact]
+        public void ABallDearerThanTheMoneyIsRefused()
+        {
+            string output = Run(SaveWithMoney(10), 620, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show" }).ToArray(), "--no-camera");
+            string popup = output.Substring(output.IndexOf("== frame 610"));
+            Assert.Contains("screen \"Popup\"", popup);
+            Assert.DoesNotContain("text \"Buy\"", popup);
+            Assert.Contains("text \"10\"", popup);
         }
 
         [Fact]
         public void ANameWithACharacterTheFontLacksIsQueriedThenKeptWithAMark()
         {
             string save = Start.SaveFolder();
-            string output = Run(save, 610, "200 tap \"GUI_icon_tick\"", "260 tap \"Play game\"", "330 tap \"GUI_icon_pen\"",
-                "400 tap \"GUI_Cheetah\"", "470 type Neko\u732b", "530 show", "540 tap \"GUI_Cross\"", "600 show", "605 pause");
+            string output = Run(save, 610, new[] { "200 tap \"GUI_icon_tick\"", "260 tap \"Play game\"", "330 tap \"GUI_icon_pen\"",
+                "400 tap \"GUI_Cheetah\"", "470 type Neko\u732b", "530 show", "540 tap \"GUI_Cross\"", "600 show", "605 pause" });
             string query = output.Substring(output.IndexOf("== frame 530"));
             Assert.StartsWith("== frame 530: level MainMenu, screen \"Cat Naming\"", query);
             Assert.Contains("text \"That name has characters we cannot show: Neko?\"", query);

@@ -393,7 +393,7 @@ namespace FrontEnd
 
 							PagingGridButton btn = Items[i];
 							btn.ID = ItemID(i);
-							btn.Name = ItemName(i);
+							btn.Name = Categories[CurrentCategory].Items[i].Name;
 
 							bool isNewCategory = false;
 
@@ -676,11 +676,11 @@ namespace FrontEnd
 		public void LevelSwitch(object _sender, GUIButton.ButtonEventArgs _args)
 		{
 			LoadingActionButton = (GUIButton)_sender;
-			if (LoadingActionButton.Name == "Animation test")
+			if (LoadingActionButton.Name == "Animation Test")
 			{
 				LoadingTargetScreenName = "MiniGame";
 			}
-			else if (LoadingActionButton.Name == "Item carrying test")
+			else if (LoadingActionButton.Name == "Item Carrying Test")
 			{
 				LoadingTargetScreenName = "MiniGame";
 			}
@@ -705,11 +705,11 @@ namespace FrontEnd
 
 		public void LoadingAction()
 		{
-			if (LoadingActionButton.Name == "Animation test")
+			if (LoadingActionButton.Name == "Animation Test")
 			{
 				LevelLoader.LoadLevel("AnimationTest");
 			}
-			else if (LoadingActionButton.Name == "Item carrying test")
+			else if (LoadingActionButton.Name == "Item Carrying Test")
 			{
 				LevelLoader.LoadLevel("ItemCarryingTest");
 			}
