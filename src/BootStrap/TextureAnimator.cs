@@ -19,6 +19,19 @@ public class TextureAnimator : MonoBehaviour
 		internal Material m_material;
 		[NonSerialized]
 		internal float m_timeRemainder = 0.0f;
+
+		public TexAnimation()
+		{
+		}
+
+		public TexAnimation(float _frameLength, string _materialName, string _baseTextureName, int _numTextures, int _currentIndex)
+		{
+			FrameLength = _frameLength;
+			MaterialName = _materialName;
+			BaseTextureName = _baseTextureName;
+			NumTextures = _numTextures;
+			CurrentIndex = _currentIndex;
+		}
 	}
 	public TexAnimation[] Animations;
 	
@@ -72,7 +85,7 @@ public class TextureAnimator : MonoBehaviour
 		{
 			if( a.m_material == null )
 			{
-				return;
+				continue;
 			}
 			
 			// Increment the timer

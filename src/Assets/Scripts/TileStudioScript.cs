@@ -199,7 +199,7 @@ public class TileStudioScript : MonoBehaviour
 	public System.Collections.IEnumerator SnapRoutineAll(TileSettings[] _tiles, Texture2D[] _backdrops)
 	{
 		GameCodeShared.CatID cattype = GameCodeShared.CatID.Cheetah;
-		while (cattype <= GameCodeShared.CatID.Tiger)
+		while (cattype <= GameCodeShared.CatID.SandCat)
 		{
 			// replace the cat
 			CatReplacer cr = CatReplacer.Get();

@@ -334,11 +334,9 @@ public class AnimationTesterScript : MonoBehaviour
                             }
                             break;
 
-                        case GestureLib.GestureState.Types.SwipeLeft:
-                        case GestureLib.GestureState.Types.SwipeRight:
-                        case GestureLib.GestureState.Types.SwipeUp:
-                        case GestureLib.GestureState.Types.SwipeDown:
-                        case GestureLib.GestureState.Types.Pinch:
+                        case GestureLib.GestureState.Types.Gesture:
+                        case GestureLib.GestureState.Types.RepeatedSwipe:
+                        case GestureLib.GestureState.Types.CircularSwipe:
                         default:
                             break;
                     }
