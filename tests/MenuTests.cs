@@ -50,6 +50,15 @@ namespace Tests
         }
 
         [Fact]
+        public void RefusingLocationServicesIsStoredAndTheMenuFollows()
+        {
+            string save = Start.SaveFolder();
+            string output = Run(save, 262, "200 tap \"GUI_Cross\"", "260 pause");
+            Assert.Contains("== frame 262: level MainMenu, screen \"Main Menu\"", output);
+            Assert.Contains("<m_allowLocationServices>false</m_allowLocationServices>", File.ReadAllText(Path.Combine(save, "gamestate.sav")));
+        }
+
+        [Fact]
         public void TheCreditsPageThemselvesAndCloseAfterTheLast()
         {
             string output = Run(Start.SaveFolder(), 900, Then("260 tap \"Options\"", "320 tap \"View Credits\"", "400 show", "560 show", "900 show"));

@@ -8,19 +8,21 @@ namespace Tests
     public class TrialTests
     {
         [Fact]
-        public void InTrialTheMenuOffersTheFullGameAndBuyingNeverCompletes()
+        public void InTrialTheMenuOffersTheFullGameBuyingNeverCompletesAndExitShowsTheUpsell()
         {
             string input = Path.GetTempFileName();
             File.WriteAllLines(input, new[] {
                 "200 tap \"GUI_icon_tick\"", "260 show",
                 "270 tap \"Purchase game\"", "330 show",
+                "340 tap \"Exit game\"", "400 show",   // in trial, leaving shows the full game first
+                "410 tap \"Exit game\"",
             });
             StringWriter output = new StringWriter();
             InProcess.NewGame();
             GameController.IsTrialMode = true;
             try
             {
-                Host.Program.Run(new[] { "--frames", "330", "--save", InProcess.SaveDir, "--input", input }, output);
+                Host.Program.Run(new[] { "--frames", "500", "--save", InProcess.SaveDir, "--input", input }, output);
             }
             finally
             {
@@ -30,7 +32,10 @@ namespace Tests
             Assert.Contains("text \"Purchase game\"", log.Substring(log.IndexOf("== frame 260")));
             Assert.Contains("[market] market://details?id=com.microsoft.kinectimals (no purchase)", log);
             Assert.Contains("== frame 330: level MainMenu, screen \"Main Menu\"", log);
-            Assert.Contains("0 exceptions", log);
+            string upsell = log.Substring(log.IndexOf("== frame 400"));
+            Assert.StartsWith("== frame 400: level MainMenu, screen \"Upsell\"", upsell);
+            Assert.Contains("text \"Exit game\"", upsell);
+            Assert.Contains("0 exceptions, quit", log);
         }
     }
 }
