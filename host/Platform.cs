@@ -46,8 +46,13 @@ namespace Host
         public bool IsPhotoTaskComplete() { return m_complete; }
         public bool IsPhotoDataValid() { return m_valid; }
 
-        /// <summary>The bytes of the picture file the last shot or pick returned; null when it returned none.</summary>
-        public byte[] GetPhotoData() { return m_valid ? File.ReadAllBytes(PictureFile) : null; }
+        /// <summary>The bytes of the picture file the last shot or pick returned; null when it returned none.
+        /// Handing the picture over ends the task, as the game resets the camera only when it gets none.</summary>
+        public byte[] GetPhotoData()
+        {
+            m_complete = false;
+            return m_valid ? File.ReadAllBytes(PictureFile) : null;
+        }
 
         /// <summary>Saves a photo (PNG bytes) into the album as a new numbered file.</summary>
         public void SavePhoto(byte[] png)
