@@ -163,7 +163,7 @@ namespace BallGame
                 // Catch
                 if (_succeeded)
                 {
-                    if (_numBOunces == 0 || m_params.m_type != GameCodeShared.BallGameType.ToCatch)
+                    if (_numBOunces == 0 || m_params.m_type != GameCodeShared.BallGameChallengeType.NoBounceCatches)
                     {
                         ++Catches;
                         return true;

@@ -40,13 +40,13 @@ public class BallGameScript : MonoBehaviour
 				return ChangeToThrownItem(i);
 			}
 		}
-		if(_itemID >= UnlockableItemID.SmallBall_CricketRed && _itemID <= UnlockableItemID.SmallBall_Texture)
+		if(_itemID >= IDs.FirstSmallBall && _itemID <= IDs.LastSmallBall)
 		{
 			m_usingDisc = false;
 			m_ballIdx = -1;
 			return NextItem(true);
 		}
-		if(_itemID >= UnlockableItemID.FlyingDisc_CricketRed && _itemID <= UnlockableItemID.FlyingDisc_WoolHorizontal)
+		if(_itemID >= IDs.FirstFlyingDisc && _itemID <= IDs.LastFlyingDisc)
 		{
 			m_usingDisc = true;
 			m_discIdx = -1;
@@ -250,8 +250,8 @@ public class BallGameScript : MonoBehaviour
 		foreach(FieldInfo field in t.GetFields(f))
 		{
 			UnlockableItemID id = (UnlockableItemID)field.GetValue(null);
-			if((id >= UnlockableItemID.SmallBall_CricketRed && id <= UnlockableItemID.SmallBall_Texture)
-				||(id >= UnlockableItemID.FlyingDisc_CricketRed && id <= UnlockableItemID.FlyingDisc_WoolHorizontal))
+			if((id >= IDs.FirstSmallBall && id <= IDs.LastSmallBall)
+				||(id >= IDs.FirstFlyingDisc && id <= IDs.LastFlyingDisc))
 			{
 				++count;
 			}
@@ -262,8 +262,8 @@ public class BallGameScript : MonoBehaviour
 		foreach(FieldInfo field in t.GetFields(f))
 		{
 			UnlockableItemID id = (UnlockableItemID)field.GetValue(null);
-			if((id >= UnlockableItemID.SmallBall_CricketRed && id <= UnlockableItemID.SmallBall_Texture)
-				||(id >= UnlockableItemID.FlyingDisc_CricketRed && id <= UnlockableItemID.FlyingDisc_WoolHorizontal))
+			if((id >= IDs.FirstSmallBall && id <= IDs.LastSmallBall)
+				||(id >= IDs.FirstFlyingDisc && id <= IDs.LastFlyingDisc))
 			{
 				GameObject go = GameObject.Find (id.ToString());
 				ThrownObjectParams p;
@@ -272,7 +272,7 @@ public class BallGameScript : MonoBehaviour
 					temp[idx] = new BallGame.GameSetup();
 					temp[idx].m_unlockableID = id;
 					temp[idx].m_gameObject = go;
-					p.m_flyingDisc = ((id >= UnlockableItemID.FlyingDisc_CricketRed) && (id <= UnlockableItemID.FlyingDisc_WoolHorizontal));
+					p.m_flyingDisc = ((id >= IDs.FirstFlyingDisc) && (id <= IDs.LastFlyingDisc));
 					++idx;
 				}
 				else

@@ -77,7 +77,7 @@ public class ThrowingGameObstruction : MonoBehaviour
 		if (ccSquared > 0)
 		{
 			float cc = Mathf.Sqrt(ccSquared);
-			if (d - cc < _length)
+			if (d - cc >= 0f && d - cc < _length)
 			{
 				_length = d - cc;
 				_point = _start + _length * _dirn;
