@@ -3,6 +3,8 @@
 //   30 tap 480 320            a touch at one point, lifted on the next frame
 //   30 tap "Play game"        a tap on the topmost text, or else image, of that name drawn the frame before
 //   40 drag 100 300 500 300 8 a touch moved from one point to another over 8 frames, then lifted
+//   45 stroke 100 300 300 100 500 300 12  one touch through several points over 12 frames, each leg
+//                             an equal share of them (a point repeated holds the touch still), then lifted
 //   50 key Escape             a key pressed for one frame (Escape is the back button)
 //   60 type Whiskers          text typed into the open on-screen keyboard
 //   70 show                   print what the screen shows after this frame
@@ -19,7 +21,19 @@ namespace Host
 {
     public sealed class InputScript
     {
-        sealed class Stroke { public int start, frames, finger; public Vector2 from, to; }
+        sealed class Stroke
+        {
+            public int start, frames, finger; public Vector2 from, to; public Vector2[] via;
+
+            // where the touch is a fraction k of the way: on the line from..to, or on the legs through via
+            public Vector2 At(float k)
+            {
+                if (via == null) return Vector2.Lerp(from, to, k);
+                float legs = k * (via.Length - 1);
+                int leg = Math.Min((int)legs, via.Length - 2);
+                return Vector2.Lerp(via[leg], via[leg + 1], legs - leg);
+            }
+        }
 
         readonly List<Stroke> m_strokes = new List<Stroke>();
         readonly Dictionary<int, List<KeyCode>> m_keys = new Dictionary<int, List<KeyCode>>();
@@ -55,6 +69,12 @@ namespace Host
                     case "drag":
                     case "swipe":
                         s.m_strokes.Add(new Stroke { start = frame, from = Point(args, 0, n), to = Point(args, 2, n), frames = args.Length > 4 ? int.Parse(args[4]) : 5 });
+                        break;
+                    case "stroke":
+                        if (args.Length < 5 || args.Length % 2 == 0) throw new FormatException("input line " + n + ": expected x0 y0 x1 y1 ... frames");
+                        Vector2[] via = new Vector2[args.Length / 2];
+                        for (int i = 0; i < via.Length; i++) via[i] = Point(args, 2 * i, n);
+                        s.m_strokes.Add(new Stroke { start = frame, from = via[0], to = via[via.Length - 1], via = via, frames = int.Parse(args[args.Length - 1]) });
                         break;
                     case "key":
                         KeyCode k;
@@ -100,11 +120,14 @@ namespace Host
 
         void AssignFingers()
         {
+            // each touch takes the lowest finger that no touch begun before it (or with it) still holds
+            List<Stroke> assigned = new List<Stroke>();
             foreach (Stroke s in m_strokes.OrderBy(x => x.start))
             {
                 int f = 0;
-                while (m_strokes.Any(o => o != s && o.finger == f && o.start < s.start && o.start + o.frames + 1 >= s.start)) f++;
+                while (assigned.Any(o => o.finger == f && o.start + o.frames + 1 >= s.start)) f++;
                 s.finger = f;
+                assigned.Add(s);
             }
         }
 
@@ -117,8 +140,8 @@ namespace Host
                 int t = frame - s.start;
                 if (t < 0 || t > s.frames + 1) continue;
                 float k = s.frames == 0 ? 1f : Math.Min(1f, t / (float)s.frames);
-                Vector2 p = Vector2.Lerp(s.from, s.to, k);
-                Vector2 prev = Vector2.Lerp(s.from, s.to, s.frames == 0 ? 1f : Math.Min(1f, (t - 1) / (float)s.frames));
+                Vector2 p = s.At(k);
+                Vector2 prev = s.At(s.frames == 0 ? 1f : Math.Min(1f, (t - 1) / (float)s.frames));
                 TouchPhase phase = t == 0 ? TouchPhase.Began : t == s.frames + 1 ? TouchPhase.Ended : (p == prev ? TouchPhase.Stationary : TouchPhase.Moved);
                 touches.Add(new Touch
                 {

@@ -363,7 +363,7 @@ public class TriggerSet : Trick.Trigger
 			{
 				triggered |= (result == Trick.TrickFailureReason.None);	
 			}
-			r |= trigger.TestState( _gestureState, _playIfPossible);
+			r |= result;
 		}
 
 		return triggered ? Trick.TrickFailureReason.None : r;
@@ -461,7 +461,7 @@ public class SimpleCircularSwipeTrigger : Trick.Trigger
 	private const string c_xml_attrName_minRotations = "minRotations";
 	private const string c_xml_attrName_allowPrevious = "allowPrevious";
 
-	[XmlAttribute(SimpleCircularSwipeTrigger.c_xml_attrName_clockwise)]
+	[XmlElement(SimpleCircularSwipeTrigger.c_xml_attrName_clockwise)]
 	public bool? m_clockwise;
 	[XmlAttribute(SimpleCircularSwipeTrigger.c_xml_attrName_minRotations)]
 	public int m_minRotations;
@@ -680,6 +680,10 @@ public class LineTrigger : Trick.Trigger
 		}
 		else
 		{
+			if (_gestureState.SimplifiedPoints.Count == 0)
+			{
+				return Trick.TrickFailureReason.TooShort;
+			}
 			int startPoint = _gestureState.SimplifiedPoints.Count - 1;
 
 			delta = _gestureState.TouchPosition - _gestureState.SimplifiedPoints[startPoint];

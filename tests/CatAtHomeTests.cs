@@ -52,7 +52,7 @@ namespace Tests
                 "440 tap 873 320", "480 tap 873 320", "520 type Whiskers", "580 show", "640 pause");
             Assert.Contains("== frame 420: level Adoption, screen \"Home Adopt\"", output);
             Assert.Contains("== frame 580: level MainInteraction, screen \"Home\"", output);
-            Assert.Contains("text \"Whiskers\"", Screen(output, 580));
+            Assert.Contains("text \"Whiskers\"", Start.Screen(output, 580));
             Assert.Contains("0 exceptions", output);
 
             XDocument state = Load(save);
@@ -82,14 +82,14 @@ namespace Tests
         {
             string save = Copy(m_adopted.Save);
             float[] before = Desires(Load(save));
-            Edit(save, ClosedFor(12));
+            Start.Edit(save, ClosedFor(12));
 
             // the thirsty cat brings its water bowl and waits; a tap on it opens the drinks, a drink
             // is given and the cat drinks
             string output = Run(save, 830, s_laterStart, "500 tap 480 320", "530 show", "540 tap 240 214", "760 show", "828 pause");
             Assert.Matches("Draining out-of-game time: 432[0-9][0-9]", output);
             Assert.Contains("== frame 530: level MainInteraction, screen \"Inventory\"", output);
-            Assert.Contains("image GUI_Drink_Water", Screen(output, 530));
+            Assert.Contains("image GUI_Drink_Water", Start.Screen(output, 530));
             Assert.Contains("text \"750\"", output);
             Assert.Contains("0 exceptions", output);
 
@@ -108,7 +108,7 @@ namespace Tests
         public void ATapAwayFromTheCatRefusesWhatItAsksFor()
         {
             string save = Copy(m_adopted.Save);
-            Edit(save, ClosedFor(12));
+            Start.Edit(save, ClosedFor(12));
             string output = Run(save, 600, s_laterStart, "500 tap 100 600", "530 show", "598 pause");
             Assert.Contains("== frame 530: level MainInteraction, screen \"Home\"", output);
             Assert.DoesNotContain("screen \"Inventory\"", output);
@@ -119,8 +119,8 @@ namespace Tests
         public void ARankUpPlaysItsSequenceAndShowsTheCertificate()
         {
             string save = Copy(m_adopted.Save);
-            Edit(save, ClosedFor(12));
-            Edit(save, RewardsEarned("Feed", 6));
+            Start.Edit(save, ClosedFor(12));
+            Start.Edit(save, RewardsEarned("Feed", 6));
             string output = Run(save, 900, s_laterStart, "500 tap 480 320", "540 tap 240 214", "900 show");
             Assert.Contains("== frame 900: level MainInteraction, screen \"Certificate\"", output);
             Assert.Contains("0 exceptions", output);
@@ -130,10 +130,10 @@ namespace Tests
         public void ACollarFromTheInventoryIsWornAtHome()
         {
             string save = Copy(m_adopted.Save);
-            Edit(save, Unlocked("Collar_HitechRed"));
+            Start.Edit(save, Unlocked("Collar_HitechRed"));
             string output = Run(save, 642, s_laterStart, "400 tap 896 53", "440 drag 800 400 200 400 6", "470 tap 240 484",
                 "510 show", "512 tap 720 214", "600 show", "640 pause");
-            Assert.Contains("image GUI_Collar_HitechRed (464,154", Screen(output, 510));
+            Assert.Contains("image GUI_Collar_HitechRed (464,154", Start.Screen(output, 510));
             Assert.Contains("== frame 600: level MainInteraction, screen \"Home\"", output);
             Assert.Equal("Collar_HitechRed", Load(save).Root.Element("m_currentCat").Element("Collar").Value);
         }
@@ -142,9 +142,9 @@ namespace Tests
         public void TheMapTakesTheCatToAnotherEnvironment()
         {
             string save = Copy(m_adopted.Save);
-            Edit(save, Unlocked("Environment_Beach"));
+            Start.Edit(save, Unlocked("Environment_Beach"));
             string output = Run(save, 662, s_laterStart, "400 tap 896 53", "440 tap 694 283", "480 show", "480 tap 301 487", "620 show", "660 pause");
-            Assert.Contains("image GUI_Beach_MapPiece", Screen(output, 480));
+            Assert.Contains("image GUI_Beach_MapPiece", Start.Screen(output, 480));
             Assert.Contains("loading group:Environment_Beach", output);
             Assert.Contains("== frame 620: level MainInteraction, screen \"Home\"", output);
             Assert.DoesNotContain("couldn't be loaded", output);
@@ -161,19 +161,9 @@ namespace Tests
                 if (e is string[]) lines.AddRange((string[])e);
                 else lines.Add((string)e);
             }
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, lines);
-            return Start.Run("--frames", frames.ToString(), "--save", save, "--input", input, "--no-camera");
+            return Start.Play(save, frames, lines, "--no-camera");
         }
 
-        // what the screen showed at a frame (from its "== frame" line to the next)
-        static string Screen(string output, int frame)
-        {
-            int start = output.IndexOf("== frame " + frame + ":", StringComparison.Ordinal);
-            Assert.True(start >= 0, "no show at frame " + frame);
-            int end = output.IndexOf("\n==", start + 1, StringComparison.Ordinal);
-            return output.Substring(start, (end < 0 ? output.Length : end) - start);
-        }
 
         static string Copy(string folder)
         {
@@ -190,12 +180,6 @@ namespace Tests
             return XDocument.Load(Path.Combine(save, "gamestate.sav"));
         }
 
-        static void Edit(string save, Action<XElement> change)
-        {
-            XDocument state = Load(save);
-            change(state.Root);
-            state.Save(Path.Combine(save, "gamestate.sav"));
-        }
 
         static Action<XElement> ClosedFor(double hours)
         {

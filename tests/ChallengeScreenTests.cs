@@ -16,27 +16,19 @@ namespace Tests
 
         static string Run(int frames, params string[] events)
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, Start.ToHome.Concat(ToTheTutorial).Concat(events));
-            return Start.Run("--frames", frames.ToString(), "--save", Start.AdoptedCat(), "--input", input, "--no-camera");
+            return Start.Play(Start.AdoptedCat(), frames, Start.ToHome.Concat(ToTheTutorial).Concat(events), "--no-camera");
         }
 
-        static string Screen(string output, int frame)
-        {
-            string s = output.Substring(output.IndexOf("== frame " + frame + ":"));
-            int next = s.IndexOf("== frame", 10);
-            return next < 0 ? s : s.Substring(0, next);
-        }
 
         [Fact]
         public void TheResultsPageReplaysTheChallenge()
         {
             string output = Run(1830, "1720 show", "1730 tap \"GUI_icon_refresh\"", "1830 show");
-            string result = Screen(output, 1720);
+            string result = Start.Screen(output, 1720);
             Assert.Contains("level SkippingGame, screen \"Challenges\"", result);
             Assert.Contains("text \" 0\"", result);
             Assert.Contains("image GUI_icon_refresh", result);
-            string again = Screen(output, 1830);
+            string again = Start.Screen(output, 1830);
             Assert.Contains("level SkippingGame, screen \"MiniGame\"", again);
             Assert.Contains("0 exceptions", output);
         }
@@ -46,8 +38,8 @@ namespace Tests
         {
             string output = Run(900, "600 key Escape", "660 show", "670 tap \"Stop skipping\"", "730 show",
                 "740 tap \"GUI_icon_tick\"", "900 show");
-            Assert.Contains("text \"Restart challenge\"", Screen(output, 660));
-            Assert.Contains("level SkippingGame, screen \"Popup\"", Screen(output, 730));
+            Assert.Contains("text \"Restart challenge\"", Start.Screen(output, 660));
+            Assert.Contains("level SkippingGame, screen \"Popup\"", Start.Screen(output, 730));
             Assert.Contains("== frame 900: level MainInteraction, screen \"Home\"", output);
             Assert.Contains("0 exceptions", output);
         }

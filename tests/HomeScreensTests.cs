@@ -9,9 +9,7 @@ namespace Tests
     {
         static string Run(string save, int frames, string[] events, params string[] options)
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, events);
-            return Start.Run(new[] { "--frames", frames.ToString(), "--save", save, "--input", input }.Concat(options).ToArray());
+            return Start.Play(save, frames, events, options);
         }
 
         static string SaveWithMoney(uint money)

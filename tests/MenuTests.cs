@@ -11,9 +11,7 @@ namespace Tests
 
         static string Run(string save, int frames, params string[] events)
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, events);
-            return Start.Run("--frames", frames.ToString(), "--save", save, "--input", input);
+            return Start.Play(save, frames, events);
         }
 
         static string[] Then(params string[] events)

@@ -13,20 +13,11 @@ namespace Tests
     {
         static string Run(string save, int frames, params string[] events)
         {
-            string input = Path.GetTempFileName(), picture = Path.GetTempFileName();
-            File.WriteAllLines(input, events);
+            string picture = Path.GetTempFileName();
             File.WriteAllBytes(picture, new Texture2D(64, 48).EncodeToPNG());
-            return Start.Run("--frames", frames.ToString(), "--save", save, "--input", input, "--picture", picture);
+            return Start.Play(save, frames, events, "--picture", picture);
         }
 
-        // what the screen showed at a frame (from its "== frame" line to the next)
-        static string Screen(string output, int frame)
-        {
-            int start = output.IndexOf("== frame " + frame + ":", StringComparison.Ordinal);
-            Assert.True(start >= 0, "no show at frame " + frame);
-            int end = output.IndexOf("\n==", start + 1, StringComparison.Ordinal);
-            return output.Substring(start, (end < 0 ? output.Length : end) - start);
-        }
 
         static readonly string[] s_toHome = { "200 tap \"GUI_icon_tick\"", "260 tap \"GUI_Play\"" };
 
@@ -42,10 +33,10 @@ namespace Tests
                 "760 location 47.643 -122.13", "800 tap \"GUI_ChallengesIcon\"", "840 tap 240 554", "880 tap \"GUI_icon_tick\"",
                 "970 key Escape", "980 tap \"GUI_SaveToDisk\"", "1010 tap \"GUI_Pause\"", "1040 tap \"Take new picture\"",
                 "1080 show", "1090 tap \"GUI_SaveToDisk\"", "1170 show" }).ToArray());
-            Assert.Contains("screen \"Challenges\"", Screen(output, 700));
-            Assert.Contains("text \"Photo cat home\"", Screen(output, 700));
-            Assert.Contains("999 feet\" (", Screen(output, 1080));   // the banner: the distance from home
-            string result = Screen(output, 1170);
+            Assert.Contains("screen \"Challenges\"", Start.Screen(output, 700));
+            Assert.Contains("text \"Photo cat home\"", Start.Screen(output, 700));
+            Assert.Contains("999 feet\" (", Start.Screen(output, 1080));   // the banner: the distance from home
+            string result = Start.Screen(output, 1170);
             Assert.Contains("text \"Photo cat neighbourhood\"", result);
             Assert.Contains("text \" 999 feet\"", result);
             Assert.Contains("text \"You won gold!\"", result);
@@ -63,11 +54,11 @@ namespace Tests
 
             // the picture covers the screen, kept in shape and turned about its centre (one texture: it is processed once)
             string picture = "image " + Path.Combine(save, "shown", "picture1.png");
-            Assert.StartsWith("== frame 500: level PhotoCat, screen \"PhotoCat\"", Screen(output, 500));
-            Assert.Contains(picture + " (0,-40 960x720)", Screen(output, 500));
-            Assert.Contains(picture + " (0,-320 960x1280)", Screen(output, 580));
-            Assert.Contains("text \"Saving to media library\"", Screen(output, 605));
-            Assert.Contains("image GUI_SaveToDisk", Screen(output, 680));
+            Assert.StartsWith("== frame 500: level PhotoCat, screen \"PhotoCat\"", Start.Screen(output, 500));
+            Assert.Contains(picture + " (0,-40 960x720)", Start.Screen(output, 500));
+            Assert.Contains(picture + " (0,-320 960x1280)", Start.Screen(output, 580));
+            Assert.Contains("text \"Saving to media library\"", Start.Screen(output, 605));
+            Assert.Contains("image GUI_SaveToDisk", Start.Screen(output, 680));
 
             string[] photos = Directory.GetFiles(Path.Combine(save, "album"));
             Assert.Single(photos);

@@ -20,7 +20,7 @@ namespace Tests
             // the playful cat has a rope: ten skips, then a tap two frames before the rope comes; then
             // the game is left for home, where the skips (playedness 30) have met the cat's playfulness
             string save = Start.AdoptedCat();
-            Edit(save, root =>
+            Start.Edit(save, root =>
             {
                 root.Element("m_unlockedItems").AddFirst(new XElement("item", new XElement("key", new XElement("UnlockableItemID", "Skipping_Sport")),
                     new XElement("value", new XElement("ItemPlayHistory", new XElement("m_playCount", 0)))));
@@ -40,7 +40,7 @@ namespace Tests
             Assert.Contains("Skipping: skip 10", output);
             Assert.DoesNotContain("Skipping: skip 11", output);
             Assert.Contains("Skipping: trip 1 (Tripping)", output);
-            Assert.Contains("text \"10\"", Screen(output, 1180));
+            Assert.Contains("text \"10\"", Start.Screen(output, 1180));
             Assert.Contains("== frame 1400: level MainInteraction, screen \"Home\"", output);
             Assert.Contains("0 exceptions", output);
             Assert.True(Desire(save, CatDesireID.Playfulness) < 0.1f);
@@ -64,10 +64,10 @@ namespace Tests
             string output = Run(save, 1732, events);
 
             Assert.Contains("== frame 480: level SkippingGame, screen \"MiniGame\"", output);
-            Assert.Contains("text \"3\"", Screen(output, 480));
+            Assert.Contains("text \"3\"", Start.Screen(output, 480));
             Assert.Contains("Skipping: bonus time 3", output);
             Assert.Contains("Skipping: 8 skips", output);
-            string result = Screen(output, 1720);
+            string result = Start.Screen(output, 1720);
             Assert.Contains("level SkippingGame, screen \"Challenges\"", result);
             Assert.Contains("text \" 8\"", result);
             Assert.Contains("text \"You won bronze!\"", result);
@@ -108,26 +108,10 @@ namespace Tests
 
         static string Run(string save, int frames, IEnumerable<string> events)
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, events);
-            return Start.Run("--frames", frames.ToString(), "--save", save, "--input", input, "--no-camera");
+            return Start.Play(save, frames, events, "--no-camera");
         }
 
-        // what the screen showed at a frame (from its "== frame" line to the next)
-        static string Screen(string output, int frame)
-        {
-            int start = output.IndexOf("== frame " + frame + ":", StringComparison.Ordinal);
-            Assert.True(start >= 0, "no show at frame " + frame);
-            int end = output.IndexOf("\n==", start + 1, StringComparison.Ordinal);
-            return output.Substring(start, (end < 0 ? output.Length : end) - start);
-        }
 
-        static void Edit(string save, Action<XElement> change)
-        {
-            XDocument state = XDocument.Load(Path.Combine(save, "gamestate.sav"));
-            change(state.Root);
-            state.Save(Path.Combine(save, "gamestate.sav"));
-        }
 
         static float Desire(string save, CatDesireID desire)
         {

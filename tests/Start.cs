@@ -1,6 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
 
 namespace Tests
 {
@@ -25,6 +29,32 @@ namespace Tests
                 if (proc.ExitCode != 0) throw new Exception("the start failed (" + proc.ExitCode + "): " + errors + output);
                 return output;
             }
+        }
+
+        /// <summary>A run of the given frames on the save folder, the player's input read from the events
+        /// (one "frame event" a line); the options follow.</summary>
+        public static string Play(string save, int frames, IEnumerable<string> events, params string[] options)
+        {
+            string input = Path.GetTempFileName();
+            File.WriteAllLines(input, events);
+            return Run(new[] { "--frames", frames.ToString(), "--save", save, "--input", input }.Concat(options).ToArray());
+        }
+
+        /// <summary>What the screen showed at a frame (from its "== frame" line to the next).</summary>
+        public static string Screen(string output, int frame)
+        {
+            int start = output.IndexOf("== frame " + frame + ":", StringComparison.Ordinal);
+            Assert.True(start >= 0, "no show at frame " + frame);
+            int end = output.IndexOf("\n==", start + 1, StringComparison.Ordinal);
+            return output.Substring(start, (end < 0 ? output.Length : end) - start);
+        }
+
+        /// <summary>Changes the saved game in the folder.</summary>
+        public static void Edit(string save, Action<XElement> change)
+        {
+            XDocument state = XDocument.Load(Path.Combine(save, "gamestate.sav"));
+            change(state.Root);
+            state.Save(Path.Combine(save, "gamestate.sav"));
         }
 
         static string s_adopted;

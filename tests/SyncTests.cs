@@ -63,9 +63,7 @@ namespace Tests
 
         static string Run(string save, int frames, string[] options, params string[] events)
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, events);
-            return Start.Run(new[] { "--frames", frames.ToString(), "--save", save, "--input", input }.Concat(options).ToArray());
+            return Start.Play(save, frames, events, options);
         }
 
         static string PlayedSave()

@@ -27,7 +27,7 @@ namespace Tests
         {
             // the playful cat has a ball: ten throws, ten catches (playedness 30); then home
             string save = Start.AdoptedCat();
-            Edit(save, root =>
+            Start.Edit(save, root =>
             {
                 root.Element("m_unlockedItems").AddFirst(new XElement("item", new XElement("key", new XElement("UnlockableItemID", "SmallBall_Jigsaw")),
                     new XElement("value", new XElement("ItemPlayHistory", new XElement("m_playCount", 0)))));
@@ -74,7 +74,7 @@ namespace Tests
             Assert.Contains("ThrowingGame: caught after 0 bounces: 3 catches, 0 misses", output);
             Assert.Contains("ThrowingGame: an obstruction stops it", output);
             Assert.Contains("ThrowingGame: missed: 3 catches, 6 misses", output);
-            string result = Screen(output, 1180);
+            string result = Start.Screen(output, 1180);
             Assert.Contains("level ThrowingGame, screen \"Challenges\"", result);
             Assert.Contains("text \" 3\"", result);
             Assert.Contains("text \"You won bronze!\"", result);
@@ -92,26 +92,10 @@ namespace Tests
 
         static string Run(string save, int frames, IEnumerable<string> events)
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, events);
-            return Start.Run("--frames", frames.ToString(), "--save", save, "--input", input, "--no-camera");
+            return Start.Play(save, frames, events, "--no-camera");
         }
 
-        // what the screen showed at a frame (from its "== frame" line to the next)
-        static string Screen(string output, int frame)
-        {
-            int start = output.IndexOf("== frame " + frame + ":", StringComparison.Ordinal);
-            Assert.True(start >= 0, "no show at frame " + frame);
-            int end = output.IndexOf("\n==", start + 1, StringComparison.Ordinal);
-            return output.Substring(start, (end < 0 ? output.Length : end) - start);
-        }
 
-        static void Edit(string save, Action<XElement> change)
-        {
-            XDocument state = XDocument.Load(Path.Combine(save, "gamestate.sav"));
-            change(state.Root);
-            state.Save(Path.Combine(save, "gamestate.sav"));
-        }
 
         static float Desire(string save, CatDesireID desire)
         {

@@ -633,7 +633,7 @@ public class TricksChallenge
     {
         if (_gold > 0)
         {
-            GameCodeShared.GameState.Money += _gold;
+            GameCodeShared.MoneyManager.Award(_gold);
             Utils.AudioSourceWrapper.PlayOneShot(m_audioSource, m_sound_GrabCoins, 0.5f);
         }
 
