@@ -4,6 +4,7 @@
 // its toys behind it, hidden until it fetches them. The inspector data (the animation sequences, the
 // desire behaviours and the actions) is the plainest that plays every part the code has.
 using System.Collections.Generic;
+using System.Linq;
 using GameCodeShared;
 using UnityEngine;
 
@@ -49,9 +50,15 @@ namespace Host
                 Prop(toy, new Vector3(0f, 0f, 40f));
             }
             CatDummies(new Vector3(0f, 0f, -25f));
+            foreach (KeyValuePair<string, float> clip in s_strokingClips)
+            {
+                CatClip(clip.Key, clip.Value);
+            }
             Cat(Vector3.zero);
 
             AnimSequence[] sequences = HomeSequences();
+            AnimSequence[] stroking = StrokingSequences();
+            Transitions(sequences.Concat(stroking).ToArray());
             // a new cat arrives hungry: its first request teaches feeding
             GameObject script = Obj("Script");
             Script(script, "DesiresScript", "actions", HomeActions(), "initialHunger", 1f);
@@ -69,8 +76,7 @@ namespace Host
                 "levelUpSequences", new[] { "LevelUp" },
                 "levelUpPFX", System.Array.ConvertAll(levelUpFireworks, e => e.gameObject));
 
-            // the stroking and cleaning game: its positions are the stroking game's own data
-            Script(Obj("Script_StrokeAndClean"), "StrokeAndCleanScript", "strokingPositions", new StrokingPositionData[0]);
+            StrokeAndClean(stroking);
         }
 
         // The adoption: the chosen cat runs in, the camera moves to the adopt shot. AdoptionScript comes
@@ -145,12 +151,17 @@ namespace Host
 
         static GameObject Shot(string name, Vector3 position)
         {
+            return Shot(name, position, new Vector3(0f, 25f, 0f));
+        }
+
+        static GameObject Shot(string name, Vector3 position, Vector3 target)
+        {
             GameObject go = Obj(name);
             Camera camera = go.AddComponent<Camera>();
             camera.enabled = false;
             camera.fieldOfView = 40f;
             go.transform.position = position;
-            go.transform.rotation = Quaternion.LookRotation(new Vector3(0f, 25f, 0f) - position);
+            go.transform.rotation = Quaternion.LookRotation(target - position);
             return go;
         }
 
@@ -204,7 +215,6 @@ namespace Host
                 Seq("Arrive", -1, Anim("Cat_RunIn", false, true)),
                 Seq("LevelUp", -1, Anim("Cat_Celebrate")),
             };
-            Transitions(sequences);
             return sequences;
         }
 
@@ -243,6 +253,124 @@ namespace Host
         static CatDesireBehaviourFetch Fetch(string wait, string[] actions, string refuse)
         {
             return new CatDesireBehaviourFetch { waitAnim = wait, actions = actions, refuseAnim = refuse };
+        }
+
+        // ---- the stroking and cleaning game (StrokeAndCleanScript on "Script_StrokeAndClean")
+        // A tap on the cat strokes it through three positions; a care item from the inventory cleans it
+        // through three others (the brush and both sponges share them, each with its own effects). Each
+        // position is a camera shot, with the lines (stroking) or areas (cleaning) to stroke and the cat's
+        // outline on the screen in that shot: circles in screen heights from the centre of the screen, y down
+        // (StrokingTouchSystem.NormaliseTouchPosition). A line is stroked along the order of its circles.
+
+        static readonly Dictionary<string, float> s_strokingClips = new Dictionary<string, float>
+        {
+            { "Cat_Stroke_Head_Idle", 2f },
+            { "Cat_Stroke_Back_Idle", 2f },
+            { "Cat_Stroke_Chin_Idle", 2f },
+            { "Cat_Stroke_Enjoy", 2f },
+            { "Cat_Stroke_Happy", 2f },
+            { "Cat_Clean_Side_Idle", 2f },
+            { "Cat_Clean_Shake", 2f },
+        };
+
+        // the cat's poses while stroked (looping), its pleasure while stroked steadily, and its celebrations
+        static AnimSequence[] StrokingSequences()
+        {
+            return new[]
+            {
+                Seq("StrokeHeadIdle", 0, Anim("Cat_Stroke_Head_Idle")),
+                Seq("StrokeBackIdle", 0, Anim("Cat_Stroke_Back_Idle")),
+                Seq("StrokeChinIdle", 0, Anim("Cat_Stroke_Chin_Idle")),
+                Seq("StrokeEnjoy", 0, Anim("Cat_Stroke_Enjoy")),
+                Seq("StrokeHappy", -1, Anim("Cat_Stroke_Happy")),
+                Seq("CleanSideIdle", 0, Anim("Cat_Clean_Side_Idle")),
+                Seq("CleanShake", -1, Anim("Cat_Clean_Shake")),
+            };
+        }
+
+        static void StrokeAndClean(AnimSequence[] sequences)
+        {
+            Camera head = Shot("CameraStrokeHead", new Vector3(0f, 52f, -40f), new Vector3(0f, 32f, -5f)).camera;
+            Camera back = Shot("CameraStrokeBack", new Vector3(-35f, 60f, 22f), new Vector3(0f, 28f, 8f)).camera;
+            Camera chin = Shot("CameraStrokeChin", new Vector3(0f, 16f, -38f), new Vector3(0f, 22f, -6f)).camera;
+            Camera side = Shot("CameraCleanSide", new Vector3(-55f, 26f, 5f), new Vector3(0f, 20f, 5f)).camera;
+
+            // the cat's outline in each shot: its head and body
+            StrokingComponent[] headCat = { Stroke("CatInHeadShot", "StrokingArea", C(0f, 0.05f, 0.33f), C(0f, 0.45f, 0.35f)) };
+            StrokingComponent[] backCat = { Stroke("CatInBackShot", "StrokingArea", C(0.32f, -0.12f, 0.27f), C(0.1f, 0.12f, 0.35f), C(-0.2f, 0.15f, 0.2f)) };
+            StrokingComponent[] chinCat = { Stroke("CatInChinShot", "StrokingArea", C(0f, -0.3f, 0.39f), C(0f, 0.25f, 0.45f)) };
+            StrokingComponent[] sideCat = { Stroke("CatInSideShot", "StrokingArea", C(0.28f, -0.26f, 0.22f), C(0.05f, 0.05f, 0.4f)) };
+
+            string[] enjoy = { "StrokeEnjoy" }, happy = { "StrokeHappy" }, shake = { "CleanShake" };
+            StrokingPositionData[] positions =
+            {
+                // stroking: over the head from the brow, down the back from the neck, up the throat to the chin
+                Position("StrokeHead", head, "StrokeHeadIdle", enjoy, happy, headCat, "StrokeBack",
+                    Stroke("StrokeHeadLine", "StrokingLine", C(0f, 0.12f, 0.08f), C(0f, -0.02f, 0.08f), C(0f, -0.16f, 0.08f), C(0f, -0.28f, 0.08f))),
+                Position("StrokeBack", back, "StrokeBackIdle", enjoy, happy, backCat, "StrokeChin",
+                    Stroke("StrokeBackLine", "StrokingLine", C(0.22f, -0.11f, 0.08f), C(0.08f, -0.04f, 0.08f), C(-0.06f, 0.03f, 0.08f), C(-0.2f, 0.1f, 0.08f))),
+                Position("StrokeChin", chin, "StrokeChinIdle", enjoy, happy, chinCat, null,
+                    Stroke("StrokeChinLine", "StrokingLine", C(0f, 0.22f, 0.08f), C(0f, 0.1f, 0.08f), C(0f, -0.02f, 0.08f), C(0f, -0.12f, 0.08f))),
+                // cleaning: the back, the flank, the head
+                Position("CleanBack", back, "StrokeBackIdle", null, shake, backCat, "CleanSide",
+                    Stroke("CleanBackArea", "StrokingArea", C(0.15f, -0.07f, 0.1f), C(0f, 0f, 0.1f), C(-0.15f, 0.07f, 0.1f))),
+                Position("CleanSide", side, "CleanSideIdle", null, shake, sideCat, "CleanHead",
+                    Stroke("CleanSideArea", "StrokingArea", C(-0.1f, 0.04f, 0.1f), C(0.1f, 0.04f, 0.1f))),
+                Position("CleanHead", head, "StrokeHeadIdle", null, shake, headCat, null,
+                    Stroke("CleanHeadArea", "StrokingArea", C(0f, -0.05f, 0.15f))),
+            };
+
+            // the effects that follow the finger: sparkles when stroking, fluff where the brush covers fur,
+            // bubbles where a sponge does and water dripping from it
+            StrokingEffectsSpec strokingEffects = new StrokingEffectsSpec { continuousTouchEmitters = new[] { Emitter("StrokingSparkles") } };
+            StrokingEffectsSpec brushEffects = new StrokingEffectsSpec { coverageMode = true, coverageTouchEmitterPrefabs = new[] { Emitter("BrushFluff") } };
+            StrokingParticles drips = Emitter("SpongeDrips");
+            drips.particleEmitter.minEmission = 4f;
+            drips.particleEmitter.maxEmission = 8f;
+            Script(drips.gameObject, "StrokingDrips");
+            StrokingEffectsSpec spongeEffects = new StrokingEffectsSpec { coverageMode = true, coverageTouchEmitterPrefabs = new[] { Emitter("SpongeBubbles") }, dumpedTouchEmitterPrefabs = new[] { drips } };
+
+            Script(Obj("Script_StrokeAndClean"), "StrokeAndCleanScript",
+                "strokingAnimations", sequences,
+                "strokingPositions", positions,
+                "firstPositionStroking", "StrokeHead", "effectsStroking", strokingEffects,
+                "firstPositionNylonBrush", "CleanBack", "effectsNylonBrush", brushEffects,
+                "firstPositionSpongeBasic", "CleanBack", "effectsSpongeBasic", spongeEffects,
+                "firstPositionSpongePaw", "CleanBack", "effectsSpongePaw", spongeEffects);
+        }
+
+        // a position: one stroke along a line here (0.34 to 0.47 screen heights) is distance enough to complete it
+        static StrokingPositionData Position(string name, Camera shot, string idle, string[] reactions, string[] celebrations, StrokingComponent[] cat, string next, StrokingComponent stroke)
+        {
+            return new StrokingPositionData
+            {
+                name = name, cameraAngle = shot, idleSequence = idle, reactionSequences = reactions, celebrationSequences = celebrations,
+                strokes = new[] { stroke }, cubExtent = cat, requiredDistance = 0.25f, nextPosition = next,
+            };
+        }
+
+        // a line or area ("StrokingLine", "StrokingArea") over its circles, each circle with its editor gizmo
+        static StrokingComponent Stroke(string name, string type, params Circle[] circles)
+        {
+            GameObject go = Obj(name);
+            StrokingComponent stroke = (StrokingComponent)Script(go, type, "screenPositions", new List<Circle>(circles));
+            for (int i = 0; i < circles.Length; i++)
+            {
+                Script(Obj("Circle" + i, null, go), "StrokingCircleGizmo", "parentStroke", stroke, "indexInStroke", i);
+            }
+            return stroke;
+        }
+
+        static Circle C(float x, float y, float radius)
+        {
+            return new Circle(new Vector2(x, y), radius);
+        }
+
+        static StrokingParticles Emitter(string name)
+        {
+            GameObject go = Obj(name);
+            go.AddComponent<ParticleEmitter>();
+            return (StrokingParticles)Script(go, "StrokingParticles");
         }
 
         // ---- the actions the code applies by name, and the fetched items (named by item ID)

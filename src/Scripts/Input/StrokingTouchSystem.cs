@@ -195,6 +195,10 @@ public class StrokingTouchSystem
 		else
 		{
 			// if the touch has ended, drop reference and let it get cleaned up
+			if(m_trail != null)
+			{
+				TrailEffectManager.Get.DestroyTrail(m_trail);
+			}
 			m_trail = null;
 		}
 

@@ -48,6 +48,7 @@ public class StrokingArea : StrokingComponent
 					}
 					return MatchType.MatchContinuing;
 				}
+				return MatchType.MatchTooShort;
 			}
 		}
 
