@@ -35,7 +35,7 @@ namespace Tests
             Assert.Contains("text \"Tutorial help let go quicker\"", Start.Screen(output, 600));
             Assert.Contains("Trick: Jump", output);
             Assert.Contains("text \"Challenge complete\\n\"", Start.Screen(output, 690));
-            Assert.Contains("text \"You won completed!\"", Start.Screen(output, 740));
+            Assert.Contains("text \"Challenge completed!\"", Start.Screen(output, 740));
             Assert.Contains("0 exceptions", output);
 
             XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
