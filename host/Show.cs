@@ -1,6 +1,6 @@
 // What the screen shows: the level, the active GUI screen, and every image (by resource name, or a
 // picture the game made by the PNG file it is saved as) and text drawn in the last frame with its
-// rectangle in screen pixels from the top left.
+// rectangle in screen pixels from the top left; then the animations the models play.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,6 +28,14 @@ namespace Host
         {
             w.WriteLine("== frame " + frame + ": level " + Application.loadedLevelName + ", screen " + ActiveScreen());
             foreach (Item item in Items()) w.WriteLine(item);
+            // the models draw nothing: what each animated one plays, the strongest first
+            foreach (GameObject go in Player.Objects)
+            {
+                Animation a = go.GetComponent<Animation>();
+                if (a == null || !a.isPlaying) continue;
+                IEnumerable<AnimationState> playing = a.Cast<AnimationState>().Where(st => st.enabled).OrderByDescending(st => st.weight);
+                w.WriteLine("  animation " + go.name + ": " + string.Join(", ", playing.Select(st => st.name.Replace(" - Queued Clone", ""))));
+            }
         }
 
         /// <summary>What the last frame drew, back to front.</summary>

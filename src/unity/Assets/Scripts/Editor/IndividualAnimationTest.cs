@@ -39,7 +39,7 @@ public class IndividualAnimationTest : MonoBehaviour
 		for(int i = 0; i < m_animStates.Count; ++i)
 		{			
 			QueuedAnimation anim = m_animStates[i];
-			if(anim != null && anim.state != QueuedAnimState.Invalid)
+			if(anim != null && anim.state == QueuedAnimState.Finished)
 			{
 				if(anim.weight < 0.001f)
 				{
