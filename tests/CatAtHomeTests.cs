@@ -55,8 +55,8 @@ namespace Tests
             Assert.Contains("text \"Whiskers\"", Start.Screen(output, 580));
             Assert.Contains("0 exceptions", output);
 
-            XDocument state = Load(save);
-            Assert.Equal("LionAfrican", state.Root.Element("m_currentCat").Element("Breed").Value);
+            XElement state = Start.Saved(save);
+            Assert.Equal("LionAfrican", state.Element("m_currentCat").Element("Breed").Value);
             Assert.Equal("Whiskers", CatBreed(state, "LionAfrican").Element("Name").Value);
         }
 
@@ -81,7 +81,7 @@ namespace Tests
         public void DesiresRiseWhileTheGameIsClosedTheCatAsksAndADrinkAnswersWithXP()
         {
             string save = Copy(m_adopted.Save);
-            float[] before = Desires(Load(save));
+            float[] before = Start.Desires(Start.Saved(save));
             Start.Edit(save, ClosedFor(12));
 
             // the thirsty cat brings its water bowl and waits; a tap on it opens the drinks, a drink
@@ -93,15 +93,15 @@ namespace Tests
             Assert.Contains("text \"750\"", output);
             Assert.Contains("0 exceptions", output);
 
-            XDocument state = Load(save);
-            float[] after = Desires(state);
+            XElement state = Start.Saved(save);
+            float[] after = Start.Desires(state);
             Assert.True(after[(int)CatDesireID.Thirst] < 0.1f, "thirst " + after[0]);
             foreach (CatDesireID desire in new[] { CatDesireID.Hunger, CatDesireID.Dirtiness, CatDesireID.Affection, CatDesireID.Playfulness })
             {
                 Assert.True(after[(int)desire] >= before[(int)desire] + 1f, desire + ": " + before[(int)desire] + " -> " + after[(int)desire]);
             }
-            Assert.Equal("750", state.Root.Element("m_xp").Value);
-            Assert.Equal("1", RewardCount(state, "Water"));
+            Assert.Equal("750", state.Element("m_xp").Value);
+            Assert.Equal("1", Start.RewardCount(state, "Water"));
         }
 
         [Fact]
@@ -112,7 +112,7 @@ namespace Tests
             string output = Run(save, 600, s_laterStart, "500 tap 100 600", "530 show", "598 pause");
             Assert.Contains("== frame 530: level MainInteraction, screen \"Home\"", output);
             Assert.DoesNotContain("screen \"Inventory\"", output);
-            Assert.True(Desires(Load(save))[(int)CatDesireID.Thirst] >= 1f);
+            Assert.True(Start.Desires(Start.Saved(save))[(int)CatDesireID.Thirst] >= 1f);
         }
 
         [Fact]
@@ -135,7 +135,7 @@ namespace Tests
                 "510 show", "512 tap 720 214", "600 show", "640 pause");
             Assert.Contains("image GUI_Collar_HitechRed (464,154", Start.Screen(output, 510));
             Assert.Contains("== frame 600: level MainInteraction, screen \"Home\"", output);
-            Assert.Equal("Collar_HitechRed", Load(save).Root.Element("m_currentCat").Element("Collar").Value);
+            Assert.Equal("Collar_HitechRed", Start.Saved(save).Element("m_currentCat").Element("Collar").Value);
         }
 
         [Fact]
@@ -148,7 +148,7 @@ namespace Tests
             Assert.Contains("loading group:Environment_Beach", output);
             Assert.Contains("== frame 620: level MainInteraction, screen \"Home\"", output);
             Assert.DoesNotContain("couldn't be loaded", output);
-            Assert.Equal("Environment_Beach", Load(save).Root.Element("m_homeEnvironment").Value);
+            Assert.Equal("Environment_Beach", Start.Saved(save).Element("m_homeEnvironment").Value);
         }
 
         // ---- running and the save
@@ -164,7 +164,6 @@ namespace Tests
             return Start.Play(save, frames, lines, "--no-camera");
         }
 
-
         static string Copy(string folder)
         {
             string copy = Start.SaveFolder();
@@ -175,12 +174,6 @@ namespace Tests
             return copy;
         }
 
-        static XDocument Load(string save)
-        {
-            return XDocument.Load(Path.Combine(save, "gamestate.sav"));
-        }
-
-
         static Action<XElement> ClosedFor(double hours)
         {
             return root => root.Element("m_lastQuitTime").Value = XmlConvert.ToString(DateTime.Now.AddHours(-hours), XmlDateTimeSerializationMode.RoundtripKind);
@@ -188,36 +181,20 @@ namespace Tests
 
         static Action<XElement> RewardsEarned(string type, int count)
         {
-            return root => root.Element("m_xpRewardCounts").Add(Item(new XElement("XPRewardType", type), new XElement("unsignedInt", count)));
+            return root => root.Element("m_xpRewardCounts").Add(Start.Item(new XElement("XPRewardType", type), new XElement("unsignedInt", count)));
         }
 
         static Action<XElement> Unlocked(string item)
         {
-            return root => root.Element("m_unlockedItems").Add(Item(new XElement("UnlockableItemID", item), new XElement("ItemPlayHistory", new XElement("m_playCount", 0))));
+            return root => root.Element("m_unlockedItems").Add(Start.Item(new XElement("UnlockableItemID", item), new XElement("ItemPlayHistory", new XElement("m_playCount", 0))));
         }
 
-        static XElement Item(XElement key, XElement value)
+        static XElement CatBreed(XElement state, string breed)
         {
-            return new XElement("item", new XElement("key", key), new XElement("value", value));
-        }
-
-        static float[] Desires(XDocument state)
-        {
-            return state.Root.Element("m_currentCat").Element("Desires").Elements("float")
-                .Select(f => float.Parse(f.Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-        }
-
-        static XElement CatBreed(XDocument state, string breed)
-        {
-            return state.Root.Element("m_unlockedCats").Elements("item")
+            return state.Element("m_unlockedCats").Elements("item")
                 .First(i => i.Element("key").Element("CatID").Value == breed).Element("value").Element("CatBreedState");
         }
 
-        static string RewardCount(XDocument state, string type)
-        {
-            XElement item = state.Root.Element("m_xpRewardCounts").Elements("item").FirstOrDefault(i => i.Element("key").Element("XPRewardType").Value == type);
-            return item == null ? null : item.Element("value").Element("unsignedInt").Value;
-        }
     }
 }
 

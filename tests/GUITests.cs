@@ -30,21 +30,19 @@ namespace Tests
         [Fact]
         public void TheBackKeyAndTheScreenStack()
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, new[] {
+            string output = Start.Play(Start.SaveFolder(), 520, new[] {
                 "200 tap \"GUI_icon_tick\"",    // location services: yes
                 "260 tap \"Options\"", "320 show", // pushed
                 "330 key Escape", "390 show",  // back to the main menu
                 "400 tap \"Exit game\"", "460 show", // a popup over the main menu
                 "470 key Escape", "520 show",  // the popup goes
             });
-            string output = Start.Run("--frames", "520", "--save", Start.SaveFolder(), "--input", input);
 
             Assert.Contains("== frame 320: level MainMenu, screen \"Options\"", output);
             Assert.Contains("== frame 390: level MainMenu, screen \"Main Menu\"", output);
-            string popup = output.Substring(output.IndexOf("== frame 460"));
+            string popup = Start.Screen(output, 460);
             Assert.StartsWith("== frame 460: level MainMenu, screen \"Popup\"", popup);
-            Assert.Contains("text \"Play game\"", popup.Substring(0, popup.IndexOf("== frame 520")));
+            Assert.Contains("text \"Play game\"", popup);
             Assert.Contains("== frame 520: level MainMenu, screen \"Main Menu\"", output);
             Assert.DoesNotContain("quit", output);
         }

@@ -14,8 +14,8 @@ namespace Tests
 
         static string SaveWithMoney(uint money)
         {
-            string save = Start.AdoptedCat(), file = Path.Combine(save, "gamestate.sav");
-            File.WriteAllText(file, File.ReadAllText(file).Replace("<m_money>0</m_money>", "<m_money>" + money + "</m_money>"));
+            string save = Start.AdoptedCat();
+            Start.Edit(save, root => root.Element("m_money").Value = money.ToString());
             return save;
         }
 
@@ -26,8 +26,8 @@ namespace Tests
         {
             string save = SaveWithMoney(500);
             string output = Run(save, 692, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show", "620 tap \"Buy\"", "680 show", "690 pause" }).ToArray(), "--no-camera");
-            Assert.Contains("text \"Buy\"", output.Substring(output.IndexOf("== frame 610")));
-            string shop = output.Substring(output.IndexOf("== frame 680"));
+            Assert.Contains("text \"Buy\"", Start.Screen(output, 610));
+            string shop = Start.Screen(output, 680);
             Assert.Contains("screen \"Shop\"", shop);
             Assert.Contains("text \"470\"", shop);
             string saved = File.ReadAllText(Path.Combine(save, "gamestate.sav"));
@@ -39,7 +39,7 @@ namespace Tests
         public void ABallDearerThanTheMoneyIsRefused()
         {
             string output = Run(SaveWithMoney(10), 620, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show" }).ToArray(), "--no-camera");
-            string popup = output.Substring(output.IndexOf("== frame 610"));
+            string popup = Start.Screen(output, 610);
             Assert.Contains("screen \"Popup\"", popup);
             Assert.DoesNotContain("text \"Buy\"", popup);
             Assert.Contains("text \"10\"", popup);
@@ -51,10 +51,10 @@ namespace Tests
             string save = Start.SaveFolder();
             string output = Run(save, 610, new[] { "200 tap \"GUI_icon_tick\"", "260 tap \"Play game\"", "330 tap \"GUI_icon_pen\"",
                 "400 tap \"GUI_Cheetah\"", "470 type Neko\u732b", "530 show", "540 tap \"GUI_Cross\"", "600 show", "605 pause" });
-            string query = output.Substring(output.IndexOf("== frame 530"));
+            string query = Start.Screen(output, 530);
             Assert.StartsWith("== frame 530: level MainMenu, screen \"Cat Naming\"", query);
             Assert.Contains("text \"That name has characters we cannot show: Neko?\"", query);
-            string grid = output.Substring(output.IndexOf("== frame 600"));
+            string grid = Start.Screen(output, 600);
             Assert.Contains("screen \"Select Animal\"", grid);
             Assert.Contains("text \"Neko?\"", grid);
             Assert.Contains("<Name>Neko?</Name>", File.ReadAllText(Path.Combine(save, "gamestate.sav")));

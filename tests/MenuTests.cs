@@ -39,9 +39,9 @@ namespace Tests
             string output = Run(Start.SaveFolder(), 620, Then("260 tap \"Options\"", "320 tap \"Settings\"",
                 "380 tap \"English\"", "390 tap \"Deutsch\"", "400 tap \"Español\"", "410 show",
                 "420 tap \"GUI_BackIcon\"", "460 show", "470 tap \"GUI_icon_tick\"", "620 show"));
-            Assert.Contains("text \"Français\"", output.Substring(output.IndexOf("== frame 410")));
-            Assert.Contains("The game returns", output.Substring(output.IndexOf("== frame 460")));
-            string menu = output.Substring(output.IndexOf("== frame 620"));
+            Assert.Contains("text \"Français\"", Start.Screen(output, 410));
+            Assert.Contains("The game returns", Start.Screen(output, 460));
+            string menu = Start.Screen(output, 620);
             Assert.Contains("screen \"Main Menu\"", menu);
             Assert.Contains("text \"Jouer\"", menu);
             Assert.Contains("text \"Quitter le jeu\"", menu);
@@ -60,8 +60,8 @@ namespace Tests
         public void TheCreditsPageThemselvesAndCloseAfterTheLast()
         {
             string output = Run(Start.SaveFolder(), 900, Then("260 tap \"Options\"", "320 tap \"View Credits\"", "400 show", "560 show", "900 show"));
-            Assert.Contains("text \"Game design\"", output.Substring(output.IndexOf("== frame 400")));
-            Assert.Contains("text \"Art and animation\"", output.Substring(output.IndexOf("== frame 560")));
+            Assert.Contains("text \"Game design\"", Start.Screen(output, 400));
+            Assert.Contains("text \"Art and animation\"", Start.Screen(output, 560));
             Assert.Contains("== frame 900: level MainMenu, screen \"Options\"", output);
         }
 
@@ -71,7 +71,7 @@ namespace Tests
             string output = Run(Start.SaveFolder(), 580, Then("260 tap \"Options\"", "320 tap \"How to play\"", "380 show",
                 "390 tap \"GUI_Help_Stroking_Icon\"", "450 show", "460 key Escape", "520 key Escape", "580 show"));
             Assert.Contains("== frame 380: level MainMenu, screen \"GenericHelp\"", output);
-            Assert.Contains("image GUI_Help_Stroking_Detail", output.Substring(output.IndexOf("== frame 450")));
+            Assert.Contains("image GUI_Help_Stroking_Detail", Start.Screen(output, 450));
             Assert.Contains("== frame 580: level MainMenu, screen \"Options\"", output);
             Assert.DoesNotContain("unknown group", output);
         }
@@ -82,7 +82,7 @@ namespace Tests
             string save = Start.SaveFolder();
             Run(save, 210, Then("205 pause"));
             string file = Path.Combine(save, "gamestate.sav");
-            File.WriteAllText(file, File.ReadAllText(file).Replace("<m_money>0</m_money>", "<m_money>500</m_money>"));
+            Start.Edit(save, root => root.Element("m_money").Value = "500");
 
             string output = Run(save, 400, "150 show", "200 tap \"Options\"", "260 tap \"Delete save\"", "320 tap \"GUI_icon_tick\"", "390 pause");
 

@@ -43,7 +43,7 @@ namespace Tests
             Assert.Contains("text \"10\"", Start.Screen(output, 1180));
             Assert.Contains("== frame 1400: level MainInteraction, screen \"Home\"", output);
             Assert.Contains("0 exceptions", output);
-            Assert.True(Desire(save, CatDesireID.Playfulness) < 0.1f);
+            Assert.True(Start.Desires(Start.Saved(save))[(int)CatDesireID.Playfulness] < 0.1f);
         }
 
         [Fact]
@@ -73,9 +73,8 @@ namespace Tests
             Assert.Contains("text \"You won bronze!\"", result);
             Assert.Contains("0 exceptions", output);
 
-            XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
-            XElement tutorial = state.Element("m_unlockedChallenges").Elements("item")
-                .First(i => i.Element("key").Element("ChallengeID").Value == "SkippingGame_Tutorial").Element("value").Element("ChallengeHistory");
+            XElement state = Start.Saved(save);
+            XElement tutorial = Start.Challenge(state, "SkippingGame_Tutorial");
             Assert.Equal("Bronze", tutorial.Element("m_medal").Value);
             Assert.Equal("8", tutorial.Element("m_highScore").Value);
             Assert.Equal("15", state.Element("m_money").Value);
@@ -111,12 +110,5 @@ namespace Tests
             return Start.Play(save, frames, events, "--no-camera");
         }
 
-
-
-        static float Desire(string save, CatDesireID desire)
-        {
-            XElement cat = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root.Element("m_currentCat");
-            return float.Parse(cat.Element("Desires").Elements("float").ElementAt((int)desire).Value, System.Globalization.CultureInfo.InvariantCulture);
-        }
     }
 }

@@ -57,6 +57,39 @@ namespace Tests
             state.Save(Path.Combine(save, "gamestate.sav"));
         }
 
+        /// <summary>The saved game in the folder.</summary>
+        public static XElement Saved(string save)
+        {
+            return XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
+        }
+
+        /// <summary>An entry of a saved dictionary.</summary>
+        public static XElement Item(XElement key, XElement value)
+        {
+            return new XElement("item", new XElement("key", key), new XElement("value", value));
+        }
+
+        /// <summary>The saved cat's desires, by CatDesireID.</summary>
+        public static float[] Desires(XElement state)
+        {
+            return state.Element("m_currentCat").Element("Desires").Elements("float")
+                .Select(f => float.Parse(f.Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        /// <summary>A challenge's saved history; null while it is locked.</summary>
+        public static XElement Challenge(XElement state, string id)
+        {
+            XElement item = state.Element("m_unlockedChallenges").Elements("item").FirstOrDefault(i => i.Element("key").Element("ChallengeID").Value == id);
+            return item == null ? null : item.Element("value").Element("ChallengeHistory");
+        }
+
+        /// <summary>How many rewards of the type were given; null before the first.</summary>
+        public static string RewardCount(XElement state, string type)
+        {
+            XElement item = state.Element("m_xpRewardCounts").Elements("item").FirstOrDefault(i => i.Element("key").Element("XPRewardType").Value == type);
+            return item == null ? null : item.Element("value").Element("unsignedInt").Value;
+        }
+
         static string s_adopted;
 
         /// <summary>A save folder in which a first start adopted a cat ("Whiskers", the Cheetah, at home in
@@ -65,10 +98,9 @@ namespace Tests
         {
             if (s_adopted == null)
             {
-                string save = SaveFolder(), input = Path.GetTempFileName();
-                File.WriteAllLines(input, new[] { "200 tap \"Play game\"", "260 tap \"GUI_Cheetah\"", "440 tap \"GUI_icon_tick\"",
-                    "490 tap \"GUI_icon_tick\"", "530 type Whiskers", "610 pause" });
-                string output = Run("--frames", "612", "--save", save, "--input", input, "--no-camera");
+                string save = SaveFolder();
+                string output = Play(save, 612, new[] { "200 tap \"Play game\"", "260 tap \"GUI_Cheetah\"", "440 tap \"GUI_icon_tick\"",
+                    "490 tap \"GUI_icon_tick\"", "530 type Whiskers", "610 pause" }, "--no-camera");
                 if (!output.Contains("level MainInteraction, screen \"Home\"")) throw new Exception("the adoption did not reach Home:\n" + output);
                 s_adopted = save;
             }

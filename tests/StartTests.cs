@@ -16,9 +16,7 @@ namespace Tests
         [Fact]
         public void AFirstStartAsksAboutLocationServicesThenShowsTheMainMenu()
         {
-            string input = Path.GetTempFileName();
-            File.WriteAllLines(input, new[] { "150 show", "200 tap \"GUI_icon_tick\"", "260 show" });
-            string output = Start.Run("--frames", "260", "--save", Start.SaveFolder(), "--input", input);
+            string output = Start.Play(Start.SaveFolder(), 260, new[] { "150 show", "200 tap \"GUI_icon_tick\"", "260 show" });
             Assert.Contains("== frame 150: level MainMenu, screen \"LSP\"", output);
             Assert.Contains("== frame 260: level MainMenu, screen \"Main Menu\"", output);
             Assert.Contains("text \"Play game\"", output);

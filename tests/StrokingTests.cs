@@ -32,9 +32,9 @@ namespace Tests
             Assert.Contains("== frame 700: level MainInteraction, screen \"Home\"", output);
             Assert.Contains("0 exceptions", output);
 
-            XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
+            XElement state = Start.Saved(save);
             Assert.True(Desire(state, "Affection") < 0.1f, "affection " + Desire(state, "Affection"));
-            Assert.Equal("1", RewardCount(state, "Stroke"));
+            Assert.Equal("1", Start.RewardCount(state, "Stroke"));
             Assert.Equal("750", state.Element("m_xp").Value);
             Assert.Contains(state.Descendants("AchievementID"), a => a.Value == "FirstContact");
         }
@@ -48,9 +48,9 @@ namespace Tests
             string output = Run(save, 560, "340 tap 480 320", "360 tap 608 352", "370 " + c_strokeHead, "480 tap 60 600", "558 pause");
             Assert.Contains("0 exceptions", output);
 
-            XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
+            XElement state = Start.Saved(save);
             Assert.InRange(Desire(state, "Affection"), 0.66f, 0.7f);
-            Assert.Equal("1", RewardCount(state, "Stroke"));
+            Assert.Equal("1", Start.RewardCount(state, "Stroke"));
             Assert.DoesNotContain(state.Descendants("AchievementID"), a => a.Value == "FirstContact");
         }
 
@@ -69,9 +69,9 @@ namespace Tests
                 "540 drag 544 235 587 235 4", "548 drag 459 277 629 277 4", "556 drag 373 320 587 320 4", "564 drag 331 363 501 363 4", "578 pause");
             Assert.Contains("0 exceptions", output);
 
-            XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
+            XElement state = Start.Saved(save);
             Assert.InRange(Desire(state, "Dirtiness"), 0.66f, 0.7f);
-            Assert.Equal("1", RewardCount(state, "Clean"));
+            Assert.Equal("1", Start.RewardCount(state, "Clean"));
         }
 
         // ---- a later start from an adopted cat that wants only what the test gives it
@@ -93,17 +93,11 @@ namespace Tests
             return Start.Play(save, frames, Start.ToHome.Concat(events), "--no-camera");
         }
 
-
         static float Desire(XElement state, string desire)
         {
             return float.Parse(state.Element("m_currentCat").Element(desire).Value, CultureInfo.InvariantCulture);
         }
 
-        static string RewardCount(XElement state, string type)
-        {
-            XElement item = state.Element("m_xpRewardCounts").Elements("item").FirstOrDefault(i => i.Element("key").Element("XPRewardType").Value == type);
-            return item == null ? null : item.Element("value").Element("unsignedInt").Value;
-        }
     }
 
     // The touch matching the stroking rests on, run in this process on the Unity stand-in's player loop:

@@ -28,7 +28,7 @@ namespace Tests
         {
             string save = PlayedSave();
             string output = Run(save, 810, new string[0], ToManualInput().Concat(Type(520, LionCode)).Concat(new[] { "650 show", Tap(660, "GUI_KEYBOARD_ENTER"), "800 show", "805 pause" }).ToArray());
-            Assert.Contains("text \"" + LionCode + "\"", output.Substring(output.IndexOf("== frame 650")));
+            Assert.Contains("text \"" + LionCode + "\"", Start.Screen(output, 650));
             Assert.Contains("== frame 800: level MainInteraction, screen \"Home\"", output);
             Assert.Equal(new[] { "LionAfrican", "Environment_Beach", "Collar_LeatherBrown", "Pendant_Heart", "25" }, Saved(save));
         }
@@ -38,7 +38,7 @@ namespace Tests
         {
             string save = PlayedSave();
             string output = Run(save, 810, new string[0], ToManualInput().Concat(Type(520, "1234-5678-9012")).Concat(new[] { Tap(660, "GUI_KEYBOARD_ENTER"), "720 show", "730 tap \"GUI_icon_tick\"", "800 show", "805 pause" }).ToArray());
-            Assert.Contains("text \"" + Local("GUI_MANUAL_INPUT_INVALID_CODE") + "\"", output.Substring(output.IndexOf("== frame 720")));
+            Assert.Contains("text \"" + Local("GUI_MANUAL_INPUT_INVALID_CODE") + "\"", Start.Screen(output, 720));
             Assert.Contains("== frame 800: level MainMenu, screen \"Manual Input\"", output);
             Assert.Equal(new[] { "Cheetah", "Environment_Glade", "Collar_None", "Pendant_None", "0" }, Saved(save));
         }
@@ -56,7 +56,7 @@ namespace Tests
             string save = PlayedSave();
             string output = Run(save, 610, new[] { "--picture", qr.Groups[1].Value }, "200 tap \"GUI_icon_tick\"", Tap(300, "GUI_SYNCHRONIZATION"), Tap(360, "GUI_CAMERA_SCAN"), Tap(430, "GUI_OK"),
                 "450 show", "600 show", "605 pause");
-            Assert.Contains("text \"" + Local("GUI_Transfer_Successful") + "\"", output.Substring(output.IndexOf("== frame 450")));
+            Assert.Contains("text \"" + Local("GUI_Transfer_Successful") + "\"", Start.Screen(output, 450));
             Assert.Contains("== frame 600: level MainInteraction, screen \"Home\"", output);
             Assert.Equal(new[] { "LionAfrican", "Environment_Beach", "Collar_LeatherBrown", "Pendant_Heart", "25" }, Saved(save));
         }

@@ -50,7 +50,7 @@ namespace Tests
             Assert.DoesNotContain("missed", output);
             Assert.Contains("== frame 1300: level MainInteraction, screen \"Home\"", output);
             Assert.Contains("0 exceptions", output);
-            Assert.True(Desire(save, CatDesireID.Playfulness) < 0.1f);
+            Assert.True(Start.Desires(Start.Saved(save))[(int)CatDesireID.Playfulness] < 0.1f);
         }
 
         [Fact]
@@ -80,9 +80,8 @@ namespace Tests
             Assert.Contains("text \"You won bronze!\"", result);
             Assert.Contains("0 exceptions", output);
 
-            XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
-            XElement tutorial = state.Element("m_unlockedChallenges").Elements("item")
-                .First(i => i.Element("key").Element("ChallengeID").Value == "BallGame_Tutorial").Element("value").Element("ChallengeHistory");
+            XElement state = Start.Saved(save);
+            XElement tutorial = Start.Challenge(state, "BallGame_Tutorial");
             Assert.Equal("Bronze", tutorial.Element("m_medal").Value);
             Assert.Equal("3", tutorial.Element("m_highScore").Value);
             Assert.Equal("10", state.Element("m_money").Value);
@@ -95,13 +94,6 @@ namespace Tests
             return Start.Play(save, frames, events, "--no-camera");
         }
 
-
-
-        static float Desire(string save, CatDesireID desire)
-        {
-            XElement cat = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root.Element("m_currentCat");
-            return float.Parse(cat.Element("Desires").Elements("float").ElementAt((int)desire).Value, System.Globalization.CultureInfo.InvariantCulture);
-        }
     }
 
     // The flights, obstructions and challenge rules the ball game rests on, run in this process on the

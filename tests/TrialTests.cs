@@ -29,10 +29,10 @@ namespace Tests
                 GameController.IsTrialMode = false;
             }
             string log = output.ToString();
-            Assert.Contains("text \"Purchase game\"", log.Substring(log.IndexOf("== frame 260")));
+            Assert.Contains("text \"Purchase game\"", Start.Screen(log, 260));
             Assert.Contains("[market] market://details?id=com.microsoft.kinectimals (no purchase)", log);
             Assert.Contains("== frame 330: level MainMenu, screen \"Main Menu\"", log);
-            string upsell = log.Substring(log.IndexOf("== frame 400"));
+            string upsell = Start.Screen(log, 400);
             Assert.StartsWith("== frame 400: level MainMenu, screen \"Upsell\"", upsell);
             Assert.Contains("text \"Exit game\"", upsell);
             Assert.Contains("0 exceptions, quit", log);

@@ -38,9 +38,9 @@ namespace Tests
             Assert.Contains("text \"Challenge completed!\"", Start.Screen(output, 740));
             Assert.Contains("0 exceptions", output);
 
-            XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
-            Assert.Equal("Completed", Challenge(state, "Tricks_Tutorial_Jump").Element("m_medal").Value);
-            Assert.NotNull(Challenge(state, "Tricks_Tutorial_Sit"));
+            XElement state = Start.Saved(save);
+            Assert.Equal("Completed", Start.Challenge(state, "Tricks_Tutorial_Jump").Element("m_medal").Value);
+            Assert.NotNull(Start.Challenge(state, "Tricks_Tutorial_Sit"));
             Assert.Contains("Jump", state.Element("m_unlockedTricks").Descendants("TrickID").Select(t => t.Value));
         }
 
@@ -77,7 +77,7 @@ namespace Tests
             Assert.True(TimeLeft(Start.Screen(output, 700)) > TimeLeft(Start.Screen(output, 650)));
             Assert.Contains("0 exceptions", output);
 
-            XElement state = XDocument.Load(Path.Combine(save, "gamestate.sav")).Root;
+            XElement state = Start.Saved(save);
             Assert.Equal("5", state.Element("m_money").Value);
             Assert.Equal("5", state.Element("m_totalMoneyEarned").Value);
         }
@@ -88,7 +88,6 @@ namespace Tests
         {
             return Start.Play(save, frames, before.Concat(events), "--no-camera");
         }
-
 
         // the time a challenge shows left: the text under "Time"
         static float TimeLeft(string screen)
@@ -108,29 +107,19 @@ namespace Tests
         static string Unlocked(string[] _challenges, params string[] _tricks)
         {
             string save = Start.AdoptedCat();
-            XDocument state = XDocument.Load(Path.Combine(save, "gamestate.sav"));
-            foreach (string challenge in _challenges)
+            Start.Edit(save, root =>
             {
-                state.Root.Element("m_unlockedChallenges").Add(Item(new XElement("ChallengeID", challenge), new XElement("ChallengeHistory",
-                    new XElement("m_highScore", 0), new XElement("m_medal", "None"), new XElement("m_history", new XElement("m_playCount", 0)))));
-            }
-            foreach (string trick in _tricks)
-            {
-                state.Root.Element("m_unlockedTricks").Add(Item(new XElement("TrickID", trick), new XElement("ItemPlayHistory", new XElement("m_playCount", 0))));
-            }
-            state.Save(Path.Combine(save, "gamestate.sav"));
+                foreach (string challenge in _challenges)
+                {
+                    root.Element("m_unlockedChallenges").Add(Start.Item(new XElement("ChallengeID", challenge), new XElement("ChallengeHistory",
+                        new XElement("m_highScore", 0), new XElement("m_medal", "None"), new XElement("m_history", new XElement("m_playCount", 0)))));
+                }
+                foreach (string trick in _tricks)
+                {
+                    root.Element("m_unlockedTricks").Add(Start.Item(new XElement("TrickID", trick), new XElement("ItemPlayHistory", new XElement("m_playCount", 0))));
+                }
+            });
             return save;
-        }
-
-        static XElement Item(XElement key, XElement value)
-        {
-            return new XElement("item", new XElement("key", key), new XElement("value", value));
-        }
-
-        static XElement Challenge(XElement state, string id)
-        {
-            XElement item = state.Element("m_unlockedChallenges").Elements("item").FirstOrDefault(i => i.Element("key").Element("ChallengeID").Value == id);
-            return item == null ? null : item.Element("value").Element("ChallengeHistory");
         }
     }
 
