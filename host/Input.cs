@@ -23,12 +23,11 @@ namespace Host
     {
         sealed class Stroke
         {
-            public int start, frames, finger; public Vector2 from, to; public Vector2[] via;
+            public int start, frames, finger; public Vector2[] via;
 
-            // where the touch is a fraction k of the way: on the line from..to, or on the legs through via
+            // where the touch is a fraction k of the way along the legs through its points
             public Vector2 At(float k)
             {
-                if (via == null) return Vector2.Lerp(from, to, k);
                 float legs = k * (via.Length - 1);
                 int leg = Math.Min((int)legs, via.Length - 2);
                 return Vector2.Lerp(via[leg], via[leg + 1], legs - leg);
@@ -64,17 +63,17 @@ namespace Host
                             s.m_namedTaps[frame].Add(w[2].Trim('"'));
                             break;
                         }
-                        s.m_strokes.Add(new Stroke { start = frame, frames = 0, from = Point(args, 0, n), to = Point(args, 0, n) });
+                        s.m_strokes.Add(new Stroke { start = frame, frames = 0, via = new[] { Point(args, 0, n), Point(args, 0, n) } });
                         break;
                     case "drag":
                     case "swipe":
-                        s.m_strokes.Add(new Stroke { start = frame, from = Point(args, 0, n), to = Point(args, 2, n), frames = args.Length > 4 ? int.Parse(args[4]) : 5 });
+                        s.m_strokes.Add(new Stroke { start = frame, via = new[] { Point(args, 0, n), Point(args, 2, n) }, frames = args.Length > 4 ? int.Parse(args[4]) : 5 });
                         break;
                     case "stroke":
                         if (args.Length < 5 || args.Length % 2 == 0) throw new FormatException("input line " + n + ": expected x0 y0 x1 y1 ... frames");
                         Vector2[] via = new Vector2[args.Length / 2];
                         for (int i = 0; i < via.Length; i++) via[i] = Point(args, 2 * i, n);
-                        s.m_strokes.Add(new Stroke { start = frame, from = via[0], to = via[via.Length - 1], via = via, frames = int.Parse(args[args.Length - 1]) });
+                        s.m_strokes.Add(new Stroke { start = frame, via = via, frames = int.Parse(args[args.Length - 1]) });
                         break;
                     case "key":
                         KeyCode k;
@@ -124,11 +123,17 @@ namespace Host
             List<Stroke> assigned = new List<Stroke>();
             foreach (Stroke s in m_strokes.OrderBy(x => x.start))
             {
-                int f = 0;
-                while (assigned.Any(o => o.finger == f && o.start + o.frames + 1 >= s.start)) f++;
-                s.finger = f;
+                s.finger = FreeFinger(assigned, s.start);
                 assigned.Add(s);
             }
+        }
+
+        // the lowest finger that none of the touches holds at the frame
+        static int FreeFinger(IEnumerable<Stroke> touches, int frame)
+        {
+            int finger = 0;
+            while (touches.Any(o => o.finger == finger && o.start <= frame && o.start + o.frames + 1 >= frame)) finger++;
+            return finger;
         }
 
         /// <summary>The touches of a frame, in Unity's screen space (origin bottom left).</summary>
@@ -166,9 +171,7 @@ namespace Host
         /// <summary>A tap found on the screen: a touch at one point, lifted on the next frame.</summary>
         public void AddTap(int frame, Vector2 at)
         {
-            int finger = 0;
-            while (m_strokes.Any(o => o.finger == finger && o.start <= frame && o.start + o.frames + 1 >= frame)) finger++;
-            m_strokes.Add(new Stroke { start = frame, frames = 0, from = at, to = at, finger = finger });
+            m_strokes.Add(new Stroke { start = frame, frames = 0, via = new[] { at, at }, finger = FreeFinger(m_strokes, frame) });
         }
 
         public IEnumerable<KeyCode> KeysAt(int frame)

@@ -17,9 +17,7 @@ namespace Host
         static void TricksGame()
         {
             Common();
-            GameObject camera = GameObject.Find("Main Camera");
-            camera.transform.position = new Vector3(0f, 40f, -150f);
-            camera.transform.rotation = Quaternion.LookRotation(new Vector3(0f, 25f, 0f) - camera.transform.position);
+            CameraOnTheCat();
             Backdrop();
 
             foreach (string clip in s_trickClips)

@@ -56,6 +56,14 @@ namespace Host
             cam.AddComponent<AudioSource>();
         }
 
+        // the main camera in front of the cat at the origin, looking at it
+        static void CameraOnTheCat()
+        {
+            GameObject camera = GameObject.Find("Main Camera");
+            camera.transform.position = new Vector3(0f, 40f, -150f);
+            camera.transform.rotation = Quaternion.LookRotation(new Vector3(0f, 25f, 0f) - camera.transform.position);
+        }
+
         internal static GameObject Obj(string name, string tag = null, GameObject parent = null)
         {
             GameObject go = new GameObject(name);
