@@ -32,6 +32,12 @@ namespace Host
                 int leg = Math.Min((int)legs, via.Length - 2);
                 return Vector2.Lerp(via[leg], via[leg + 1], legs - leg);
             }
+
+            // where the touch is t frames after it began
+            public Vector2 AtFrame(int t)
+            {
+                return At(frames == 0 ? 1f : Math.Min(1f, t / (float)frames));
+            }
         }
 
         readonly List<Stroke> m_strokes = new List<Stroke>();
@@ -59,8 +65,7 @@ namespace Host
                     case "tap":
                         if (w.Length > 2 && w[2].StartsWith("\""))
                         {
-                            if (!s.m_namedTaps.ContainsKey(frame)) s.m_namedTaps[frame] = new List<string>();
-                            s.m_namedTaps[frame].Add(w[2].Trim('"'));
+                            Add(s.m_namedTaps, frame, w[2].Trim('"'));
                             break;
                         }
                         s.m_strokes.Add(new Stroke { start = frame, frames = 0, via = new[] { Point(args, 0, n), Point(args, 0, n) } });
@@ -78,20 +83,19 @@ namespace Host
                     case "key":
                         KeyCode k;
                         if (args.Length < 1 || !Enum.TryParse(args[0], out k)) throw new FormatException("input line " + n + ": unknown key");
-                        if (!s.m_keys.ContainsKey(frame)) s.m_keys[frame] = new List<KeyCode>();
-                        s.m_keys[frame].Add(k);
+                        Add(s.m_keys, frame, k);
                         break;
                     case "type":
-                        s.Add(frame, new[] { "type", w.Length > 2 ? w[2] : "" });
+                        Add(s.m_events, frame, new[] { "type", w.Length > 2 ? w[2] : "" });
                         break;
                     case "show":
                     case "pause":
                     case "resume":
-                        s.Add(frame, new[] { w[1] });
+                        Add(s.m_events, frame, new[] { w[1] });
                         break;
                     case "location":
                         Point(args, 0, n);
-                        s.Add(frame, new[] { "location", args[0], args[1] });
+                        Add(s.m_events, frame, new[] { "location", args[0], args[1] });
                         break;
                     default:
                         throw new FormatException("input line " + n + ": unknown event '" + w[1] + "'");
@@ -111,10 +115,16 @@ namespace Host
             return new Vector2(float.Parse(a[at], CultureInfo.InvariantCulture), float.Parse(a[at + 1], CultureInfo.InvariantCulture));
         }
 
-        void Add(int frame, string[] e)
+        static void Add<T>(Dictionary<int, List<T>> byFrame, int frame, T item)
         {
-            if (!m_events.ContainsKey(frame)) m_events[frame] = new List<string[]>();
-            m_events[frame].Add(e);
+            if (!byFrame.ContainsKey(frame)) byFrame[frame] = new List<T>();
+            byFrame[frame].Add(item);
+        }
+
+        static IEnumerable<T> At<T>(Dictionary<int, List<T>> byFrame, int frame)
+        {
+            List<T> items;
+            return byFrame.TryGetValue(frame, out items) ? items : Enumerable.Empty<T>();
         }
 
         void AssignFingers()
@@ -144,9 +154,8 @@ namespace Host
             {
                 int t = frame - s.start;
                 if (t < 0 || t > s.frames + 1) continue;
-                float k = s.frames == 0 ? 1f : Math.Min(1f, t / (float)s.frames);
-                Vector2 p = s.At(k);
-                Vector2 prev = s.At(s.frames == 0 ? 1f : Math.Min(1f, (t - 1) / (float)s.frames));
+                Vector2 p = s.AtFrame(t);
+                Vector2 prev = s.AtFrame(t - 1);
                 TouchPhase phase = t == 0 ? TouchPhase.Began : t == s.frames + 1 ? TouchPhase.Ended : (p == prev ? TouchPhase.Stationary : TouchPhase.Moved);
                 touches.Add(new Touch
                 {
@@ -164,8 +173,7 @@ namespace Host
         /// <summary>The names tapped at a frame, to be found on the screen the frame before.</summary>
         public IEnumerable<string> NamedTapsAt(int frame)
         {
-            List<string> n;
-            return m_namedTaps.TryGetValue(frame, out n) ? n : Enumerable.Empty<string>();
+            return At(m_namedTaps, frame);
         }
 
         /// <summary>A tap found on the screen: a touch at one point, lifted on the next frame.</summary>
@@ -176,14 +184,12 @@ namespace Host
 
         public IEnumerable<KeyCode> KeysAt(int frame)
         {
-            List<KeyCode> k;
-            return m_keys.TryGetValue(frame, out k) ? k : Enumerable.Empty<KeyCode>();
+            return At(m_keys, frame);
         }
 
         public IEnumerable<string[]> EventsAt(int frame)
         {
-            List<string[]> e;
-            return m_events.TryGetValue(frame, out e) ? e : Enumerable.Empty<string[]>();
+            return At(m_events, frame);
         }
     }
 }

@@ -438,22 +438,23 @@ namespace Host
 
         static List<UnlockableItemID> Balls()
         {
-            List<UnlockableItemID> balls = new List<UnlockableItemID>();
-            for (UnlockableItemID id = IDs.FirstSmallBall; id <= IDs.LastSmallBall; id++)
-            {
-                if (System.Enum.IsDefined(typeof(UnlockableItemID), id)) balls.Add(id);
-            }
-            return balls;
+            return Unlockables(IDs.FirstSmallBall, IDs.LastSmallBall);
         }
 
         static List<UnlockableItemID> Ropes()
         {
-            List<UnlockableItemID> ropes = new List<UnlockableItemID>();
-            for (UnlockableItemID id = IDs.FirstSkippingRope; id <= IDs.LastSkippingRope; id++)
+            return Unlockables(IDs.FirstSkippingRope, IDs.LastSkippingRope);
+        }
+
+        // the items that the game has from one ID to another
+        static List<UnlockableItemID> Unlockables(UnlockableItemID first, UnlockableItemID last)
+        {
+            List<UnlockableItemID> ids = new List<UnlockableItemID>();
+            for (UnlockableItemID id = first; id <= last; id++)
             {
-                ropes.Add(id);
+                if (System.Enum.IsDefined(typeof(UnlockableItemID), id)) ids.Add(id);
             }
-            return ropes;
+            return ids;
         }
 
         static List<UnlockableItemID> Toys()

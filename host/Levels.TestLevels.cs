@@ -67,9 +67,8 @@ namespace Host
         static GameObject TestScene()
         {
             Common();
-            GameObject camera = GameObject.Find("Main Camera");
-            camera.name = "Camera";
-            camera.transform.position = new Vector3(0f, 40f, -150f);
+            CameraOnTheCat();
+            GameObject.Find("Main Camera").name = "Camera";
             return Cat(Vector3.zero);
         }
     }

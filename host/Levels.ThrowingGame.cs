@@ -5,6 +5,7 @@
 // the one played; their ThrownObjectParams keep every value at its default, so that BallConfig.xml and
 // FlyingDiscConfig.xml give them. A stump to the front left obstructs throws that way, clear of the
 // lines to the cat's positions.
+using System.Linq;
 using GameCodeShared;
 using UnityEngine;
 
@@ -35,14 +36,11 @@ namespace Host
             cub.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 
             Particles("ThrownObjParticles");
-            foreach (UnlockableItemID id in System.Enum.GetValues(typeof(UnlockableItemID)))
+            foreach (UnlockableItemID id in Balls().Concat(Unlockables(IDs.FirstFlyingDisc, IDs.LastFlyingDisc)))
             {
-                if ((id >= IDs.FirstSmallBall && id <= IDs.LastSmallBall) || (id >= IDs.FirstFlyingDisc && id <= IDs.LastFlyingDisc))
-                {
-                    GameObject item = Obj(id.ToString());
-                    item.AddComponent<MeshRenderer>();
-                    Script(item, "ThrownObjectParams");
-                }
+                GameObject item = Obj(id.ToString());
+                item.AddComponent<MeshRenderer>();
+                Script(item, "ThrownObjectParams");
             }
 
             GameObject stump = Obj("Obstruction_Stump");

@@ -6,14 +6,11 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using UnityStandIn;
 
 namespace Host
 {
     public static partial class Levels
     {
-        static readonly HashSet<string> s_missing = new HashSet<string>();
-
         static readonly Dictionary<string, Action> s_table = new Dictionary<string, Action>
         {
             { "SplashScreen", () => { Common(); Script(Obj("Splash"), "SplashScreenScript"); } },
@@ -72,16 +69,10 @@ namespace Host
             return go;
         }
 
-        /// <summary>Adds the game's script of that type name, if it is in the build yet.</summary>
+        /// <summary>Adds the game's script of that type name, as a scene names it.</summary>
         internal static Component Script(GameObject go, string type, params object[] fields)
         {
-            Type t = Type.GetType(type + ", Game");
-            if (t == null)
-            {
-                if (s_missing.Add(type)) Player.Log("[host] script " + type + " is not in the build");
-                return null;
-            }
-            Component c = go.AddComponent(t);
+            Component c = go.AddComponent(Type.GetType(type + ", Game", true));
             for (int i = 0; i + 1 < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
             return c;
         }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityStandIn;
 
@@ -118,28 +117,11 @@ namespace Host
             return string.Format(CultureInfo.InvariantCulture, "({0:0},{1:0} {2:0}x{3:0})", x, y, wd, ht);
         }
 
-        /// <summary>The name of the GUI's active screen, read from the game's FrontEnd.GUI when it is in the build.</summary>
+        /// <summary>The name of the GUI's active screen ("-" while the GUI is not up).</summary>
         public static string ActiveScreen()
         {
-            Type gui = Type.GetType("FrontEnd.GUI, Game");
-            if (gui == null) return "-";
-            try
-            {
-                object manager = Member(null, gui, "ScreenManager");
-                object screen = manager == null ? null : Member(manager, manager.GetType(), "ActiveScreen");
-                object name = screen == null ? null : Member(screen, screen.GetType(), "Name");
-                return name == null ? "-" : "\"" + name + "\"";
-            }
-            catch (TargetInvocationException) { return "-"; }
-        }
-
-        static object Member(object o, Type t, string name)
-        {
-            const BindingFlags f = BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
-            PropertyInfo p = t.GetProperty(name, f);
-            if (p != null) return p.GetValue(o);
-            FieldInfo fi = t.GetField(name, f);
-            return fi != null ? fi.GetValue(o) : null;
+            GUIEngine.GUIScreen screen = FrontEnd.GUI.Manager == null ? null : FrontEnd.GUI.Manager.ScreenManager.ActiveScreen;
+            return screen == null ? "-" : "\"" + screen.Name + "\"";
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -14,36 +13,8 @@ namespace Tests
     // The cat at home, played from the start: adoption, desires, start-up actions, environments.
     // Later starts begin from the save a first start leaves (a cat adopted and named), edited as a
     // player's time would have changed it (the game closed for hours, rewards earned, items unlocked).
-    public class CatAtHomeTests : IClassFixture<CatAtHomeTests.AdoptedCat>
+    public class CatAtHomeTests
     {
-        // First start (a device without a camera: no location question): Play game, the first breed,
-        // adopt it, name it; then the app goes to the background, which saves.
-        static readonly string[] s_adoption =
-        {
-            "200 tap 480 203", "242 tap 240 214", "440 tap 873 320", "480 tap 873 320", "520 type Whiskers", "640 pause",
-        };
-
-        // A later start: tap through the intro, then the play button to the cat at home (~frame 330).
-        static readonly string[] s_laterStart = { "200 tap 480 320", "300 tap 64 53" };
-
-        public class AdoptedCat
-        {
-            public readonly string Save = Start.SaveFolder();
-            public readonly string Output;
-
-            public AdoptedCat()
-            {
-                Output = Run(Save, 642, s_adoption);
-            }
-        }
-
-        readonly AdoptedCat m_adopted;
-
-        public CatAtHomeTests(AdoptedCat _adopted)
-        {
-            m_adopted = _adopted;
-        }
-
         [Fact]
         public void AChosenBreedRunsInIsAdoptedNamedAndTakenHome()
         {
@@ -72,7 +43,7 @@ namespace Tests
         [Fact]
         public void ALaterStartShowsTheIntroOverTheCatsScene()
         {
-            string output = Run(Copy(m_adopted.Save), 150, "150 show");
+            string output = Run(Start.AdoptedCat(), 150, "150 show");
             Assert.Contains("== frame 150: level StartScreen, screen \"Intro\"", output);
             Assert.Contains("0 exceptions", output);
         }
@@ -80,13 +51,13 @@ namespace Tests
         [Fact]
         public void DesiresRiseWhileTheGameIsClosedTheCatAsksAndADrinkAnswersWithXP()
         {
-            string save = Copy(m_adopted.Save);
+            string save = Start.AdoptedCat();
             float[] before = Start.Desires(Start.Saved(save));
             Start.Edit(save, ClosedFor(12));
 
             // the thirsty cat brings its water bowl and waits; a tap on it opens the drinks, a drink
             // is given and the cat drinks
-            string output = Run(save, 830, s_laterStart, "500 tap 480 320", "530 show", "540 tap 240 214", "760 show", "828 pause");
+            string output = Run(save, 830, Start.ToHome, "500 tap 480 320", "530 show", "540 tap 240 214", "760 show", "828 pause");
             Assert.Matches("Draining out-of-game time: 432[0-9][0-9]", output);
             Assert.Contains("== frame 530: level MainInteraction, screen \"Inventory\"", output);
             Assert.Contains("image GUI_Drink_Water", Start.Screen(output, 530));
@@ -107,9 +78,9 @@ namespace Tests
         [Fact]
         public void ATapAwayFromTheCatRefusesWhatItAsksFor()
         {
-            string save = Copy(m_adopted.Save);
+            string save = Start.AdoptedCat();
             Start.Edit(save, ClosedFor(12));
-            string output = Run(save, 600, s_laterStart, "500 tap 100 600", "530 show", "598 pause");
+            string output = Run(save, 600, Start.ToHome, "500 tap 100 600", "530 show", "598 pause");
             Assert.Contains("== frame 530: level MainInteraction, screen \"Home\"", output);
             Assert.DoesNotContain("screen \"Inventory\"", output);
             Assert.True(Start.Desires(Start.Saved(save))[(int)CatDesireID.Thirst] >= 1f);
@@ -118,10 +89,10 @@ namespace Tests
         [Fact]
         public void ARankUpPlaysItsSequenceAndShowsTheCertificate()
         {
-            string save = Copy(m_adopted.Save);
+            string save = Start.AdoptedCat();
             Start.Edit(save, ClosedFor(12));
             Start.Edit(save, RewardsEarned("Feed", 6));
-            string output = Run(save, 900, s_laterStart, "500 tap 480 320", "540 tap 240 214", "900 show");
+            string output = Run(save, 900, Start.ToHome, "500 tap 480 320", "540 tap 240 214", "900 show");
             Assert.Contains("== frame 900: level MainInteraction, screen \"Certificate\"", output);
             Assert.Contains("0 exceptions", output);
         }
@@ -129,9 +100,9 @@ namespace Tests
         [Fact]
         public void ACollarFromTheInventoryIsWornAtHome()
         {
-            string save = Copy(m_adopted.Save);
-            Start.Edit(save, Unlocked("Collar_HitechRed"));
-            string output = Run(save, 642, s_laterStart, "400 tap 896 53", "440 drag 800 400 200 400 6", "470 tap 240 484",
+            string save = Start.AdoptedCat();
+            Start.Edit(save, root => Start.Unlock(root, "Collar_HitechRed"));
+            string output = Run(save, 642, Start.ToHome, "400 tap 896 53", "440 drag 800 400 200 400 6", "470 tap 240 484",
                 "510 show", "512 tap 720 214", "600 show", "640 pause");
             Assert.Contains("image GUI_Collar_HitechRed (464,154", Start.Screen(output, 510));
             Assert.Contains("== frame 600: level MainInteraction, screen \"Home\"", output);
@@ -141,9 +112,9 @@ namespace Tests
         [Fact]
         public void TheMapTakesTheCatToAnotherEnvironment()
         {
-            string save = Copy(m_adopted.Save);
-            Start.Edit(save, Unlocked("Environment_Beach"));
-            string output = Run(save, 662, s_laterStart, "400 tap 896 53", "440 tap 694 283", "480 show", "480 tap 301 487", "620 show", "660 pause");
+            string save = Start.AdoptedCat();
+            Start.Edit(save, root => Start.Unlock(root, "Environment_Beach"));
+            string output = Run(save, 662, Start.ToHome, "400 tap 896 53", "440 tap 694 283", "480 show", "480 tap 301 487", "620 show", "660 pause");
             Assert.Contains("image GUI_Beach_MapPiece", Start.Screen(output, 480));
             Assert.Contains("loading group:Environment_Beach", output);
             Assert.Contains("== frame 620: level MainInteraction, screen \"Home\"", output);
@@ -164,16 +135,6 @@ namespace Tests
             return Start.Play(save, frames, lines, "--no-camera");
         }
 
-        static string Copy(string folder)
-        {
-            string copy = Start.SaveFolder();
-            foreach (string file in Directory.GetFiles(folder))
-            {
-                File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), true);
-            }
-            return copy;
-        }
-
         static Action<XElement> ClosedFor(double hours)
         {
             return root => root.Element("m_lastQuitTime").Value = XmlConvert.ToString(DateTime.Now.AddHours(-hours), XmlDateTimeSerializationMode.RoundtripKind);
@@ -182,11 +143,6 @@ namespace Tests
         static Action<XElement> RewardsEarned(string type, int count)
         {
             return root => root.Element("m_xpRewardCounts").Add(Start.Item(new XElement("XPRewardType", type), new XElement("unsignedInt", count)));
-        }
-
-        static Action<XElement> Unlocked(string item)
-        {
-            return root => root.Element("m_unlockedItems").Add(Start.Item(new XElement("UnlockableItemID", item), new XElement("ItemPlayHistory", new XElement("m_playCount", 0))));
         }
 
         static XElement CatBreed(XElement state, string breed)
@@ -202,11 +158,6 @@ namespace Tests
 {
     // The rules the cat at home rests on, run in this process on the Unity stand-in's player loop and
     // the game's static state: alone, not beside other tests.
-    [CollectionDefinition("In-process player", DisableParallelization = true)]
-    public class InProcessPlayer
-    {
-    }
-
     [Collection("In-process player")]
     public class CatAtHomeRuleTests
     {

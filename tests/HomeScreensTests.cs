@@ -7,11 +7,6 @@ namespace Tests
     // Cat selection and naming, and the screens reached from Home.
     public class HomeScreensTests
     {
-        static string Run(string save, int frames, string[] events, params string[] options)
-        {
-            return Start.Play(save, frames, events, options);
-        }
-
         static string SaveWithMoney(uint money)
         {
             string save = Start.AdoptedCat();
@@ -25,7 +20,7 @@ namespace Tests
         public void BuyingABallTakesItsPriceAndPutsItInTheInventory()
         {
             string save = SaveWithMoney(500);
-            string output = Run(save, 692, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show", "620 tap \"Buy\"", "680 show", "690 pause" }).ToArray(), "--no-camera");
+            string output = Start.Play(save, 692, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show", "620 tap \"Buy\"", "680 show", "690 pause" }).ToArray(), "--no-camera");
             Assert.Contains("text \"Buy\"", Start.Screen(output, 610));
             string shop = Start.Screen(output, 680);
             Assert.Contains("screen \"Shop\"", shop);
@@ -38,7 +33,7 @@ namespace Tests
         [Fact]
         public void ABallDearerThanTheMoneyIsRefused()
         {
-            string output = Run(SaveWithMoney(10), 620, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show" }).ToArray(), "--no-camera");
+            string output = Start.Play(SaveWithMoney(10), 620, Start.ToHome.Concat(ToTheShopsBalls).Concat(new[] { "610 show" }).ToArray(), "--no-camera");
             string popup = Start.Screen(output, 610);
             Assert.Contains("screen \"Popup\"", popup);
             Assert.DoesNotContain("text \"Buy\"", popup);
@@ -49,7 +44,7 @@ namespace Tests
         public void ANameWithACharacterTheFontLacksIsQueriedThenKeptWithAMark()
         {
             string save = Start.SaveFolder();
-            string output = Run(save, 610, new[] { "200 tap \"GUI_icon_tick\"", "260 tap \"Play game\"", "330 tap \"GUI_icon_pen\"",
+            string output = Start.Play(save, 610, new[] { "200 tap \"GUI_icon_tick\"", "260 tap \"Play game\"", "330 tap \"GUI_icon_pen\"",
                 "400 tap \"GUI_Cheetah\"", "470 type Neko\u732b", "530 show", "540 tap \"GUI_Cross\"", "600 show", "605 pause" });
             string query = Start.Screen(output, 530);
             Assert.StartsWith("== frame 530: level MainMenu, screen \"Cat Naming\"", query);

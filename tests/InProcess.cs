@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityStandIn;
+using Xunit;
 
 namespace Tests
 {
@@ -27,5 +28,11 @@ namespace Tests
             GameCodeShared.GameController.SetupNewGame();
             GameCodeShared.XPManager.Clear();
         }
+    }
+
+    // The tests that run the game's code in this process share its statics: they run alone, not beside other tests.
+    [CollectionDefinition("In-process player", DisableParallelization = true)]
+    public class InProcessPlayer
+    {
     }
 }

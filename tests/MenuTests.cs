@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -16,10 +17,7 @@ namespace Tests
 
         static string[] Then(params string[] events)
         {
-            string[] all = new string[ToMainMenu.Length + events.Length];
-            ToMainMenu.CopyTo(all, 0);
-            events.CopyTo(all, ToMainMenu.Length);
-            return all;
+            return ToMainMenu.Concat(events).ToArray();
         }
 
         [Fact]

@@ -22,8 +22,7 @@ namespace Tests
             string save = Start.AdoptedCat();
             Start.Edit(save, root =>
             {
-                root.Element("m_unlockedItems").AddFirst(new XElement("item", new XElement("key", new XElement("UnlockableItemID", "Skipping_Sport")),
-                    new XElement("value", new XElement("ItemPlayHistory", new XElement("m_playCount", 0)))));
+                Start.Unlock(root, "Skipping_Sport");
                 root.Element("m_currentCat").Element("Desires").Elements("float").ElementAt((int)CatDesireID.Playfulness).Value = "2";
             });
             List<string> events = new List<string>(Start.ToHome)

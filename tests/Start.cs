@@ -69,6 +69,12 @@ namespace Tests
             return new XElement("item", new XElement("key", key), new XElement("value", value));
         }
 
+        /// <summary>Unlocks an item in the saved game, not yet played with.</summary>
+        public static void Unlock(XElement state, string item)
+        {
+            state.Element("m_unlockedItems").Add(Item(new XElement("UnlockableItemID", item), new XElement("ItemPlayHistory", new XElement("m_playCount", 0))));
+        }
+
         /// <summary>The saved cat's desires, by CatDesireID.</summary>
         public static float[] Desires(XElement state)
         {

@@ -61,9 +61,7 @@ namespace Tests
             // cleaning, the back ready from frame 536. Rubbing across it row by row covers 18 of its 20
             // cells, nine tenths: "Cleaning_SpongeBasic1" takes the dirt down a third, with a cleaning reward
             string save = Cat("Dirtiness", "1.5");
-            Start.Edit(save, root => root.Element("m_unlockedItems").AddFirst(new XElement("item",
-                new XElement("key", new XElement("UnlockableItemID", "Cleaning_SpongeBasic")),
-                new XElement("value", new XElement("ItemPlayHistory", new XElement("m_playCount", 0))))));
+            Start.Edit(save, root => Start.Unlock(root, "Cleaning_SpongeBasic"));
             string output = Run(save, 580, "340 tap \"GUI_InventoryIcon\"", "380 drag 800 400 200 400 6", "400 drag 800 400 200 400 6",
                 "440 tap \"Care items\"", "480 tap \"Sponge basic\"",
                 "540 drag 544 235 587 235 4", "548 drag 459 277 629 277 4", "556 drag 373 320 587 320 4", "564 drag 331 363 501 363 4", "578 pause");

@@ -254,7 +254,14 @@ namespace BallGame
 
 		bool CanThrow()
 		{
-			return m_params != null && BallTransform != null && ballState == BallState.Held && catState == CatState.AtLocation && !Busy()
+			return m_params != null && BallTransform != null && Waiting();
+		}
+
+
+		// the item in hand and the cat at its place, idle, while the challenge (if any) runs
+		bool Waiting()
+		{
+			return ballState == BallState.Held && catState == CatState.AtLocation && !Busy()
 				&& (m_challenge == null || m_challenge.State == BallGameChallengeState.Running);
 		}
 
@@ -513,8 +520,7 @@ namespace BallGame
 				catState = CatState.AtLocation;
 			}
 
-			if (ballState == BallState.Held && catState == CatState.AtLocation && !Busy()
-				&& (m_challenge == null || m_challenge.State == BallGameChallengeState.Running))
+			if (Waiting())
 			{
 				m_idleTime += _dt;
 				if (m_idleTime >= m_config.m_catBoredTime)

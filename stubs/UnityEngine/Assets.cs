@@ -260,22 +260,24 @@ namespace UnityEngine
         public Material(Material source)
         {
             shader = source.shader; renderQueue = source.renderQueue;
-            foreach (var kv in source.m_props) m_props[kv.Key] = kv.Value;
+            CopyPropertiesFromMaterial(source);
         }
 
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public void SetTexture(string n, Texture t) { m_props[n] = t; }
-        public Texture GetTexture(string n) { object o; return m_props.TryGetValue(n, out o) ? o as Texture : null; }
+        public Texture GetTexture(string n) { return Get<Texture>(n, null); }
         public void SetFloat(string n, float f) { m_props[n] = f; }
-        public float GetFloat(string n) { object o; return m_props.TryGetValue(n, out o) && o is float ? (float)o : 0f; }
+        public float GetFloat(string n) { return Get(n, 0f); }
         public void SetColor(string n, Color c) { m_props[n] = c; }
-        public Color GetColor(string n) { object o; return m_props.TryGetValue(n, out o) && o is Color ? (Color)o : Color.white; }
+        public Color GetColor(string n) { return Get(n, Color.white); }
         public void SetVector(string n, Vector4 v) { m_props[n] = v; }
-        public Vector4 GetVector(string n) { object o; return m_props.TryGetValue(n, out o) && o is Vector4 ? (Vector4)o : Vector4.zero; }
+        public Vector4 GetVector(string n) { return Get(n, Vector4.zero); }
         public void SetMatrix(string n, Matrix4x4 m) { m_props[n] = m; }
-        public Matrix4x4 GetMatrix(string n) { object o; return m_props.TryGetValue(n, out o) && o is Matrix4x4 ? (Matrix4x4)o : Matrix4x4.identity; }
+        public Matrix4x4 GetMatrix(string n) { return Get(n, Matrix4x4.identity); }
         public bool HasProperty(string n) { return m_props.ContainsKey(n); }
+        // a property of that type, or the value an unset one has
+        T Get<T>(string n, T unset) { object o; return m_props.TryGetValue(n, out o) && o is T ? (T)o : unset; }
         public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m.m_props) m_props[kv.Key] = kv.Value; }
     }
 
