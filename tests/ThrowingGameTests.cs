@@ -15,8 +15,8 @@ namespace Tests
     // challenge from the Challenges screen. The cat waits at its start position, on the screen's left; a
     // flick up to (275, 200) over 7 frames throws the ball to it at about 656 cm/s, and it catches the
     // ball in the air 0.83 s later, ready for the next throw 55 frames after the last. A quick flat flick
-    // to the far left throws the ball into the level's stump. Free play is ready by frame 500; the
-    // tutorial's clock runs from frame 536.
+    // to the far left throws the ball into the level's stump; a short slow flick drops it in front of the
+    // player. Free play is ready by frame 500; the tutorial's clock runs from frame 536.
     public class ThrowingGameTests
     {
         const string c_toTheCat = " drag 300 600 275 200 7";
@@ -53,30 +53,40 @@ namespace Tests
         }
 
         [Fact]
-        public void AChallengeEndsPastItsMissesWithTheMedalItsCatchesEarn()
+        public void AChallengeShowsItsCountdownCatchesAndTimeAndEndsPastItsMissesWithTheMedalItsCatchesEarn()
         {
-            // the tutorial (bronze 3, silver 5, five misses allowed): three catches, then six throws into
-            // the stump end it early; bronze and its 10 coins, not silver
+            // the tutorial (bronze 3, silver 5, five misses allowed, 30 s): the HUD counts down, then three
+            // catches; a weak fling ends before the cat can reach it, so it chases and misses; five throws
+            // into the stump end it early; bronze and its 10 coins, not silver, and the HUD is gone
             string save = Start.AdoptedCat();
             List<string> events = new List<string>(Start.ToHome)
             {
-                "340 tap \"GUI_ChallengesIcon\"", "380 tap \"Ball game tutorial\"", "421 tap \"GUI_icon_tick\"",
-                "560" + c_toTheCat, "615" + c_toTheCat, "670" + c_toTheCat,
+                "340 tap \"GUI_ChallengesIcon\"", "380 tap \"Ball game tutorial\"", "421 tap \"GUI_icon_tick\"", "500 show",
+                "560" + c_toTheCat, "615" + c_toTheCat, "670" + c_toTheCat, "720 show", "725 drag 480 620 470 560 12", "860 show",
             };
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < 5; i++)
             {
-                events.Add((725 + 75 * i) + c_intoTheStump);
+                events.Add((900 + 75 * i) + c_intoTheStump);
             }
-            events.AddRange(new[] { "1180 show", "1190 pause" });
-            string output = Run(save, 1192, events);
+            events.AddRange(new[] { "1300 show", "1310 pause" });
+            string output = Run(save, 1312, events);
 
+            string countdown = Start.Screen(output, 500);
+            Assert.Contains("text \"2\"", countdown);
+            Assert.Contains("text \"0/3\"", countdown);
+            Assert.Contains("text \"30.0\"", countdown);
             Assert.Contains("ThrowingGame: caught after 0 bounces: 3 catches, 0 misses", output);
+            Assert.Contains("text \"3/3\"", Start.Screen(output, 720));
+            Assert.Contains("ThrowingGame: throw at 200 cm/s, aim -0.7\nThrowingGame: it first bounces after 0.28 s at (0.7, 0.0, -82.3)\nThrowingGame: the cat chases it to ", output);   // the position nearest where it stops, either side of the player
+            Assert.Contains("ThrowingGame: missed: 3 catches, 1 misses", output);
+            Assert.Contains("animation Cub: Cat_Ball_Miss", Start.Screen(output, 860));
             Assert.Contains("ThrowingGame: an obstruction stops it", output);
             Assert.Contains("ThrowingGame: missed: 3 catches, 6 misses", output);
-            string result = Start.Screen(output, 1180);
+            string result = Start.Screen(output, 1300);
             Assert.Contains("level ThrowingGame, screen \"Challenges\"", result);
             Assert.Contains("text \" 3\"", result);
             Assert.Contains("text \"You won bronze!\"", result);
+            Assert.DoesNotContain("text \"3/3\"", result);
             Assert.Contains("0 exceptions", output);
 
             XElement state = Start.Saved(save);

@@ -60,6 +60,10 @@ namespace BallGame
 		SimpleThrownObjectParams m_params;
 		BallGameChallenge m_challenge;
 		bool m_resultShown;
+		MiniGameScoringGUI m_scoring;
+		MiniGameScoringRow m_catchesRow;
+		MiniGameScoringRow m_timeRow;
+		GUIEngine.GUIBanner m_status;
 
 		GestureState m_touch;
 		Trajectory m_trajectory;
@@ -144,6 +148,7 @@ namespace BallGame
 			if (m_challenge != null)
 			{
 				m_challenge.Reset();
+				ShowHUD();
 				m_movementInfo.SetForbiddenPositions(m_challenge.m_params.m_forbiddenPoints);
 				if (!Allowed(GetCurCatIdx()))
 				{
@@ -171,9 +176,11 @@ namespace BallGame
 					m_challenge.m_bannerState = m_challenge.State;
 					Echo("challenge " + m_challenge.State + Score());
 				}
+				UpdateHUD();
 				if (finished)
 				{
 					m_resultShown = true;
+					HideHUD();
 					FrontEnd.GUI.ShowChallengeResult(m_challenge.m_params.ID, m_challenge.Catches);
 				}
 			}
@@ -208,6 +215,43 @@ namespace BallGame
 		public void OnDestroy()
 		{
 			m_gestureSystem.ClearInputHandlers();
+			HideHUD();
+		}
+
+
+		// the challenge's countdown in the middle of the screen, its catches of those needed and its time left
+		void ShowHUD()
+		{
+			m_scoring = new MiniGameScoringGUI();
+			m_scoring.Init(true, true);
+			m_catchesRow = m_scoring.CreateNewRow(FrontEnd.GUI.Local("GUI_Score"), MiniGameScoringRow.AlignType.Right, MiniGameScoringRow.AlignType.Right);
+			m_timeRow = m_scoring.CreateNewRow(FrontEnd.GUI.Local("GUI_Time"), MiniGameScoringRow.AlignType.Right, MiniGameScoringRow.AlignType.RightFixedDP);
+			m_timeRow.SetFormat(MiniGameScoringRow.FormatType.Time);
+			m_status = new GUIEngine.GUIBanner(null, new GUIEngine.GUIText(FrontEnd.GUIFonts.VeryLarge, string.Empty));
+			m_status.Colour = GUIEngine.GUIColour.Yellow;
+			FrontEnd.GUI.Add(m_status, GUIEngine.GUILocation.Centre, FrontEnd.GUI.MiniGameScreen);
+			UpdateHUD();
+		}
+
+
+		void UpdateHUD()
+		{
+			bool countingDown = m_challenge.State == BallGameChallengeState.WaitingForCountDown;
+			m_status.Visible = countingDown;
+			m_status.Text = countingDown ? Mathf.CeilToInt(3f - m_challenge.StateTimer).ToString() : string.Empty;
+			m_catchesRow.SetValue(m_challenge.Catches + "/" + m_challenge.RequiredCatches);
+			m_timeRow.FormatValue(m_challenge.m_params.m_timeLimit - m_challenge.ChallengeTimer);
+		}
+
+
+		void HideHUD()
+		{
+			if (m_scoring != null)
+			{
+				m_scoring.FadeAndDestroy(0f);
+				m_status.LifeTime = m_status.FadeOut = 0f;
+				m_scoring = null;
+			}
 		}
 
 
@@ -419,7 +463,7 @@ namespace BallGame
 					m_trajectory.ClosestPointIgnoringHeight(point, out pos, out vel, out time);
 					Vector3 miss = Flat(point - pos);
 					if (miss.magnitude <= m_config.m_excludeAimZone && pos.y <= info.m_maxCatchHeight
-						&& time - info.m_timeToCatch >= arrival && time < bestTime)
+						&& time - info.m_timeToCatch >= arrival && time < bestTime && time <= m_trajectory.Duration())
 					{
 						best = info;
 						bestTime = time;
