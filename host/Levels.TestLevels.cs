@@ -2,7 +2,8 @@
 // from the inventory; IndividualAnimationTest, HeadLookTest and TileStudio are started with --level.
 // The cat stands at the origin facing "Camera", which the testers turn to look at it. The tile studio
 // was driven from an editor window: TileStudioWindow holds its tiles and backdrops and snaps the cat's
-// breed as the level starts; the tiles are written to the project's Tiles folder, beside the data.
+// breed (key O) or every breed (key A), its CatReplacer holding a cat for each; the tiles are written to
+// the project's Tiles folder, beside the data.
 using System.Collections.Generic;
 using System.IO;
 using GameCodeShared;
@@ -44,7 +45,15 @@ namespace Host
         // the props the tiles may show attached
         static void TileStudio()
         {
-            TestScene();
+            TestCamera();
+            GameObject cats = Obj("Cats");
+            Script(cats, "CatReplacer");
+            for (CatID breed = CatID.Cheetah; breed <= CatID.SandCat; breed++)
+            {
+                GameObject cat = Cat(Vector3.zero);
+                cat.name = breed.ToString();
+                cat.transform.parent = cats.transform;
+            }
             GameObject snap = Obj("SnapshotCamera");
             snap.AddComponent<Camera>().targetTexture = new RenderTexture(256, 256, 24);
             Script(snap, "BackdropBitmap");
@@ -66,22 +75,29 @@ namespace Host
         // the main camera as "Camera" in front of the cat, and the cat
         static GameObject TestScene()
         {
+            TestCamera();
+            return Cat(Vector3.zero);
+        }
+
+        static void TestCamera()
+        {
             Common();
             CameraOnTheCat();
             GameObject.Find("Main Camera").name = "Camera";
-            return Cat(Vector3.zero);
         }
     }
 
-    /// <summary>The tile studio's editor window: Snap One, for the cat's breed, once the level has started.</summary>
+    /// <summary>The tile studio's editor window: its buttons Snap One, for the cat's breed, and Snap All, for
+    /// every breed, are the keys O and A.</summary>
     public sealed class TileStudioWindow : MonoBehaviour
     {
         public TileSettings[] tiles;
         public Texture2D[] backdrops;
 
-        void Start()
+        void Update()
         {
-            GetComponent<TileStudioScript>().DoSnapOne(tiles, backdrops);
+            if (Input.GetKeyDown(KeyCode.O)) GetComponent<TileStudioScript>().DoSnapOne(tiles, backdrops);
+            if (Input.GetKeyDown(KeyCode.A)) GetComponent<TileStudioScript>().DoSnapAll(tiles, backdrops);
         }
     }
 }

@@ -27,11 +27,11 @@ namespace Host
         {
             w.WriteLine("== frame " + frame + ": level " + Application.loadedLevelName + ", screen " + ActiveScreen());
             foreach (Item item in Items()) w.WriteLine(item);
-            // the models draw nothing: what each animated one plays, the strongest first
+            // the models draw nothing: what each animated one shown plays, the strongest first
             foreach (GameObject go in Player.Objects)
             {
                 Animation a = go.GetComponent<Animation>();
-                if (a == null || !a.isPlaying) continue;
+                if (a == null || !a.isPlaying || !go.activeInHierarchy) continue;
                 IEnumerable<AnimationState> playing = a.Cast<AnimationState>().Where(st => st.enabled).OrderByDescending(st => st.weight);
                 w.WriteLine("  animation " + go.name + ": " + string.Join(", ", playing.Select(st => st.name.Replace(" - Queued Clone", ""))));
             }

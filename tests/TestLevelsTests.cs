@@ -15,20 +15,24 @@ namespace Tests
         }
 
         [Fact]
-        public void TheTileStudioWritesATileOfTheCatsBreedForEachPose()
+        public void TheTileStudioSnapsTheCatsBreedThenEveryBreedATileForEachPose()
         {
+            // Snap One (key O) for the saved LionAfrican, then Snap All (key A) from Cheetah to SandCat
             string save = Start.AdoptedCat();
             Start.Edit(save, state => state.Element("m_currentCat").Element("Breed").Value = "LionAfrican");
             string tiles = Path.Combine(AppContext.BaseDirectory, "..", "Tiles");
-            string[] written = { Path.Combine(tiles, "LionAfrican_Idle.png"), Path.Combine(tiles, "LionAfrican_FoodBowl.png") };
-            foreach (string tile in written.Where(File.Exists)) File.Delete(tile);
+            string[] breeds = Enum.GetNames(typeof(GameCodeShared.CatID));
+            string[] poses = { "Idle", "FoodBowl" };
+            string[] written = new[] { "LionAfrican" }.Concat(breeds).SelectMany(b => poses.Select(p => b + "_" + p + ".png")).ToArray();
+            foreach (string tile in written) File.Delete(Path.Combine(tiles, tile));
 
-            string output = Start.Play(save, 40, new[] { "10 key UpArrow", "30 show" }, "--level", "TileStudio");
+            string output = Start.Play(save, 2200, new[] { "10 key O", "20 key UpArrow", "30 show", "60 key A" }, "--level", "TileStudio");
             Assert.Contains("== frame 30: level TileStudio", output);
             Assert.Contains("image has 29929 pixels, overlay Frame has 29929", output);   // the food bowl's tile, framed
-            foreach (string tile in written)
+            Assert.Equal(written, output.Split('\n').Where(l => l.Contains("/Tiles/")).Select(l => Path.GetFileName(l.Trim())));
+            foreach (string tile in written.Distinct())
             {
-                byte[] png = File.ReadAllBytes(tile);
+                byte[] png = File.ReadAllBytes(Path.Combine(tiles, tile));
                 Assert.Equal(new byte[] { 0, 0, 0, 173, 0, 0, 0, 173 }, png.Skip(16).Take(8));   // 173 x 173
             }
             Assert.Contains("0 exceptions", output);
