@@ -24,11 +24,23 @@ namespace Tests
         public void TheMusicSliderStoresTheVolumeInTheSave()
         {
             string save = Start.SaveFolder();
-            string output = Run(save, 420, Then("260 tap \"Options\"", "320 tap \"Settings\"", "380 show", "390 drag 779 230 500 230 6", "410 pause"));
+            string output = Run(save, 420, Then("260 tap \"Options\"", "320 tap \"Settings\"", "380 show", "390 drag 795 230 500 230 6", "410 pause"));
             Assert.Contains("screen \"Audio Options\"", output);
             string saved = File.ReadAllText(Path.Combine(save, "gamestate.sav"));
             Assert.Equal("0", Regex.Match(saved, "<m_musicVolume>([^<]*)</m_musicVolume>").Groups[1].Value);
             Assert.Contains("<m_effectVolume>1</m_effectVolume>", saved);
+        }
+
+        [Fact]
+        public void AboutShowsTheBuildsVersionAndInKoreaAboutKoTheRatings()
+        {
+            // in Korea the splash shows the rating logo too: the menu comes later
+            string output = Start.Play(Start.SaveFolder(), 682, new[] { "400 tap \"GUI_icon_tick\"", "460 tap \"Options\"",
+                "530 tap \"About\"", "580 show", "590 key Escape", "630 tap \"About ko\"", "680 show" }, "--region", "KR");
+            Assert.Contains("text \"About version 1\"", Start.Screen(output, 580));
+            string ratings = Start.Screen(output, 680);
+            Assert.Contains("screen \"About_ko\"", ratings);
+            Assert.Contains("image KoreanRatings", ratings);
         }
 
         [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace GUIEngine
 {
-	/// A value from 0 to 1 picked by touching or dragging along a Track; the Marker sits at the value.
+	/// A value from 0 to 1 picked by touching or dragging along a Track, or from the Marker, which sits at the value.
 	public class GUISlider : GUIContainer
 	{
 		public event EventHandler ValueChanged;
@@ -89,12 +89,13 @@ namespace GUIEngine
 			{
 				case GUITouchState.NewPress:
 				{
-					if (!_context.PressClaimed && InputRect.Contains(_context.GUITouch.UnfilteredTouchPosition))
+					Vector2 touch = _context.GUITouch.UnfilteredTouchPosition;
+					if (!_context.PressClaimed && (InputRect.Contains(touch) || (m_marker != null && m_marker.InputRect.Contains(touch))))
 					{
 						_context.ClaimPress();
 						_context.CaptureTouch();
 						m_dragging = true;
-						SetFromTouch(_context.GUITouch.UnfilteredTouchPosition.x);
+						SetFromTouch(touch.x);
 					}
 					break;
 				}

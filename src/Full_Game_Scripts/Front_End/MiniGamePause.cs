@@ -35,13 +35,14 @@ namespace FrontEnd
 					switch(MiniGameSetup.PlayItem) {
 					case UnlockableItemID.Trick_Whistle:
 						return GUI.Local("GUI_StopDoingTricks");
-					case >= IDs.FirstSmallBall and <= IDs.LastLargeBall:
-						return GUI.Local("GUI_StopPlayingWithBall");
-					case >= IDs.FirstFlyingDisc and <= IDs.LastFlyingDisc:
-						return GUI.Local("GUI_StopPlayingWithDisc");
-					case >= IDs.FirstSkippingRope and <= IDs.LastSkippingRope:
-						return GUI.Local("GUI_StopSkipping");
 					}
+					UnlockableItemID item = MiniGameSetup.PlayItem;
+					if (item >= IDs.FirstSmallBall && item <= IDs.LastLargeBall)
+						return GUI.Local("GUI_StopPlayingWithBall");
+					if (item >= IDs.FirstFlyingDisc && item <= IDs.LastFlyingDisc)
+						return GUI.Local("GUI_StopPlayingWithDisc");
+					if (item >= IDs.FirstSkippingRope && item <= IDs.LastSkippingRope)
+						return GUI.Local("GUI_StopSkipping");
 				return GUI.Local("GUI_EXIT_INTERACTION");
 			}
 
