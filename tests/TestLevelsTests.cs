@@ -24,7 +24,7 @@ namespace Tests
             string[] breeds = Enum.GetNames(typeof(GameCodeShared.CatID));
             string[] poses = { "Idle", "FoodBowl" };
             string[] written = new[] { "LionAfrican" }.Concat(breeds).SelectMany(b => poses.Select(p => b + "_" + p + ".png")).ToArray();
-            foreach (string tile in written) File.Delete(Path.Combine(tiles, tile));
+            if (Directory.Exists(tiles)) foreach (string tile in written) File.Delete(Path.Combine(tiles, tile));
 
             string output = Start.Play(save, 2200, new[] { "10 key O", "20 key UpArrow", "30 show", "60 key A" }, "--level", "TileStudio");
             Assert.Contains("== frame 30: level TileStudio", output);
