@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 
 namespace GestureLib
@@ -152,7 +153,7 @@ public class Gesture
 					// or this is a press action with no movement at all.
 					// To prevent loss of information in such cases, add the final source point if it's moved distance threshold from the last simplified point.
 					float minEdgeLength = (numPoints > 1) ? (c_minEdgeLength*c_minEdgeLength) : (c_minInitialEdgeLength*c_minInitialEdgeLength);
-					if ( (m_simplifiedPoints[ _simplifiedStartIdx ] - m_points[ m_points.Count - 1 ]).sqrMagnitude > minEdgeLength )
+					if ( (m_simplifiedPoints[ _simplifiedEndIdx ] - m_points[ m_points.Count - 1 ]).sqrMagnitude > minEdgeLength )
 					{
 						addedFinalPoint = true;
 						m_simplifiedPoints.Add( m_points[ m_points.Count - 1 ] );
@@ -265,11 +266,11 @@ public class Gesture
 								switch ( _reader.Name )
 								{
 									case c_xml_attrName_point_x:
-										float.TryParse( _reader.Value, out x );
+										if ( !float.TryParse( _reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out x ) ) float.TryParse( _reader.Value, out x );
 										break;
 										
 									case c_xml_attrName_point_y:
-										float.TryParse( _reader.Value, out y );
+										if ( !float.TryParse( _reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out y ) ) float.TryParse( _reader.Value, out y );
 										break;
 								}
 							}
@@ -436,7 +437,7 @@ public class Gesture
 					break;
 					
 				case c_xml_attrName_gesture_minHoldInSeconds:
-					float.TryParse( _reader.Value, out minHoldTime );
+					if ( !float.TryParse( _reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out minHoldTime ) ) float.TryParse( _reader.Value, out minHoldTime );
 					break;
 				}
 			}
