@@ -139,7 +139,7 @@ public class TrailEffectInstance : MonoBehaviour
 		int prevIdx = m_latestTransform-1 < 0 ? c_maxTransforms - 1 : m_latestTransform - 1;
 		Vector3 prevPos = m_transforms[prevIdx].GetColumn(3);
 		if (m_params.CameraSpace)
-			Camera.main.cameraToWorldMatrix.MultiplyPoint3x4(prevPos);
+			prevPos = Camera.main.cameraToWorldMatrix.MultiplyPoint3x4(prevPos);
 
 		Vector3 up = Vector3.up;
 		float totalDist = 0.0f;
@@ -156,7 +156,7 @@ public class TrailEffectInstance : MonoBehaviour
 			float alpha = GetAlpha(transIdx);
 			if (m_params.EndFadeDist > 0.0f)
 			{
-				totalDist += Vector3.Distance(m_transforms[transIdx].GetColumn(3), prevPos);
+				totalDist += Vector3.Distance(m_params.CameraSpace ? Camera.main.cameraToWorldMatrix.MultiplyPoint3x4(m_transforms[transIdx].GetColumn(3)) : (Vector3)m_transforms[transIdx].GetColumn(3), prevPos);
 				alpha *= Mathf.Min(1.0f, totalDist / m_params.EndFadeDist);
 			}
 
@@ -202,6 +202,7 @@ public class TrailEffectInstance : MonoBehaviour
 					newPos3 = Camera.main.cameraToWorldMatrix.MultiplyPoint3x4(newPos3);
 					newPos4 = Camera.main.cameraToWorldMatrix.MultiplyPoint3x4(newPos4);
 				}
+				newPos = (newPos3 + newPos4) * 0.5f;
 			}
 			m_vertices[vertIdx] = newPos3;
 			m_uv[vertIdx] = new Vector2(0.0f, 1.0f - alpha);
