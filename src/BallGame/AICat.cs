@@ -31,7 +31,7 @@ namespace BallGame
 
         private void PlayMovement(Movement _movement, uint _idx, bool _immediately)
         {
-            if (_idx < _movement.m_anims.Length)
+            if (_movement.m_anims != null && _idx < _movement.m_anims.Length)
             {
                 if (AnimExists(_movement.m_anims[_idx]))
                 {
