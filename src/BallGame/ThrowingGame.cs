@@ -147,6 +147,7 @@ namespace BallGame
 			m_challenge = _challenge;
 			if (m_challenge != null)
 			{
+				m_resultShown = false;
 				m_challenge.Reset();
 				ShowHUD();
 				m_movementInfo.SetForbiddenPositions(m_challenge.m_params.m_forbiddenPoints);
