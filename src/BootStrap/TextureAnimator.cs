@@ -109,8 +109,9 @@ public class TextureAnimator : MonoBehaviour
 		for (int i = 0; i < Animations.Length; i++)
 		{
 			_sw.WriteLine("			{0}.Animations[{1}] = new TextureAnimator.TexAnimation({2}f,\"{3}\",\"{4}\",{5},{6});", _varname, i
-				, Animations[i].FrameLength, Animations[i].MaterialName, Animations[i].BaseTextureName
+				, Animations[i].FrameLength.ToString(System.Globalization.CultureInfo.InvariantCulture), Animations[i].MaterialName, Animations[i].BaseTextureName
 				, Animations[i].NumTextures, Animations[i].CurrentIndex);
+			_sw.WriteLine("			{0}.Animations[{1}].UnityTexturePath = \"{2}\";", _varname, i, Animations[i].UnityTexturePath);
 		}
 	}
 }
