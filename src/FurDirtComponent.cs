@@ -216,7 +216,8 @@ public class FurDirtComponent : MonoBehaviour
                             m_renderTexture.name = "Dirt Texture";
                             m_internalCam.targetTexture = m_renderTexture;
                         }
-                        m.SetTexture("_MainTex",m_renderTexture);
+                        mats[i] = new Material(m);
+                        mats[i].SetTexture("_MainTex",m_renderTexture);
                     }
                 }
             }
