@@ -240,9 +240,8 @@ public class FurMaterialSort : MonoBehaviour
 
         if (Camera.main != null && m_entries.Length > 0)
         {
-            Transform[] bones = m_entries[0].m_renderer.bones;
             foreach (var entry in m_entries)
-                entry.Update(bones);
+                entry.Update(entry.m_renderer.bones);
 
             // re-order entries
             System.Array.Sort<FurMaterialEntry>(m_entries);
