@@ -41,6 +41,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheInventorysPagesFollowASlowSwipe()
+        {
+            // 600 pixels over 40 frames: each frame's move is under the pages' drag threshold
+            string output = Start.Play(Start.AdoptedCat(), 442, Start.ToHome.Concat(new[] { "340 tap \"GUI_InventoryIcon\"", "380 drag 800 400 200 400 40", "440 show" }).ToArray(), "--no-camera");
+            string inventory = Start.Screen(output, 440);
+            Assert.Contains("text \"Food\"", inventory);
+            Assert.DoesNotContain("text \"Shop\"", inventory);
+        }
+
+        [Fact]
         public void ANameWithACharacterTheFontLacksIsQueriedThenKeptWithAMark()
         {
             string save = Start.SaveFolder();

@@ -160,7 +160,7 @@ namespace GUIEngine
 		
 		public void SlideToNextPage()
 		{
-			if (PageP != 0 || slideDisabled)
+			if (PageP != 0 || slideDisabled || (RingOfPages == false && Page >= NumPages - 1))
 				return;
 			
 			PageP = -1;
@@ -173,7 +173,7 @@ namespace GUIEngine
 		
 		public void SlideToPreviousPage()
 		{
-			if (PageP != 0 || slideDisabled)
+			if (PageP != 0 || slideDisabled || (RingOfPages == false && Page <= 0))
 				return;
 			PageP = 1;
 			DragP = 0;
@@ -438,7 +438,8 @@ namespace GUIEngine
 			//offset to snap stuff to
 			if (DragP >= -threshold && DragP <= threshold)
 			{
-				SnapToPage(Page);
+				if (State != InputState.Press)
+					SnapToPage(Page);
 			}
 			//offset of points close to either point
 			else if (DragP <= -(Wrap - snapThreshold))
