@@ -107,9 +107,4 @@ namespace UnityEngine
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
     }
-
-    public struct Resolution
-    {
-        public int width, height, refreshRate;
-    }
 }
