@@ -133,7 +133,7 @@ namespace GestureLib
 			// Call all new gesture handlers once per frame.
 			// Before this call, all new gestures have capture = false. 
 			// After the call, only non-captured gestures remain in the gesture list. 
-			foreach (NewGestureHandler handler in m_newGestureHandlers)
+			foreach (NewGestureHandler handler in m_newGestureHandlers.ToArray())
 			{
 				handler(newGestureStates);
 
