@@ -57,7 +57,7 @@ public static class LocalisedText
 
 		using (XmlReader reader = XmlReader.Create(new MemoryStream(table.bytes)))
 		{
-			while (reader.ReadToFollowing("String"))
+			while (reader.IsStartElement("String") || reader.ReadToFollowing("String"))
 			{
 				string id = reader["id"];
 				s_strings[id] = reader.ReadElementContentAsString();
