@@ -14,6 +14,7 @@ public class CameraAngleSwitcher : MonoBehaviour {
     /// <param name="_time">The time it takes to transition to the new shot.</param>
     public void SwitchToNewAngle(Camera _newShot, float _time) {
         if (_time <= 0) {
+            ++m_activeTransition;
             transform.rotation = _newShot.transform.rotation;
             transform.position = _newShot.transform.position;
             camera.fieldOfView = _newShot.fieldOfView;
