@@ -62,15 +62,21 @@ namespace Tests
         {
             InProcess.NewGame();
             Resource.ResourceManager resources = GameController.ResManager;
+            UnityEngine.Object before = resources.GetItem("SpriteFont", "GUI_Font_Small", true);
 
+            resources.LoadGroup("Latin");
             resources.LoadGroup("Latin");
             UnityEngine.Font font = resources.GetItem("SpriteFont", "GUI_Font_Small") as UnityEngine.Font;
             Assert.NotNull(font);
             Assert.True(font.HasCharacter('e'));
             Assert.False(font.HasCharacter('\u3042'));
 
+            // the group is still loaded once: its items keep their aliases
             resources.UnloadGroup("Latin");
-            Assert.Null(resources.GetItem("SpriteFont", "GUI_Font_Small", true));
+            Assert.Same(font, resources.GetItem("SpriteFont", "GUI_Font_Small", true));
+
+            resources.UnloadGroup("Latin");
+            Assert.Equal(before, resources.GetItem("SpriteFont", "GUI_Font_Small", true));
         }
 
         [Fact]

@@ -104,7 +104,7 @@ namespace Resource
 					if (--item.refcount == 0) {
 						item.theResource = null;
 					}
-					if (_alias != null)
+					if (_alias != null && item.refcount == 0)
 						m_resources.Remove(_alias);
 				} else {
 					Debug.LogError("attempt to unload a resource with zero refcount");
