@@ -154,6 +154,7 @@ namespace GameCodeShared
 			int idx = 0;
 			bool justRepositioned = false;
 			QueuedAnimation nextAnim = null;
+			bool playedSinceLoop = false;
 			while (idx >= 0 && idx < anims.Length)
 			{
 				bool loopNextAnim = (((idx == anims.Length - 1) && (loopPoint == idx)));
@@ -234,6 +235,7 @@ namespace GameCodeShared
 						}
 
 						m_seqPos = idx;
+						playedSinceLoop = true;
 					}
 				}
 
@@ -250,6 +252,11 @@ namespace GameCodeShared
 					idx++;
 					if (idx >= anims.Length)
 					{
+						if (!playedSinceLoop)
+						{
+							break;
+						}
+						playedSinceLoop = false;
 						idx = loopPoint;
 					}
 				}
