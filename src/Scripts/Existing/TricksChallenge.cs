@@ -391,6 +391,7 @@ public class TricksChallenge
 
                     if(!m_audioSource.isPlaying)
                     {
+                        m_audioSource.loop = false;
                         m_audioSource.clip = m_sound_Countdown;
                         m_audioSource.volume = 0.5f;
                         Utils.AudioSourceWrapper.Play(m_audioSource);
