@@ -133,6 +133,7 @@ public class TricksTextGUI : ITricksGUI
         ClearBanner(ref m_tricksBanner, _fadeTime);
         ClearBanner(ref m_upcomingTricksBanner, _fadeTime);
         ClearBanner(ref m_timeBanner, _fadeTime);
+        ClearBanner(ref m_failureBanner, _fadeTime);
     }
 
     protected void ClearBanner(ref GUIBanner _banner, float _fadeTime)
