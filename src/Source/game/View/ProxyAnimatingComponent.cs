@@ -79,15 +79,18 @@ public abstract class ProxyAnimatingComponent : MonoBehaviour
 			break;
 		}
 		
+		int savedNextIdx = m_nextAnimIdx;
 		for(int i = 0; i < 2; ++i)
 		{
 			m_proxyAnims[i] = null;
 			QueuedAnimWithName cubAnim = m_playingCubAnims[i];
 			if (cubAnim != null)
 			{
+				m_nextAnimIdx = i;
 				TryPlayProxyAnim(cubAnim);
 			}
 		}
+		m_nextAnimIdx = savedNextIdx;
 	}
 
 	public void NewAnimationQueued(string _animName, QueuedAnimation _anim)
