@@ -61,5 +61,6 @@ public class SimpleShadowCaster : MonoBehaviour, ShadowManager.ISimpleCaster
 	void OnDestroy()
 	{
 		SetShadow(false);
+		UpdateShadowVisibility();
 	}
 }
