@@ -445,7 +445,7 @@ public class TricksChallengeGUI : ITricksGUI
     ///                          Tricks at even indices correspond to the realplaces required between tricks. </param>
     public void OnReadyForTrick(System.Func<int, TrickSequenceElement> _getTrick)
     {
-        if (m_currentIconIndex == m_currentTrickIndex)
+        if (m_currentTrickIndex != -2 && m_currentIconIndex == m_currentTrickIndex)
         {
             ResetIconColours();
             return;
