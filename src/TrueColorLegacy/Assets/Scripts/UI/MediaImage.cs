@@ -144,7 +144,7 @@ namespace MediaUtils
 		/* Fills SourceData with the picture's pixels, for the QR code reader */
 		public void CreateBitmap()
 		{
-			Texture2D texture = LoadPicture();
+			Texture2D texture = (m_texture != null) ? m_texture : LoadPicture();
 			if (texture == null)
 			{
 				Debug.LogWarning("MediaImage: the picture could not be read");
@@ -166,7 +166,10 @@ namespace MediaUtils
 				}
 			}
 
-			Object.Destroy(texture);
+			if (texture != m_texture)
+			{
+				Object.Destroy(texture);
+			}
 		}
 
 		/* Lets go of the texture, destroying it if this image made it */
