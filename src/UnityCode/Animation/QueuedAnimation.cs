@@ -152,6 +152,7 @@ public sealed class QueuedAnimation
 
                 m_anim.wrapMode = m_loop ? WrapMode.Loop : WrapMode.ClampForever;
                 m_anim.time = _offset;
+                m_anim.speed = m_enabled ? m_speed : 0.0f;
             }
         }
     }
