@@ -85,6 +85,10 @@ public class RopeRenderer : RopeRendererBase
 		{
 			Vector3 dir		= Vector3.Normalize(Pos - PrevPos);
 			Vector3 right	= Vector3.Normalize(Vector3.Cross(Vector3.up, dir));
+			if (right == Vector3.zero)
+			{
+				right = Vector3.Normalize(Vector3.Cross(Vector3.forward, dir));
+			}
 			Vector3 up		= Vector3.Cross(right, dir);
 
 			Vector3	P0		= right;
