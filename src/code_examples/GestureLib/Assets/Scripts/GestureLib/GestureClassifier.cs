@@ -117,7 +117,7 @@ namespace GestureLib
 						points.Remove(largeNode);
 					}
 
-					edgeHeap.Enqueue(entry);
+					edgeHeap.Enqueue(new EdgeHeapEntry(entry.m_startNode, entry.m_endNode));
 				}
 			}
 
