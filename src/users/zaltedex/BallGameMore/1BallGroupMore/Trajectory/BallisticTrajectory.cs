@@ -22,7 +22,8 @@ namespace BallGame
 			}
 			if (currentHeight > 0f)
 			{
-				float sin = (float)Math.Sqrt(2f * currentHeight/Gravity) ;
+				float downVel = Math.Min(StartVel().y, 0f);
+				float sin = (downVel + (float)Math.Sqrt(downVel * downVel + 2f * Gravity * currentHeight)) / Gravity;
 				hatTime += sin;
 				TruncateTo(hatTime);
 			}
