@@ -236,7 +236,7 @@ namespace BallGame
 		public static CurvedTrajectory Create(Vector3 _startPos, Vector3 _vel, DiscHeightFn _heightFn, float _centreOffset, float _turn)
 		{
 			CurvedTrajectory res = new CurvedTrajectory(_startPos, _vel, _heightFn, _centreOffset, _turn);
-			res.TruncateTo(_turn / res.m_turnRate);
+			res.TruncateTo(Mathf.Abs(_turn / res.m_turnRate));
 			return res;
 		}
 		public static CurvedTrajectory ExtendFrom(DiscTrajectory _traj, float _angle, float _radius)
@@ -309,7 +309,7 @@ namespace BallGame
 				intersectionPt = tgt + tPoint ;
 
 
-				float angleToPt = (float)Math.Atan2(tPoint.x, tPoint.y);
+				float angleToPt = (float)Math.Atan2(intersectionPt.x - circCentre.x, intersectionPt.y - circCentre.y);
 
 				float atpAngle = (angleToPt - this.m_startAngle);
 				if (atpAngle > Math.PI)
