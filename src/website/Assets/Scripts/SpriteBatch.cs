@@ -98,9 +98,9 @@ public class SpriteBatch
 	{
 		Draw (_tex, new Vector2 (_dest.X, _dest.Y), new Rectangle()
 		      { 
-			Width = _dest.Width,
-			Height = _dest.Height
-		}, _c, 0f, Vector2.zero, Vector2.one, SpriteEffects.None, 0f);
+			Width = _tex.width,
+			Height = _tex.height
+		}, _c, 0f, Vector2.zero, new Vector2 ((float)_dest.Width / (float)_tex.width, (float)_dest.Height / (float)_tex.height), SpriteEffects.None, 0f);
 	}
 	
 	public void Draw (Texture _tex, Rectangle _dest, Nullable<Rectangle> _src, Color _c)
