@@ -371,6 +371,7 @@ public class SpriteBatchImpl : MonoBehaviour
 
     public static int s_spriteBatchLayer = 31;
     static int s_clearCacheCount = 0;
+    static int s_lastTextMaterialResetFrame = -1;
 
     public static void ClearCache()
     {
@@ -400,8 +401,12 @@ public class SpriteBatchImpl : MonoBehaviour
         {
             tm.MeshRenderer.enabled = false;
         }
-        // return all text materials to their pools
-        TextMeshImpl.ResetMaterials();
+        // return all text materials to their pools once per frame, since the pools are shared by all batches
+        if (s_lastTextMaterialResetFrame != Time.frameCount)
+        {
+            TextMeshImpl.ResetMaterials();
+            s_lastTextMaterialResetFrame = Time.frameCount;
+        }
         
         /// now remove all meshes so the update starts from a clean slate too
         foreach (Mesh m in m_sprites)
