@@ -23,8 +23,8 @@ namespace BallGame
 			if (currentHeight > 0f)
 			{
 				float downVel = Math.Min(StartVel().y, 0f);
-				float sin = (downVel + (float)Math.Sqrt(downVel * downVel + 2f * Gravity * currentHeight)) / Gravity;
-				hatTime += sin;
+				float fallTime = (downVel + (float)Math.Sqrt(downVel * downVel + 2f * Gravity * currentHeight)) / Gravity;
+				hatTime += fallTime;
 				TruncateTo(hatTime);
 			}
 			else
