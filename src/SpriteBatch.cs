@@ -96,11 +96,7 @@ public class SpriteBatch
 	
 	public void Draw (Texture _tex, Rectangle _dest, Color _c)
 	{
-		Draw (_tex, new Vector2 (_dest.X, _dest.Y), new Rectangle()
-		      { 
-			Width = _tex.width,
-			Height = _tex.height
-		}, _c, 0f, Vector2.zero, new Vector2 ((float)_dest.Width / (float)_tex.width, (float)_dest.Height / (float)_tex.height), SpriteEffects.None, 0f);
+		Draw (_tex, _dest, null, _c);
 	}
 	
 	public void Draw (Texture _tex, Rectangle _dest, Nullable<Rectangle> _src, Color _c)
