@@ -266,11 +266,11 @@ public class Gesture
 								switch ( _reader.Name )
 								{
 									case c_xml_attrName_point_x:
-										if ( !float.TryParse( _reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out x ) ) float.TryParse( _reader.Value, out x );
+										ParseFloat( _reader.Value, out x );
 										break;
 										
 									case c_xml_attrName_point_y:
-										if ( !float.TryParse( _reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out y ) ) float.TryParse( _reader.Value, out y );
+										ParseFloat( _reader.Value, out y );
 										break;
 								}
 							}
@@ -302,6 +302,13 @@ public class Gesture
 	public const string c_xml_attrName_gesture_type = "type";
 	public const string c_xml_attrName_gesture_minHoldInSeconds = "minHoldInSeconds";
 	public const string c_xml_elementName_shape = "Shape";
+
+	// A number written with either decimal separator: the invariant one, else the device's own
+	static void ParseFloat( string _value, out float _result )
+	{
+		if ( !float.TryParse( _value, NumberStyles.Float, CultureInfo.InvariantCulture, out _result ) )
+			float.TryParse( _value, out _result );
+	}
 
 
 	string m_name;
@@ -437,7 +444,7 @@ public class Gesture
 					break;
 					
 				case c_xml_attrName_gesture_minHoldInSeconds:
-					if ( !float.TryParse( _reader.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out minHoldTime ) ) float.TryParse( _reader.Value, out minHoldTime );
+					ParseFloat( _reader.Value, out minHoldTime );
 					break;
 				}
 			}
